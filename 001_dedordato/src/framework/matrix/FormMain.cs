@@ -447,7 +447,7 @@ namespace de.dordato.framework.matrix
 				// Search for models in "resource" directory.
 				// Every file that matches "Test*PmDataModel.xml" is added automatically.
 				// This is needed to find and automatically include the default configuration that is distributed with here in the 'Matrix' project and it's resources.
-				FileInfo[] aFileInfo = MF.Services.ResourceDir.GetFiles("Test*PmDataModel.xml");
+				aFileInfo = MF.Services.ResourceDir.GetFiles("Test*PmDataModel.xml");
 				foreach (FileInfo fileInfo in aFileInfo)
 				{
 					pmDataManager.AddModelXmlFile(fileInfo.FullName);

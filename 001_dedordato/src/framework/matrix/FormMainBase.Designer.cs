@@ -16,7 +16,7 @@ using de.dordato.messaging;
 using de.dordato.interfaces;
 using de.dordato.tl;
 using de.dordato.winforms;
-using de.dordato.winforms.StateMgr;
+using static de.dordato.winforms.StateMgr;
 
 namespace de.dordato.framework.matrix {
 	public class FormMainBase : Form {
@@ -148,7 +148,7 @@ namespace de.dordato.framework.matrix {
 			return(true);
 		}
 		private bool StateMgr_0200_Init() {//init System Messaging
-			for (int i = 0; i < MF.Services.additionalStartMenuFiles.Count; ++i) {
+			for (int i = 0; i < MF.Services.additionalStartMenuFiles.Length; ++i) {
 				string filename = (string)MF.Services.additionalStartMenuFiles[i];
 				MF.Services.FormMain.MatrixTaskBar.AddMenuXmlFile(filename);
 			}
@@ -183,7 +183,7 @@ namespace de.dordato.framework.matrix {
 			try {
 				CombinedTranslateService ts = new CombinedTranslateService();
 				MF.Services.Set_TranslateServiceGeneral(ts);
-				for (int i = 0; i < MF.Services.additionalGeneralTextFiles.Count; ++i) {
+				for (int i = 0; i < MF.Services.additionalGeneralTextFiles.Length; ++i) {
 					string filename = (string)MF.Services.additionalGeneralTextFiles[i];
 					string fullName = System.IO.Path.Combine(MF.Services.ResourceDir.FullName, filename);
 					try {
@@ -209,7 +209,7 @@ namespace de.dordato.framework.matrix {
 			try {
 				CombinedTranslateService ts = new CombinedTranslateService();
 				MF.Services.Set_TranslateServiceMessaging(ts);
-				for (int i = 0; i < MF.Services.additionalMessageTextFiles.Count; ++i) {
+				for (int i = 0; i < MF.Services.additionalMessageTextFiles.Length; ++i) {
 					string filename = (string)MF.Services.additionalMessageTextFiles[i];
 					string fullName = System.IO.Path.Combine(MF.Services.ResourceDir.FullName, filename);
 					try {
@@ -280,7 +280,7 @@ namespace de.dordato.framework.matrix {
 
 					PmDataManager pmDataManager = MF.Services.PmDataManager;
 					pmDataManager.InitForFileDb(MF.Services.FileDbDir.FullName, MF.Services.FileDbSystemDir.FullName);
-					for (int i = 0; i < MF.Services.additionalPmDataModels.Count; ++i) {
+					for (int i = 0; i < MF.Services.additionalPmDataModels.Length; ++i) {
 						string filename = (string)MF.Services.additionalPmDataModels[i];
 						FileInfo fi = new FileInfo(System.IO.Path.Combine(MF.Services.ResourceDir.FullName, filename));
 						pmDataManager.AddModelXmlFile(fi.FullName);
@@ -292,7 +292,7 @@ namespace de.dordato.framework.matrix {
 
 					pmDataManager.LoadDataModel();
 
-					for (int i = 0; i < MF.Services.additionalPresetFiles.Count; ++i) {
+					for (int i = 0; i < MF.Services.additionalPresetFiles.Length; ++i) {
 						string filename = (string)MF.Services.additionalPresetFiles[i];
 						FileInfo fi = new FileInfo(System.IO.Path.Combine(MF.Services.ResourceDir.FullName, filename));
 						pmDataManager.AddPresetXmlFile(fi.FullName);

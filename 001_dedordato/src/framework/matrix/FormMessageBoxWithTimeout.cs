@@ -721,7 +721,7 @@ namespace de.dordato.framework.matrix
 			{
 				// sample: Noch 5 Sekunden, bis der blinkende Taster ausgewählt wird.
 				string sTextToShow = "";
-				sTextToShow = this.MF.Services.TranslateServiceGeneral.Translate(
+				sTextToShow = MF.Services.TranslateServiceGeneral.Translate(
 					"Noch {0} Sekunden, bis der blinkende Taster automatisch aktiviert wird!"
 					, new NameValueList(
 						new string[][] { new string[] {"{0}", (nRestTime/1000).ToString()} }));

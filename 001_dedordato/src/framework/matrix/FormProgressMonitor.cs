@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using MF.Services;
 
 
 namespace de.dordato.framework.matrix
@@ -61,7 +60,7 @@ namespace de.dordato.framework.matrix
                 // the form closes.
                 if (dialogResult == DialogResult.Abort && !string.IsNullOrEmpty(AbortMessage))
                 {
-                    MessageBox.Show(this, this.AbortMessage, TranslateServiceGeneral.Translate("Fehler!"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(this, this.AbortMessage, MF.Services.TranslateServiceGeneral.Translate("Fehler!"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
                 this.Close();

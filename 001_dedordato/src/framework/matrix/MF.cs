@@ -24,7 +24,6 @@ using System.Threading;
 
 using System.IO.Compression;
 using de.dordato.util.Win32;
-using de.dordato.presentationmodel;
 using de.dordato.pm.winforms;
 
 using System.Security.AccessControl;

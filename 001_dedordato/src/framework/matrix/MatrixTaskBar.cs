@@ -113,7 +113,7 @@ namespace de.dordato.framework.matrix
 	private void InitializeComponent()
 	{
 			this.components = new System.ComponentModel.Container();
-			System.Resources.ComponentResourceManager resources = new System.Resources.ComponentResourceManager(typeof(MatrixTaskBar));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MatrixTaskBar));
 			this.imageListPopup = new System.Windows.Forms.ImageList(this.components);
 			this.panelTaskButtons = new de.dordato.winforms.FlexPanel();
 			this.button3 = new System.Windows.Forms.Button();

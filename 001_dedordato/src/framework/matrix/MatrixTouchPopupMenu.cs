@@ -413,7 +413,7 @@ namespace de.dordato.framework.matrix
 								string sImagePath = node.Properties["Image"];
 								if (sImagePath != null && sImagePath != "")
 								{
-									Bitmap bmp = MF.Services.GetDesignSpecificImage(sImagePath);
+									Bitmap bmp = (Bitmap)MF.Services.GetDesignSpecificImage(sImagePath);
 									if (bmp != null)
 									{
 										node.Image=bmp;

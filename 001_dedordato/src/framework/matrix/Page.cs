@@ -4,14 +4,10 @@ using System.ComponentModel.Design;
 using System.Drawing;
 using System.Windows.Forms;
 
-using BRInfo;
 
 using de.dordato.framework.matrix;
 using de.dordato.interfaces;
 using de.dordato.util;
-using MF;
-using MF.Services;
-using de.dordato.io;
 using de.dordato.winforms;
 using de.dordato.pm.winforms;  
 

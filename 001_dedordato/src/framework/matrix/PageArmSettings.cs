@@ -6,11 +6,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
+using Message = de.dordato.messaging.Message;
 using de.dordato.pm.winforms;
 using de.dordato.pm.core;
-using de.dordato.pm.winforms.dataview;
-using de.dordato.framework.matrix.Data;
-using de.dordato.pm.winforms.toolkit.winforms;
 using System.Collections;
 using System.Net.Mail;
 using de.dordato.messaging;
@@ -21,7 +19,7 @@ using de.dordato.util;
 namespace de.dordato.framework.matrix
 {
 	[System.ComponentModel.ToolboxItem(false)]
-	public class PageArmSettings : de.dordato.pm.winforms.Page
+	public class PageArmSettings : Page
 	{
 		private PmEdit pmEditSmtpServer;
 		private PmEdit pmEditProtocol;

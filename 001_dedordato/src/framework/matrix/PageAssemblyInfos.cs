@@ -8,11 +8,8 @@ using System.Collections.Generic;
 using de.dordato.pm;
 using de.dordato.pm.winforms;
 using de.dordato.pm.core;
-using de.dordato.pm.data;
-using de.dordato.pm.nav;
 
 
-using MF = de.dordato.framework.matrix.MatrixFramework;
 
 
 namespace de.dordato.framework.matrix

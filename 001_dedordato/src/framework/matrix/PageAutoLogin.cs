@@ -5,11 +5,8 @@ using System.Drawing;
 using de.dordato.pm;
 using de.dordato.pm.winforms;
 using de.dordato.pm.core;
-using de.dordato.pm.data;
-using de.dordato.pm.nav;
 
 
-using MF = de.dordato.framework.matrix.MatrixFramework;
 using Microsoft.Win32;
 
 

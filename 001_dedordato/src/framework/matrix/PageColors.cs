@@ -1,14 +1,10 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using BR.AN.PviServices;
 using de.dordato.framework;
-using de.dordato.framework.parser;
 using de.dordato.winforms;
-using de.dordato.winforms.reflection;
 using de.dordato.pm;
 using de.dordato.pm.winforms;
-using de.dordato.framework.reflection;
 
 namespace de.dordato.framework.matrix {
 	[ToolboxItem(false)]

@@ -7,21 +7,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using de.dordato.app;
-using de.dordato.ifconnect;
-using de.dordato.de.dordato.ifconnect.ifcom.tc;
-using de.dordato.de.dordato.ifconnect.ifcom.tc.device;
-using de.dordato.de.dordato.ifconnect.ifcom.classes;
 using de.dordato.pm.core;
-using de.dordato.pm.model;
 using de.dordato.pm.winforms;
 using de.dordato.winforms;
-using de.dordato.winforms.graphics;
 using de.dordato.framework;
-using de.dordato.framework.components.platform;
-using de.dordato.framework.winforms.tc;
-using de.dordato.framework.containers;
-using BR.AN.PviServices;
 
 #endregion
 

@@ -1,6 +1,5 @@
 namespace de.dordato.framework.matrix
 {
-    using MF = de.dordato.framework.MF;
     using System;
     using System.Windows.Forms;
     using de.dordato.winforms;

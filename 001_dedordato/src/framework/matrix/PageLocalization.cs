@@ -10,7 +10,6 @@ using de.dordato.framework;
 using de.dordato.pm;
 using de.dordato.pm.winforms;
 using de.dordato.winforms;
-using BR.AN.PviServices;
 using Microsoft.Win32;
 
 namespace de.dordato.framework.matrix

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using de.dordato.pm.winforms;
-using de.dordato.pm.inputDevices;
-using de.dordato.programmingModel.service;
 
 namespace de.dordato.framework.matrix
 {

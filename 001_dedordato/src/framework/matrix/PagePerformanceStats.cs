@@ -17,7 +17,7 @@ namespace de.dordato.framework.matrix
   /// Zusammenfassung für PagePerformanceStats.
   /// </summary>
   [System.ComponentModel.ToolboxItem(false)]
-	public class PagePerformanceStats : de.dordato.winforms.Page
+	public class PagePerformanceStats : Page
 	{
     private System.Windows.Forms.Panel panelButtons;
     protected de.dordato.pm.winforms.PmListView pmListView;

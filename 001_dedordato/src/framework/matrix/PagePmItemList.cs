@@ -16,7 +16,7 @@ namespace de.dordato.framework.matrix
   /// Zusammenfassung für PmItemList.
   /// </summary>
   [System.ComponentModel.ToolboxItem(false)]
-	public class PagePmItemList : de.dordato.winforms.Page
+	public class PagePmItemList : Page
 	{
     private bool initializing = false;
     private bool initialized = false;

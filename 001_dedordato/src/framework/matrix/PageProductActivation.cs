@@ -7,11 +7,8 @@ namespace de.dordato.framework.matrix
     using System.Drawing;
     using System.Windows.Forms;
     using System.Xml.Serialization;
-    using BR.AN.PviServices;
     using de.priritix.ls.Licencing;
-    using de.dordato.LsServices;
     using de.dordato.pm.core;
-    using de.dordato.pm.validation;
     using de.dordato.pm.winforms;
     using de.dordato.util;
     using de.dordato.winforms;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using de.dordato.goomo;
 using de.dordato.winforms;
 
 namespace de.dordato.framework.matrix

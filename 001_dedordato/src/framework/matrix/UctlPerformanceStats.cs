@@ -5,10 +5,8 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-using de.dordato.ecs;
 using de.dordato.pm.core;
 using de.dordato.pm.winforms;
-using de.dordato.tl.core;
 using de.dordato.tl.winforms;
 using de.dordato.util;
 using de.dordato.winforms;

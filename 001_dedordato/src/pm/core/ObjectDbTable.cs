@@ -5,7 +5,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 
 using de.dordato.pm.core;
-using de.dordato.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using System.Text.RegularExpressions;
 using de.dordato.util;
 

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 
-using de.dordato.pm.consistencyserver;
-using de.dordato.pm.consistencyserver.tracestore;
 using de.dordato.util;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Resources;
-using BR.AN.PviServices;
 using de.dordato.util;
 
 namespace de.dordato.pm.core

@@ -1,5 +1,4 @@
 using System;
-using BR.AN.PviServices;
 using de.dordato.util;
 
 namespace de.dordato.pm.core

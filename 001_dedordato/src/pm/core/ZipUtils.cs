@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Text.RegularExpressions;
 
-using de.dordato.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace de.dordato.pm.core
 {

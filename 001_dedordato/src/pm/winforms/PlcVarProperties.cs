@@ -21,8 +21,8 @@ namespace de.dordato.pm.winforms
 		private int nRefreshRate = 1000;
 		private int nVarLengthInt = -1;
 
-		private BrAutomation.PviObject.Access enAccessMode = BrAutomation.PviObject.Access.ReadWrite;
-		private BrAutomation.PviObject.Connect connectionMode = BrAutomation.PviObject.Connect.Yes;
+		private PviObject.Access enAccessMode = PviObject.Access.ReadWrite;
+		private PviObject.Connect connectionMode = PviObject.Connect.Yes;
 
 		//--------------------------------------------------------------------------
 		/// <summary>
@@ -76,8 +76,8 @@ namespace de.dordato.pm.winforms
 		/// </summary>
 		public PlcVarProperties(PviCom pviCom, string sTaskName, string sVarName,
 			string sVarType, string sVarScope, string sVarLength,
-			string sVarCount, BrAutomation.PviObject.Access enAccessMode,
-			int nRefreshRate, string sEventMask, BrAutomation.PviObject.Connect connectionMode)
+			string sVarCount, PviObject.Access enAccessMode,
+			int nRefreshRate, string sEventMask, PviObject.Connect connectionMode)
 		{
 			this.pviCom = pviCom;
 			this.sTaskName = sTaskName;
@@ -116,7 +116,7 @@ namespace de.dordato.pm.winforms
 			}
 			else
 			{
-				BrAutomation.PviObject pviObject = pviCom.GetPviTaskObject(sTaskName);
+				PviObject pviObject = pviCom.GetPviTaskObject(sTaskName);
 				if (pviObject != null)
 					sObjectName = pviObject.ObjectName + "/" + sVarName;
 				else
@@ -132,8 +132,8 @@ namespace de.dordato.pm.winforms
 			string sVarType, string sVarScope, string sVarLength,
 			string sVarCount) 
 			: this(pviCom, sTaskName, sVarName, sVarType, sVarScope, sVarLength,
-			sVarCount, BrAutomation.PviObject.Access.ReadWrite, 1000, "ed",
-			BrAutomation.PviObject.Connect.No)
+			sVarCount, PviObject.Access.ReadWrite, 1000, "ed",
+			PviObject.Connect.No)
 		{
 		}
 		
@@ -280,7 +280,7 @@ namespace de.dordato.pm.winforms
 			}
 		}
 		//--------------------------------------------------------------------------
-		public BrAutomation.PviObject.Access AccessMode
+		public PviObject.Access AccessMode
 		{
 			get
 			{
@@ -292,7 +292,7 @@ namespace de.dordato.pm.winforms
 			}
 		}
 		//--------------------------------------------------------------------------
-		public BrAutomation.PviObject.Connect ConnectionMode
+		public PviObject.Connect ConnectionMode
 		{
 			get
 			{

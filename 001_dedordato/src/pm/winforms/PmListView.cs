@@ -6,8 +6,6 @@ using System.Drawing;
 using System.Collections;
 using de.dordato.pm.core;
 using de.dordato.winforms;
-using de.dordato.core;
-using de.dordato.communication.ipc;
 
 namespace de.dordato.pm.winforms
 {

@@ -7,7 +7,6 @@ namespace de.dordato.pm.winforms
 	using System.Resources;
 
 	using de.dordato.winforms;
-	using de.dordato.fixpoint;
 
 	/// <summary>
 	/// A keypad that edits a connected TextBox, or the active field of a PmEdit, and restores or

@@ -6,7 +6,6 @@ using de.dordato.interfaces;
 using de.dordato.pm;
 using de.dordato.util;
 using de.dordato.winforms;
-using de.dordato.pm.data;
 
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using de.dordato.util;
-using de.dordato.ven;
 using de.dordato.winforms;
 
 namespace de.dordato.pm.winforms

@@ -34,7 +34,7 @@ namespace de.dordato.pm.winforms
 			de.dordato.winforms.WinFormUtils.FireEventSynchronizedIgnoreExceptions(this.ErrorOccurred, this, e);
 		}
 		//--------------------------------------------------------------------------
-		internal void setError(int nErr, BrAutomation.PviObject pviObject)
+		internal void setError(int nErr, PviObject pviObject)
 		{
 			// Error events can come from several threads, so the counts and the object list are
 			// changed under this lock.
@@ -98,12 +98,12 @@ namespace de.dordato.pm.winforms
 			}
 		}
 		//--------------------------------------------------------------------------
-		public BrAutomation.PviObject[] getErrorPviObjectList()
+		public PviObject[] getErrorPviObjectList()
 		{
 			lock(this)
 			{
 				// The caller gets a copy, so it can enumerate the list while new errors arrive.
-				BrAutomation.PviObject[] ret = new BrAutomation.PviObject[vErrorPviObjectList.Count];
+				PviObject[] ret = new PviObject[vErrorPviObjectList.Count];
 				vErrorPviObjectList.CopyTo(ret);
 				return ret;
 			}
