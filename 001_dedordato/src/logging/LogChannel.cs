@@ -159,7 +159,7 @@ namespace de.dordato.logging {
       return this.AddLogEntry(new de.dordato.util.FunctionList(content), logVerbosity);
     }
 
-    public bool AddLogEntry(de.dordato.util.Function[] content) {
+    public bool AddLogEntry(params de.dordato.util.Function[] content) {
       return this.AddLogEntry(new de.dordato.util.FunctionList(content));
     }
 

@@ -253,7 +253,7 @@ namespace de.dordato.logging
             // flexButtonClearFilter
             // 
             this.flexButtonClearFilter.DisplaySubNavigationIcon = false;
-            this.flexButtonClearFilter.Image = global::Matrix.Properties.Resources.ClearTextLeft;
+            this.flexButtonClearFilter.Image = ((System.Drawing.Image)(resources.GetObject("flexButtonClearFilter.Image")));
             this.flexButtonClearFilter.Location = new System.Drawing.Point(617, 4);
             this.flexButtonClearFilter.Name = "flexButtonClearFilter";
             this.flexButtonClearFilter.Size = new System.Drawing.Size(34, 24);
@@ -497,8 +497,10 @@ namespace de.dordato.logging
             if (de.dordato.framework.matrix.MF.Services != null)
             {
                 // The write verbosity is read from the setup data for this selector and applied to
-                // every channel, including channels added later via LogChannelsChanged.
-                LogVerbosity verbosity = (LogVerbosity)de.dordato.framework.matrix.MF.Services.PmDataViewForSetup.GetIntValue("System.Logging[" + this.SelectorValue + "].WriteVerbosity", 0);
+                // every channel, including channels added later via LogChannelsChanged. An empty
+                // setting means Normal.
+                string sWriteVerbosity = de.dordato.framework.matrix.MF.Services.PmDataViewForSetup.GetValue("System.Logging[" + this.SelectorValue + "].WriteVerbosity", 0);
+                LogVerbosity verbosity = (sWriteVerbosity == null || sWriteVerbosity.Trim().Length < 1) ? LogVerbosity.Normal : (LogVerbosity)de.dordato.pm.core.PmConversion.ToInt(sWriteVerbosity);
                 foreach (string logChannelName in de.dordato.framework.matrix.MF.Services.LogService.LogChannelNames)
                 {
                     de.dordato.framework.matrix.MF.Services.LogService[logChannelName].WriteVerbosity = verbosity;
@@ -793,7 +795,9 @@ namespace de.dordato.logging
                     foreach (Function filterLine in FilterCriteria.ToArray())
                     {
                         // Within a line every argument must match (AND); an argument names a
-                        // content function and lists wildcard patterns for its values.
+                        // content function and lists wildcard patterns for its values. The
+                        // patterns of one argument are alternatives (OR): a value must match one
+                        // of them and none of the negated ones.
                         bool bMatchesAll = true;
                         for (int i = 0; i < filterLine.Arguments.Count; i++)
                         {
@@ -804,6 +808,8 @@ namespace de.dordato.logging
                             {
                                 foreach (string sCurrentValueToCheck in func.Arguments)
                                 {
+                                    bool bHasPattern = false;
+                                    bool bMatchesPattern = false;
                                     foreach (string sRegexToCheck in arg.Arguments)
                                     {
                                         // A leading "!" negates the pattern: a value matching it
@@ -821,12 +827,18 @@ namespace de.dordato.logging
                                         }
                                         else
                                         {
-                                            if (!Regex.IsMatch(sCurrentValueToCheck, RegexFromWildcard(sRegexToCheck)))
+                                            bHasPattern = true;
+                                            if (Regex.IsMatch(sCurrentValueToCheck, RegexFromWildcard(sRegexToCheck)))
                                             {
-                                                bMatchesAll = false;
-                                                break;
+                                                bMatchesPattern = true;
                                             }
                                         }
+                                    }
+                                    // A value must match one of the plain patterns; with only
+                                    // negated patterns, not being rejected is enough.
+                                    if (bHasPattern && !bMatchesPattern)
+                                    {
+                                        bMatchesAll = false;
                                     }
                                 }
                             }

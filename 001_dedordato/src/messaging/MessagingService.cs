@@ -605,8 +605,8 @@ namespace de.dordato.messaging
 			if (message == null)
 			{
 				// "Axis.E1" is split at the first dot, and "E1" is looked up in child "Axis".
-				// Deeper paths resolve one level per call. Messages found this way are clones from
-				// GetMessage.
+				// Deeper paths resolve one level per call. Messages found this way are the stored
+				// ones, so a change made through the dotted id reaches the message itself.
 				int dot = sMessageId.IndexOf('.');
 				if (dot >= 0)
 				{
@@ -614,7 +614,7 @@ namespace de.dordato.messaging
 					string messageId = sMessageId.Substring(dot + 1);
 					MessagingService messagingService = retrieveMessagingService(serviceId);
 					if (messagingService != null)
-						message = messagingService.GetMessage(messageId);
+						message = messagingService.retrieveMessage(messageId);
 				}
 			}
 

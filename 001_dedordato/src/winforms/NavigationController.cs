@@ -496,7 +496,7 @@ namespace de.dordato.winforms
 			{
 				if(tn1.NavNodeEventHandler != null)
 				{
-					tn1.NavNodeEventHandler(null, new object[]{this, new NavNodeEventArgs(navNode)});
+					tn1.NavNodeEventHandler.Invoke(null, new object[]{this, new NavNodeEventArgs(navNode)});
 					return;
 				}
 				if(tn1.NavigationTarget != null)
@@ -757,7 +757,7 @@ namespace de.dordato.winforms
 		{
 			if(globalFKeyNode.NavNodeEventHandler != null)
 			{
-				globalFKeyNode.NavNodeEventHandler(null, new object[]{this, new NavNodeEventArgs(globalFKeyNode)});
+				globalFKeyNode.NavNodeEventHandler.Invoke(null, new object[]{this, new NavNodeEventArgs(globalFKeyNode)});
 			}
 			else
 			{

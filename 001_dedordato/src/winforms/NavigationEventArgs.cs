@@ -6,6 +6,10 @@ namespace de.dordato.winforms {
 	/// cannot be set back once changed.
 	/// </summary>
 	public class NavigationEventArgs:System.EventArgs {
+		public const int DIRECTION_RIGHT = 1;
+		public const int DIRECTION_LEFT = 2;
+		public const int DIRECTION_UP = 3;
+		public const int DIRECTION_DOWN = 4;
 		public enum NavToDo { Continue, Cancel, Repeat };
 		NavToDo _NavInfluence = NavToDo.Continue;
 		int nDirection = 0;

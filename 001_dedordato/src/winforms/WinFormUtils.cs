@@ -16,7 +16,7 @@ namespace de.dordato.winforms
 	/// Static helpers for walking controls and menus, converting colours and fonts to and from
 	/// text, and raising events on the thread that owns their target.
 	/// </summary>
-	public class WinFormUtils
+	public static class WinFormUtils
 	{
 		private static int _FireEventMaxLengthInvocationList = 0;
 		private static ISynchronizeInvoke _DefaultSynchronizeInvoke = null;
@@ -368,7 +368,7 @@ namespace de.dordato.winforms
 			}
 		}
 
-		public static void FireEventSynchronized(Delegate ev, object sender, EventArgs e) {
+		public static void FireEventSynchronized(this Delegate ev, object sender, EventArgs e) {
 			FireEventSynchronized(ev, sender, e, false);
 		}
 

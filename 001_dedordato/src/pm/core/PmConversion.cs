@@ -830,6 +830,13 @@ namespace de.dordato.pm.core
 						}
 						return PmConversion.ToString(nValue);
 					}
+					else if (sFormat.StartsWith("%") && sFormat.EndsWith("H"))
+					{
+						// Reads back the hex text that "%<n>H" shows, so "00FF" gives 255 and
+						// "FFFFFFFF" gives -1.
+						int nValue = int.Parse(sFormattedString, NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo);
+						return PmConversion.ToString(nValue);
+					}
 					else
 					{
 						// check whether there are .fraction)

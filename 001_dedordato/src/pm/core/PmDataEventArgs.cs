@@ -16,6 +16,11 @@ namespace de.dordato.pm.core
 			_PmDataItems = pmDataItems;
 		}
 
+		public PmDataEventArgs(PmDataItem pmDataItem)
+			: this(new PmDataItem[] { pmDataItem })
+		{
+		}
+
 		public PmDataItem[] PmDataItems
 		{
 			[DebuggerStepThrough]

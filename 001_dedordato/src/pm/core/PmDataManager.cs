@@ -1897,6 +1897,14 @@ namespace de.dordato.pm.core
 
 				return htPmDataItems;
 			}
+			catch
+			{
+				// The cache entry for the type was filled before the file was parsed. A read that
+				// failed must not leave it behind, or the next read (e.g. after a backup was
+				// restored) would return it instead of the file's values.
+				ClearCacheValuesFromXmlFile(sCategory, sType);
+				throw;
+			}
 			finally
 			{
 				StopWatches.Instance.LogTotalTime( "PmDataManager.ReadValuesFromXmlFile" );							
@@ -2411,6 +2419,9 @@ namespace de.dordato.pm.core
 				}
 				try
 				{
+					// The FileInfo was created before the temp file was written; Refresh drops its
+					// cached "does not exist" state, which MoveTo would otherwise act on (Mono).
+					fileTemp.Refresh();
 					fileTemp.MoveTo(sFileTypeNew);
 				}
 				catch (Exception e)

@@ -30,7 +30,7 @@ namespace de.dordato.pm.core
 		public double FromSI(double dSIValue)
 		{
 			// The conversion adds the offset first and then scales. For Kelvin to Fahrenheit: (K -
-			// 255.22) * 1.8, so 273.15 K gives 32 °F.
+			// 255.37) * 1.8, so 273.15 K gives 32 °F.
 			double dFromSI = (dSIValue + _OffsetFromSI) * _FactorFromSI;
 			return dFromSI;
 		}
@@ -149,13 +149,15 @@ namespace de.dordato.pm.core
 			new Unit("qm", "sqft", 0, 1 / 0.09290304); // Squarefeet
 
 		/// <summary>
-		/// An offset of -273 is used, not -273.15. Kelvin to Celsius is therefore off by 0.15
-		/// degrees.
+		/// 273.15 K is 0 °C.
 		/// </summary>
 		public static readonly Unit CelsiusFromKelvin =
-			new Unit("K", "°C", -273, 1); // Celsius
+			new Unit("K", "°C", -273.15, 1); // Celsius
+		/// <summary>
+		/// 255.372… is 273.15 - 32 / 1.8, so 273.15 K gives 32 °F.
+		/// </summary>
 		public static readonly Unit FahrenheitFromKelvin =
-			new Unit("K", "°F", -255.22222222222223, 1.8); // Fahrenheit
+			new Unit("K", "°F", -255.37222222222223, 1.8); // Fahrenheit
 		/// <summary>
 		/// 17.777… is 32 / 1.8, so (°C + 17.78) * 1.8 gives °C * 1.8 + 32. 0 °C gives 32 °F.
 		/// </summary>
@@ -165,11 +167,12 @@ namespace de.dordato.pm.core
 		public static readonly Unit CelsiusFromZehntelCelsius =
 			new Unit("z°C", "°C", 0, 0.1); // Celsius
 		/// <summary>
-		/// This matches Celsius to Fahrenheit applied to tenths: the factor 1.8 * 0.1 is 0.18. The
-		/// offset is in tenths of a degree as written, so it is not scaled.
+		/// This matches Celsius to Fahrenheit applied to tenths: the factor 1.8 * 0.1 is 0.18, and
+		/// the offset 17.777… °C is written in tenths, 177.777… (32 / 0.18). 200 (20.0 °C) gives
+		/// 68 °F.
 		/// </summary>
 		public static readonly Unit FahrenheitFromZehntelCelsius =
-			new Unit("z°C", "°F", 17.77777777777778, 0.18); // Fahrenheit-T
+			new Unit("z°C", "°F", 177.77777777777777, 0.18); // Fahrenheit-T
 
 		public static readonly Unit MillimeterFromZehntelMillimeter =
 			new Unit("zmm", "mm", 0, 0.1);

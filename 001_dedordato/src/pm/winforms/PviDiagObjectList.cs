@@ -81,7 +81,7 @@ namespace de.dordato.pm.winforms
 			this.pmEditTest3.PmRowsOffset = 0;
 			this.pmEditTest3.ReadOnly = false;
 			this.pmEditTest3.Size = new System.Drawing.Size(264, 56);
-			this.pmEditTest3.SpecialEditor = de.dordato.pm.core.SpecialEditor.none;
+			this.pmEditTest3.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditTest3.TabIndex = 0;
 			// 
 			// pmListViewPviObjects
@@ -270,7 +270,7 @@ namespace de.dordato.pm.winforms
 				}
 				// sort objects by name
 				System.Collections.Hashtable htNrAndObjects = new System.Collections.Hashtable();
-				foreach (BrAutomation.PviObject pviObject in pviCom.htPviObjectsByIdx.Values)
+				foreach (PviObject pviObject in pviCom.htPviObjectsByIdx.Values)
 				{
 					// Objects are keyed by name, so two objects with the same name fill a single
 					// row and leave the last row blank.
@@ -294,7 +294,7 @@ namespace de.dordato.pm.winforms
 					{
 						if (nCntPviObjects >= sKeys.Length)
 							break;
-						BrAutomation.PviObject pviObj = (BrAutomation.PviObject) htNrAndObjects[sKeys[nCntPviObjects]];
+						PviObject pviObj = (PviObject) htNrAndObjects[sKeys[nCntPviObjects]];
 						try
 						{
 							System.Windows.Forms.ListViewItem listViewItem = pmListViewPviObjects.Items[nCntPviObjects];
@@ -302,11 +302,11 @@ namespace de.dordato.pm.winforms
 							// until it has been transmitted; read values show "?" until first
 							// received.
 							string sValWrite = 
-								((int)pviObj.AccessMode == (int) BrAutomation.PviObject.Access.Read) ? "" :
+								((int)pviObj.AccessMode == (int) PviObject.Access.Read) ? "" :
 								pviObj.IsTransmitted ? pviObj.GetValWriteString() :
 								"(" + pviObj.GetValWriteString() + ")";
 							string sValRead = 
-								((int)pviObj.AccessMode == (int) BrAutomation.PviObject.Access.Write) ? "" :
+								((int)pviObj.AccessMode == (int) PviObject.Access.Write) ? "" :
 								pviObj.IsReceived ? pviObj.GetValString() :
 								"?";
 							listViewItem.SubItems[0].Text = (nCntPviObjects + 1).ToString ();

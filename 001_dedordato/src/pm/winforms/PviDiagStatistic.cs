@@ -148,7 +148,7 @@ namespace de.dordato.pm.winforms
 			// 
 			// pmEditPviObjectCnt
 			// 
-			this.pmEditPviObjectCnt.Alignment = de.dordato.winforms.CompositeAlignment.Horizontal_Middle_Left;
+			this.pmEditPviObjectCnt.Alignment = de.dordato.pm.winforms.CompositeAlignment.Horizontal_Middle_Left;
 			this.pmEditPviObjectCnt.LabelSizeRel = 60;
 			this.pmEditPviObjectCnt.Location = new System.Drawing.Point(16, 112);
 			this.pmEditPviObjectCnt.Name = "pmEditPviObjectCnt";
@@ -161,12 +161,12 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviObjectCnt.PmRowsOffset = 0;
 			this.pmEditPviObjectCnt.ReadOnly = true;
 			this.pmEditPviObjectCnt.Size = new System.Drawing.Size(320, 24);
-			this.pmEditPviObjectCnt.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviObjectCnt.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviObjectCnt.TabIndex = 9;
 			// 
 			// pmEditPviSendCnt
 			// 
-			this.pmEditPviSendCnt.Alignment = de.dordato.winforms.CompositeAlignment.Horizontal_Middle_Left;
+			this.pmEditPviSendCnt.Alignment = de.dordato.pm.winforms.CompositeAlignment.Horizontal_Middle_Left;
 			this.pmEditPviSendCnt.LabelSizeRel = 60;
 			this.pmEditPviSendCnt.Location = new System.Drawing.Point(16, 88);
 			this.pmEditPviSendCnt.Name = "pmEditPviSendCnt";
@@ -179,12 +179,12 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviSendCnt.PmRowsOffset = 0;
 			this.pmEditPviSendCnt.ReadOnly = true;
 			this.pmEditPviSendCnt.Size = new System.Drawing.Size(320, 24);
-			this.pmEditPviSendCnt.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviSendCnt.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviSendCnt.TabIndex = 8;
 			// 
 			// pmEditPviSendErrCnt
 			// 
-			this.pmEditPviSendErrCnt.Alignment = de.dordato.winforms.CompositeAlignment.Horizontal_Middle_Left;
+			this.pmEditPviSendErrCnt.Alignment = de.dordato.pm.winforms.CompositeAlignment.Horizontal_Middle_Left;
 			this.pmEditPviSendErrCnt.LabelSizeRel = 60;
 			this.pmEditPviSendErrCnt.Location = new System.Drawing.Point(16, 64);
 			this.pmEditPviSendErrCnt.Name = "pmEditPviSendErrCnt";
@@ -197,12 +197,12 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviSendErrCnt.PmRowsOffset = 0;
 			this.pmEditPviSendErrCnt.ReadOnly = true;
 			this.pmEditPviSendErrCnt.Size = new System.Drawing.Size(320, 24);
-			this.pmEditPviSendErrCnt.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviSendErrCnt.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviSendErrCnt.TabIndex = 7;
 			// 
 			// pmEditPviRecvCnt
 			// 
-			this.pmEditPviRecvCnt.Alignment = de.dordato.winforms.CompositeAlignment.Horizontal_Middle_Left;
+			this.pmEditPviRecvCnt.Alignment = de.dordato.pm.winforms.CompositeAlignment.Horizontal_Middle_Left;
 			this.pmEditPviRecvCnt.LabelSizeRel = 60;
 			this.pmEditPviRecvCnt.Location = new System.Drawing.Point(16, 40);
 			this.pmEditPviRecvCnt.Name = "pmEditPviRecvCnt";
@@ -215,12 +215,12 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviRecvCnt.PmRowsOffset = 0;
 			this.pmEditPviRecvCnt.ReadOnly = true;
 			this.pmEditPviRecvCnt.Size = new System.Drawing.Size(320, 24);
-			this.pmEditPviRecvCnt.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviRecvCnt.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviRecvCnt.TabIndex = 6;
 			// 
 			// pmEditPviRecvErrCnt
 			// 
-			this.pmEditPviRecvErrCnt.Alignment = de.dordato.winforms.CompositeAlignment.Horizontal_Middle_Left;
+			this.pmEditPviRecvErrCnt.Alignment = de.dordato.pm.winforms.CompositeAlignment.Horizontal_Middle_Left;
 			this.pmEditPviRecvErrCnt.LabelSizeRel = 60;
 			this.pmEditPviRecvErrCnt.Location = new System.Drawing.Point(16, 16);
 			this.pmEditPviRecvErrCnt.Name = "pmEditPviRecvErrCnt";
@@ -233,7 +233,7 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviRecvErrCnt.PmRowsOffset = 0;
 			this.pmEditPviRecvErrCnt.ReadOnly = true;
 			this.pmEditPviRecvErrCnt.Size = new System.Drawing.Size(320, 24);
-			this.pmEditPviRecvErrCnt.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviRecvErrCnt.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviRecvErrCnt.TabIndex = 5;
 			// 
 			// btnResetStatistic
@@ -316,7 +316,7 @@ namespace de.dordato.pm.winforms
 			// 
 			// pmEditPviErrCnt
 			// 
-			this.pmEditPviErrCnt.Alignment = de.dordato.winforms.CompositeAlignment.Vertical_Bottom_Left;
+			this.pmEditPviErrCnt.Alignment = de.dordato.pm.winforms.CompositeAlignment.Vertical_Bottom_Left;
 			this.pmEditPviErrCnt.LabelSizeRel = 12;
 			this.pmEditPviErrCnt.Location = new System.Drawing.Point(136, 24);
 			this.pmEditPviErrCnt.Name = "pmEditPviErrCnt";
@@ -330,12 +330,12 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviErrCnt.PmRowsOffset = 0;
 			this.pmEditPviErrCnt.ReadOnly = true;
 			this.pmEditPviErrCnt.Size = new System.Drawing.Size(112, 184);
-			this.pmEditPviErrCnt.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviErrCnt.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviErrCnt.TabIndex = 5;
 			// 
 			// pmEditPviErr
 			// 
-			this.pmEditPviErr.Alignment = de.dordato.winforms.CompositeAlignment.Vertical_Bottom_Left;
+			this.pmEditPviErr.Alignment = de.dordato.pm.winforms.CompositeAlignment.Vertical_Bottom_Left;
 			this.pmEditPviErr.LabelSizeRel = 12;
 			this.pmEditPviErr.Location = new System.Drawing.Point(16, 24);
 			this.pmEditPviErr.Name = "pmEditPviErr";
@@ -349,7 +349,7 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviErr.PmRowsOffset = 0;
 			this.pmEditPviErr.ReadOnly = true;
 			this.pmEditPviErr.Size = new System.Drawing.Size(112, 184);
-			this.pmEditPviErr.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviErr.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviErr.TabIndex = 4;
 			// 
 			// winFormTranslator
@@ -359,7 +359,7 @@ namespace de.dordato.pm.winforms
 			// 
 			// pmEditPviLicenceInfo
 			// 
-			this.pmEditPviLicenceInfo.Alignment = de.dordato.winforms.CompositeAlignment.Horizontal_Top_Center;
+			this.pmEditPviLicenceInfo.Alignment = de.dordato.pm.winforms.CompositeAlignment.Horizontal_Top_Center;
 			this.pmEditPviLicenceInfo.Location = new System.Drawing.Point(368, 113);
 			this.pmEditPviLicenceInfo.Name = "pmEditPviLicenceInfo";
 			this.pmEditPviLicenceInfo.NavGroupId = "";
@@ -371,7 +371,7 @@ namespace de.dordato.pm.winforms
 			this.pmEditPviLicenceInfo.PmRowsOffset = 0;
 			this.pmEditPviLicenceInfo.ReadOnly = true;
 			this.pmEditPviLicenceInfo.Size = new System.Drawing.Size(264, 39);
-			this.pmEditPviLicenceInfo.SpecialEditor = de.dordato.pm.data.SpecialEditor.none;
+			this.pmEditPviLicenceInfo.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
 			this.pmEditPviLicenceInfo.TabIndex = 4;
 			// 
 			// PviDiagStatistic

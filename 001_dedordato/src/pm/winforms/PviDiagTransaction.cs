@@ -508,7 +508,7 @@ namespace de.dordato.pm.winforms
       {
 
         // No confirmation is shown and nothing happens when no transaction is running.
-        if (this.PviPmXfer.TransactionState != PviPmXfer.TransactionStates.None)
+        if (this.PviPmXfer.TransactionState != PviPmXfer.TransactionStates.Idle)
         {
           // FormMessageBox als Dialogergebniss.
           de.dordato.framework.matrix.FormMessageBoxWithTimeout dlg = new de.dordato.framework.matrix.FormMessageBoxWithTimeout();

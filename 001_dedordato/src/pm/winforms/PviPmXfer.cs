@@ -450,7 +450,7 @@ namespace de.dordato.pm.winforms
 								PviObject pviObject = GetPviObjectByPmIdAndIndex( fullQlfId, i );
 								if ( pviObject != null )
 								{
-									if ( ( pviObject.AccessMode & (int)PviObject.Access.WriteObject ) != 0 )
+									if ( ( pviObject.AccessMode & (int)PviObject.Access.Write ) != 0 )
 									{
 										if ( pviObject is PviInt8 )
 										{
@@ -541,13 +541,13 @@ namespace de.dordato.pm.winforms
 					// elements share a variable.
 					if ( pmNode.GetPropertyInherited( "PviExplicitWrite" ) == "true" )
 					{
-						PmDataItem pmDataItem = ((PmNodeDataItem)pmNode).GetPmDataItem( null );
+						PmDataItem pmDataItem = ((PmNodeDataItem)pmNode).GetPmDataItem( (string)null );
 						for (int i = 0; i < pmDataItem.ArraySize; i++ )
 						{
 							PviObject pviObject = GetPviObjectByPmIdAndIndex( pmNode.PmId, i );
 							if ( pviObject != null )
 							{
-								if ((pviObject.AccessMode & (int)PviObject.Access.ReadObject) != 0)
+								if ((pviObject.AccessMode & (int)PviObject.Access.Read) != 0)
 								{
 									pviObject.ReadNewValue();
 									string ne = pviObject.TaskName + "/" + pviObject.VarName;
@@ -588,13 +588,13 @@ namespace de.dordato.pm.winforms
 				{
 					if ( pmNode.GetPropertyInherited( "PviExplicitWrite" ) != "true" )
 					{
-						PmDataItem pmDataItem = ((PmNodeDataItem)pmNode).GetPmDataItem( null );
+						PmDataItem pmDataItem = ((PmNodeDataItem)pmNode).GetPmDataItem( (string)null );
 						for (int i = 0; i < pmDataItem.ArraySize; i++ )
 						{
 							PviObject pviObject = GetPviObjectByPmIdAndIndex( pmNode.PmId, i );
 							if ( pviObject != null )
 							{
-								if ((pviObject.AccessMode & (int)PviObject.Access.ReadObject) != 0)
+								if ((pviObject.AccessMode & (int)PviObject.Access.Read) != 0)
 								{
 									pviObject.ReadNewValue();
 									string ne = pviObject.TaskName + "/" + pviObject.VarName;
@@ -897,14 +897,14 @@ namespace de.dordato.pm.winforms
 									// Task/Objekt-Mode
 									string sAccessModeXML = PmNodeProperties.GetProperty("PviAccess", "r");//nur PviObj.Senden/Empfangen
 									// ReadWriteMode
-									nAccessMode = (int)PviObject.Access.ReadObject;
+									nAccessMode = (int)PviObject.Access.Read;
 									if ( sAccessModeXML.Equals( "w" ) )
 									{
-										nAccessMode = (int)PviObject.Access.WriteObject;
+										nAccessMode = (int)PviObject.Access.Write;
 									}
 									else if ( sAccessModeXML.Equals( "rw" ) )
 									{
-										nAccessMode = (int)PviObject.Access.OpenObject;
+										nAccessMode = (int)PviObject.Access.ReadWrite;
 									}
 
 									string nRefreshRateXML = PmNodeProperties.GetProperty("PviRefreshRate", "1000");
@@ -915,7 +915,7 @@ namespace de.dordato.pm.winforms
 									// PlcVarProperties, and with it the event mask and delayed
 									// connect, is used only when PviEventMask is configured.
 									// Otherwise the plain Create overloads are used.
-									PviObject.Connect ConnectTemp = bPviConnectDelayed ? PviObject.Connect.Delayed : PviObject.Connect.Immediate;
+									PviObject.Connect ConnectTemp = bPviConnectDelayed ? PviObject.Connect.Delayed : PviObject.Connect.Yes;
 
 									if (null != sEventMask)
 									{
@@ -975,7 +975,7 @@ namespace de.dordato.pm.winforms
 									// Objects marked ExplicitWrite are never written here; they
 									// are written only through WriteExplicit. Read-only objects
 									// are never written.
-									if ( ((nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviFloatObjectTemp.ExplicitWrite) )
+									if ( ((nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviFloatObjectTemp.ExplicitWrite) )
 									{
 										// While a transaction collects objects, each written
 										// object is also registered under its PVI index. A second
@@ -985,7 +985,7 @@ namespace de.dordato.pm.winforms
 										// for.
 										if ( bTransactionActive && !PviFloatObjectTemp.ExcludedFromTransaction && !PviFloatObjectTemp.TransmitError )
 										{
-											PviFloatObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+											PviFloatObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 											lock (htTransactionPviObjectByPviIndex.SyncRoot)
 											{
 												htTransactionPviObjectByPviIndex[PviFloatObjectTemp.PviObjectIndex] = PviFloatObjectTemp;
@@ -1025,11 +1025,11 @@ namespace de.dordato.pm.winforms
 											KeepObjectAndInfos( sPmId, sPmIdAndIndex, PviIntObjectTemp );
 										}
                                     }
-									if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviIntObjectTemp.ExplicitWrite) )
+									if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviIntObjectTemp.ExplicitWrite) )
 									{
 										if ( bTransactionActive && !PviIntObjectTemp.ExcludedFromTransaction && !PviIntObjectTemp.TransmitError )
 										{
-											PviIntObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+											PviIntObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 											lock (htTransactionPviObjectByPviIndex.SyncRoot)
 											{
 												htTransactionPviObjectByPviIndex[PviIntObjectTemp.PviObjectIndex] = PviIntObjectTemp;
@@ -1065,11 +1065,11 @@ namespace de.dordato.pm.winforms
 											KeepObjectAndInfos( sPmId, sPmIdAndIndex, PviInt16ObjectTemp );
 										}
                                     }
-									if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviInt16ObjectTemp.ExplicitWrite) )
+									if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviInt16ObjectTemp.ExplicitWrite) )
 									{
 										if ( bTransactionActive && !PviInt16ObjectTemp.ExcludedFromTransaction && !PviInt16ObjectTemp.TransmitError )
 										{
-											PviInt16ObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+											PviInt16ObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 											lock (htTransactionPviObjectByPviIndex.SyncRoot)
 											{
 												htTransactionPviObjectByPviIndex[PviInt16ObjectTemp.PviObjectIndex] = PviInt16ObjectTemp;
@@ -1105,11 +1105,11 @@ namespace de.dordato.pm.winforms
 											KeepObjectAndInfos( sPmId, sPmIdAndIndex, PviUInt16ObjectTemp );
 										}
                                     }
-									if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviUInt16ObjectTemp.ExplicitWrite) )
+									if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviUInt16ObjectTemp.ExplicitWrite) )
 									{
 										if ( bTransactionActive && !PviUInt16ObjectTemp.ExcludedFromTransaction && !PviUInt16ObjectTemp.TransmitError )
 										{
-											PviUInt16ObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+											PviUInt16ObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 											lock (htTransactionPviObjectByPviIndex.SyncRoot)
 											{
 												htTransactionPviObjectByPviIndex[PviUInt16ObjectTemp.PviObjectIndex] = PviUInt16ObjectTemp;
@@ -1145,11 +1145,11 @@ namespace de.dordato.pm.winforms
 											KeepObjectAndInfos( sPmId, sPmIdAndIndex, PviInt8ObjectTemp );
 										}
                                     }
-									if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviInt8ObjectTemp.ExplicitWrite) )
+									if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviInt8ObjectTemp.ExplicitWrite) )
 									{
 										if ( bTransactionActive && !PviInt8ObjectTemp.ExcludedFromTransaction && !PviInt8ObjectTemp.TransmitError )
 										{
-											PviInt8ObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+											PviInt8ObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 											lock (htTransactionPviObjectByPviIndex.SyncRoot)
 											{
 												htTransactionPviObjectByPviIndex[PviInt8ObjectTemp.PviObjectIndex] = PviInt8ObjectTemp;
@@ -1185,11 +1185,11 @@ namespace de.dordato.pm.winforms
 											KeepObjectAndInfos( sPmId, sPmIdAndIndex, PviUInt8ObjectTemp );
 										}
                                     }
-									if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviUInt8ObjectTemp.ExplicitWrite) )
+									if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviUInt8ObjectTemp.ExplicitWrite) )
 									{
 										if ( bTransactionActive && !PviUInt8ObjectTemp.ExcludedFromTransaction && !PviUInt8ObjectTemp.TransmitError )
 										{
-											PviUInt8ObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+											PviUInt8ObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 											lock (htTransactionPviObjectByPviIndex.SyncRoot)
 											{
 												htTransactionPviObjectByPviIndex[PviUInt8ObjectTemp.PviObjectIndex] = PviUInt8ObjectTemp;
@@ -1226,11 +1226,11 @@ namespace de.dordato.pm.winforms
 										}
                                     }
 									int nInt = PmConversion.ToInt( sData );
-									if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviBoolObjectTemp.ExplicitWrite) )
+									if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviBoolObjectTemp.ExplicitWrite) )
 									{
 										if ( bTransactionActive && !PviBoolObjectTemp.ExcludedFromTransaction && !PviBoolObjectTemp.TransmitError )
 										{
-											PviBoolObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+											PviBoolObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 											lock (htTransactionPviObjectByPviIndex.SyncRoot)
 											{
 												htTransactionPviObjectByPviIndex[PviBoolObjectTemp.PviObjectIndex] = PviBoolObjectTemp;
@@ -1268,11 +1268,11 @@ namespace de.dordato.pm.winforms
 												KeepObjectAndInfos( sPmId, sPmIdAndIndex, PviStringObjectTemp );
 											}
                                         }
-										if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviStringObjectTemp.ExplicitWrite) )
+										if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviStringObjectTemp.ExplicitWrite) )
 										{
 											if ( bTransactionActive && !PviStringObjectTemp.ExcludedFromTransaction && !PviStringObjectTemp.TransmitError )
 											{
-												PviStringObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+												PviStringObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 												lock (htTransactionPviObjectByPviIndex.SyncRoot)
 												{
 													htTransactionPviObjectByPviIndex[PviStringObjectTemp.PviObjectIndex] = PviStringObjectTemp;
@@ -1318,11 +1318,11 @@ namespace de.dordato.pm.winforms
 												KeepObjectAndInfos( sPmId, sPmIdAndIndex, PviStringObjectTemp );
 											}
                                         }
-										if ( ( (nAccessMode&(int)PviObject.Access.WriteObject) != 0) && !(PviStringObjectTemp.ExplicitWrite) )
+										if ( ( (nAccessMode&(int)PviObject.Access.Write) != 0) && !(PviStringObjectTemp.ExplicitWrite) )
 										{
 											if ( bTransactionActive && !PviStringObjectTemp.ExcludedFromTransaction && !PviStringObjectTemp.TransmitError )
 											{
-												PviStringObjectTemp.nWriteState = PviObject.WriteStates.WriteToTransactionBuffer;
+												PviStringObjectTemp.nWriteState = (int)PviObject.WriteState.BlockWriteRequest;
 												lock (htTransactionPviObjectByPviIndex.SyncRoot)
 												{
 													htTransactionPviObjectByPviIndex[PviStringObjectTemp.PviObjectIndex] = PviStringObjectTemp;

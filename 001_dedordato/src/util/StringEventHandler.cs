@@ -1,0 +1,4 @@
+namespace de.dordato.util
+{
+    public delegate void StringEventHandler(object sender, StringEventArgs e);
+}
