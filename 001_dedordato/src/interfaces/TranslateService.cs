@@ -11,7 +11,6 @@ public interface TranslateService : Service
    string ID { get; set; }
 
    string Translate(string nativeText);
-   string Translate(string nativeText, string sTranslatedLocale);
    string Translate(string nativeText, NameValueList nvlReplacements);
 
    string[] AvailableLocales { get; }

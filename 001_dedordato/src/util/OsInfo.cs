@@ -38,17 +38,17 @@ namespace de.dordato.util
         private static ManagementObject _osDetails = null;
 
         // versions
-        private static readonly Version VersionWin10 = new Version(10, 0, 10240);
+        private static readonly System.Version VersionWin10 = new System.Version(10, 0, 10240);
         /// <summary>
         /// The comparisons read only Major and Minor of these constants; the build numbers are
         /// never consulted.
         /// </summary>
-        private static readonly Version VersionWin81 = new Version(6, 3, 9600);
-        private static readonly Version VersionWin80 = new Version(6, 2, 9200);
-        private static readonly Version VersionWin7 = new Version(6, 1, 7600);
-        private static readonly Version VersionWinVista = new Version(6, 0, 6001);
-        private static readonly Version VersionWinXp64 = new Version(5, 2, 3790);
-        private static readonly Version VersionWinXp = new Version(5, 1, 2600);
+        private static readonly System.Version VersionWin81 = new System.Version(6, 3, 9600);
+        private static readonly System.Version VersionWin80 = new System.Version(6, 2, 9200);
+        private static readonly System.Version VersionWin7 = new System.Version(6, 1, 7600);
+        private static readonly System.Version VersionWinVista = new System.Version(6, 0, 6001);
+        private static readonly System.Version VersionWinXp64 = new System.Version(5, 2, 3790);
+        private static readonly System.Version VersionWinXp = new System.Version(5, 1, 2600);
 
         // characteristic informations
         private static string _caption = "";
@@ -57,7 +57,7 @@ namespace de.dordato.util
         private static ushort _servicePackMajor = 0;
         private static string _serialNumber = "";
         private static string _osArchitecture = "";
-        private static Version _version = null;
+        private static System.Version _version = null;
         private static uint _language = 0;
 
 
@@ -116,7 +116,7 @@ namespace de.dordato.util
                     // The WMI version string has the form major.minor.build, so "6.1.7601" gives
                     // Major 6 and Minor 1. A malformed string throws here and is wrapped at the
                     // catch below.
-                    _version = new Version(version);    // major.minor.build
+                    _version = new System.Version(version);    // major.minor.build
 
                     // problem: class Win32_OperatingSystem provides no property 'MajorVersion' to get the version
                     // resulting in a NullReferenceException when running on Win XP
@@ -148,7 +148,7 @@ namespace de.dordato.util
                 else
                 {
                     _caption = "Query failed: ManagementObject is null";
-                    _version = new Version("99.99.9999");
+                    _version = new System.Version("99.99.9999");
                     _osArchitecture = "Query failed: ManagementObject is null";
                     _servicePack = "Query failed: ManagementObject is null";
                     _serialNumber = "Query failed: ManagementObject is null";
@@ -269,7 +269,7 @@ namespace de.dordato.util
             }
         }
 
-        public static Version Version
+        public static System.Version Version
         {
             get
             {

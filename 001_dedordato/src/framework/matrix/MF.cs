@@ -1261,7 +1261,7 @@ namespace de.dordato.framework.matrix
 				OnShutDownSystemRequested(EventArgs.Empty);
 				// A failed start of the helper is ignored and the application is still closed. The
 				// delay comes from UserInterface/ShutDownDelay (default 5).
-				System.Diagnostics.Process.Start("\"" + ApplicationDir.FullName + "ShutDown.exe" + "\"", "/L /Y /T:" + Services.GetConfigAttribute("UserInterface/ShutDownDelay", "5"));
+				System.Diagnostics.Process.Start(Path.Combine(ApplicationDir.FullName, "ShutDown.exe"), "/L /Y /T:" + Services.GetConfigAttribute("UserInterface/ShutDownDelay", "5"));
 			}
 			catch { }
 
@@ -1286,10 +1286,8 @@ namespace de.dordato.framework.matrix
 
 				string sRestartDelayMillis = GetConfigAttribute("Update/RestartDelay", "10000");
 
-				// The helper gets the quoted executable path and the delay in ms. The path is
-				// joined to ApplicationDir.FullName without a separator, so that directory name
-				// must end in a backslash.
-				System.Diagnostics.Process.Start("\"" + ApplicationDir.FullName + "StartDelayed.exe" + "\"",
+				// The helper gets the quoted executable path and the delay in ms.
+				System.Diagnostics.Process.Start(Path.Combine(ApplicationDir.FullName, "StartDelayed.exe"),
 					"\"" + Application.ExecutablePath + "\" " + sRestartDelayMillis); // expects restart delay [ms] as an additional parameter
 			}
 			catch { }
@@ -1316,7 +1314,7 @@ namespace de.dordato.framework.matrix
 				Directory.SetCurrentDirectory("..");
                 string sRestartDelayMillis = GetConfigAttribute("Update/RestartDelay", "10000");
 
-                string sStartDelayedExe = Path.Combine(sBinDir, "StartDelayed");
+                string sStartDelayedExe = Path.Combine(sBinDir, "StartDelayed.exe");
                 System.Diagnostics.Process.Start(sStartDelayedExe,
                     "\"" + Application.ExecutablePath + "\" " + sRestartDelayMillis
                         + " -C=" + sCommand + " -US=\"" + sSourceDir + "\" -UT=\"" + sDestinationDir + "\"" 
@@ -3924,11 +3922,11 @@ namespace de.dordato.framework.matrix
             if (diAppRootPath == null)
             {
                 string sAppBase = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-                // The default root gets a trailing backslash. Code that joins file names to
+                // The default root gets a trailing directory separator. Code that joins file names to
                 // ApplicationDir.FullName by plain concatenation depends on it.
-                if (!sAppBase.EndsWith(@"\"))
+                if (!sAppBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    sAppBase += @"\";
+                    sAppBase += Path.DirectorySeparatorChar;
                 }
                 diAppRootPath = new DirectoryInfo(sAppBase);
             }

@@ -971,7 +971,7 @@ namespace de.dordato.framework.matrix {
                 DialogResult result1 = formProgressMonitor.ShowDialog(TopLevelControl);
                 if (result1 == DialogResult.OK) {
                     labelUpdateStatus.Text = MF.Services.TranslateServiceGeneral.Translate("Die Anwendung wird beendet und neu gestartet");
-                    string sourceDir = Path.Combine(_TempDir.FullName, "Bin");
+                    string sourceDir = Path.Combine(_TempDir.FullName, "bin");
                     string targetDir = MF.Services.ApplicationDir.FullName;
                     if (targetDir.EndsWith("\\")) {
                         targetDir = targetDir.Remove(targetDir.LastIndexOf("\\"),1);

@@ -456,7 +456,7 @@ namespace de.dordato.framework.matrix
 
 		private void delayedCallbackRestartApp_Elapsed(object sender, EventArgs e)
 		{
-			string sUpdateDir = Path.Combine(TempDir.FullName, "Bin");
+			string sUpdateDir = Path.Combine(TempDir.FullName, "bin");
 			string sApplicationDir = MF.Services.ApplicationDir.FullName;
 
 			// abschliessenden Backslash entfernen

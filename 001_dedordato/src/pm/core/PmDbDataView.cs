@@ -124,28 +124,25 @@ namespace de.dordato.pm.core
 		}
 
 		/// <summary>
-		/// Starts the instance's service if it is stopped (or continues it if paused) and waits
-		/// up to ConnectionTimeout seconds for it. Returns whether it runs. An unknown service
-		/// throws.
+		/// Starts the instance's service if it is stopped and waits up to ConnectionTimeout
+		/// seconds for it to run. Returns whether it runs. An unknown service throws.
 		/// </summary>
 		public bool StartService()
 		{
 			ServiceController serviceController = new ServiceController(MsdeServiceName);
 			try
 			{
+				if (serviceController.Status == ServiceControllerStatus.Running)
+				{
+					return true;
+				}
 				if (serviceController.Status == ServiceControllerStatus.Stopped)
 				{
 					serviceController.Start();
 				}
-				else if (serviceController.Status == ServiceControllerStatus.Paused)
-				{
-					serviceController.Continue();
-				}
-				if (serviceController.Status != ServiceControllerStatus.Running)
-				{
-					serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(_ConnectionTimeout));
-				}
-				serviceController.Refresh();
+				// Returns once the service runs (the status is then up to date) and throws the
+				// TimeoutException when it does not within the time.
+				serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(_ConnectionTimeout));
 				return serviceController.Status == ServiceControllerStatus.Running;
 			}
 			catch (System.ServiceProcess.TimeoutException)

@@ -156,7 +156,7 @@ namespace de.dordato.pm.core
 					// wildcards.
 					for(int j =0 ; j < qPmId.Properties.Count; j++)
 					{
-						string key =  qPmId.Properties.Keys[j];
+						string key =  qPmId.Properties.AllKeys[j];
 						string sPropName = qPmId.Properties[key];
 
 						if(sPropName != null)
@@ -237,7 +237,7 @@ namespace de.dordato.pm.core
 									bool bFound = true;
 									for(int j =0 ; j < qModelID.Properties.Count; j++)
 									{
-										string key2 =  qModelID.Properties.Keys[j];
+										string key2 =  qModelID.Properties.AllKeys[j];
 										string sPropValue = qPmId.Properties[key2];
 										if(sPropValue == null || sPropValue != qModelID.Properties[key2])
 										{
