@@ -9,6 +9,7 @@ namespace System.ServiceProcess
 {
     public enum ServiceControllerStatus
     {
+        Stopped = 1,
         StartPending = 2,
         Running = 4,
         ContinuePending = 5
@@ -63,6 +64,17 @@ namespace System.ServiceProcess
                 new Win32Exception(ErrorServiceAlreadyRunning));
         }
 
+        /// <summary> Returns once the service has the status; the services here never change theirs. </summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            if (Status != desiredStatus)
+                throw new TimeoutException("Time out has expired and the operation has not been completed.");
+        }
+
+        public void Close()
+        {
+        }
+
         /// <summary> The installed service's name (service names are not case-sensitive), or null. </summary>
         private string InstalledName()
         {
@@ -78,6 +90,13 @@ namespace System.ServiceProcess
         {
             return new InvalidOperationException("Service " + serviceName + " was not found on computer '.'.",
                 new Win32Exception(ErrorServiceDoesNotExist));
+        }
+    }
+
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message)
+        {
         }
     }
 }

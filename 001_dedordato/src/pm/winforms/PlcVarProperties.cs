@@ -64,8 +64,7 @@ namespace de.dordato.pm.winforms
 			sVarScope = parList.GetProperty("SC", "");
 			sVarLength = parList.GetProperty("VL", "");
 			sVarCount = parList.GetProperty("VN", "");
-			// This constructor never stores pviCom, so the PviCom property returns null for
-			// objects built here.
+			this.pviCom = pviCom;
 			sTaskVarName = sTaskName + "/" + sVarName;
 			sObjectName = sParentObjectName + "/" + sVarName;
 		}
