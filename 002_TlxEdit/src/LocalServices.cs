@@ -85,10 +85,10 @@ namespace TlxEdit
                 if (!bTlxServiceFound)
                 {
                     string sTlxServiceURL = (string)RegistryKeyTlxEditUser.GetValue("TlxServiceUrl", "");
-                    // This reads the registry through the static Instance, so SetInstance must
-                    // already have been called before the first probe. A UseTlxService value that
+                    // This reads the registry through this instance: the thread starts in the
+                    // constructor, before SetInstance can be called. A UseTlxService value that
                     // is not "True" or "False" makes bool.Parse throw here, outside the try block.
-                    if ((bool.Parse((string)LocalServices.Instance.RegistryKeyTlxEditUser.GetValue("UseTlxService", bool.FalseString))) &&
+                    if ((bool.Parse((string)RegistryKeyTlxEditUser.GetValue("UseTlxService", bool.FalseString))) &&
                         (sTlxServiceURL != ""))
                     {
                         try
@@ -282,8 +282,9 @@ namespace TlxEdit
         public string GetStringFromFont( System.Drawing.Font font )
         {
             // The invariant format keeps the decimal point independent of the user's locale. For
-            // example, Arial 10.5 bold italic gives "Arial;10.5pt;Bold,Italic".
-            string fontString = font.FontFamily.Name + ";" + font.SizeInPoints.ToString( System.Globalization.NumberFormatInfo.InvariantInfo ) + "pt;";
+            // example, Arial 10.5 bold italic gives "Arial;10.5pt;style=Bold,Italic", the form
+            // GetFontFromString reads.
+            string fontString = font.FontFamily.Name + ";" + font.SizeInPoints.ToString( System.Globalization.NumberFormatInfo.InvariantInfo ) + "pt;style=";
 
             if ( font.Bold )
             {
@@ -301,8 +302,8 @@ namespace TlxEdit
             {
                 fontString += "Strikeout,";
             }
-            // Only the trailing comma is trimmed. A font with no styles keeps the trailing
-            // semicolon, as in "Arial;10.5pt;".
+            // Only the trailing comma is trimmed. A font with no styles keeps an empty style, as
+            // in "Arial;10.5pt;style=".
             if ( fontString.EndsWith( "," ) )
             {
                 fontString = fontString.Substring( 0, fontString.Length - 1 );

@@ -87,7 +87,8 @@ namespace TlxEdit
         private bool bFillingClassifiedTextDetails = false;
 
         private enSortMethod SortMethod = enSortMethod.LikeInTlx;
-        private int nColumnToSort = -1;
+        // Until a column header is clicked, "Nach Spalte" sorts by the first column (the native text).
+        private int nColumnToSort = 0;
 
         public PageClassifiedTexts()
         {
@@ -1306,18 +1307,11 @@ namespace TlxEdit
                 }
                 else // enSortMethod.LikeInTlx
                 {
-                    // Pairs the i-th list item with the i-th row of the ClassifiedTexts table.
-                    // Rows that cannot be cast, and rows with a null native text, get an empty
-                    // key.
-                    ClassifiedTextsRow classifiedTextsRow = LocalServices.Instance.TlxTranslator.TlxPackage.ClassifiedTexts.Rows[i] as ClassifiedTextsRow;
-                    if ((classifiedTextsRow != null) && !classifiedTextsRow.IsNativeNull())
-                    {
-                        sortKeys[i] = classifiedTextsRow.Native;
-                    }
-                    else
-                    {
-                        sortKeys[i] = "";
-                    }
+                    // The key is the position of the item's classified text in the
+                    // ClassifiedTexts table, zero-padded so that sorting the keys as strings
+                    // gives the package order.
+                    ClassifiedTextsRow classifiedTextsRow = LocalServices.Instance.GetClassifiedTextsRowFromNative(items[i].Text);
+                    sortKeys[i] = LocalServices.Instance.TlxTranslator.TlxPackage.ClassifiedTexts.Rows.IndexOf(classifiedTextsRow).ToString("D10");
                 }
             }
 

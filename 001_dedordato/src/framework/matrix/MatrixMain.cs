@@ -16,7 +16,7 @@ namespace de.dordato.framework.matrix
     /// Startup code: shows a splash screen on its own thread while the main form loads, then runs
     /// the main form.
     /// </summary>
-    class MatrixMain
+    partial class MatrixMain
     {
         private delegate void CloseFunc();
 
