@@ -327,7 +327,7 @@ namespace de.dordato.winforms
 	/// <returns>Collection Index of added list item.</returns>
 		public int AddOverlay(FlexImageOverlay aFlexImageOverlay)
 		{
-			return _FlexImageOverlays.Add(aFlexImageOverlay);
+			return FlexImageOverlays.Add(aFlexImageOverlay);
 		}
 
 		/// <summary>
@@ -337,7 +337,7 @@ namespace de.dordato.winforms
 		/// <param name="aFlexImageOverlay">Overlay to insert.</param>
 		public void InsertOverlay(int aIndex, FlexImageOverlay aFlexImageOverlay)
 		{
-			_FlexImageOverlays.Insert(aIndex, aFlexImageOverlay);
+			FlexImageOverlays.Insert(aIndex, aFlexImageOverlay);
 		}
 
 		/// <summary>

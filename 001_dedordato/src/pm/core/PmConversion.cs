@@ -307,7 +307,7 @@ namespace de.dordato.pm.core
 			// Validates one element, selected by nIdx, against the per-index ';'-separated limits
 			// and returns the value in invariant normalised form. Any violation throws a
 			// FormatException.
-			string sDataType = properties["DataType"];
+			string sDataType = properties.GetProperty("DataType", "String"); // default as in PmNodeDataItem
 			if (sDataType == "String")
 			{
 				string sLength = properties.GetProperty("MaxLength", null);
@@ -793,7 +793,7 @@ namespace de.dordato.pm.core
 		/// </summary>
 		public static string FromFormattedStringStatic(PmDataView pmDataView, string sFormattedString, int nIdx, NameValueList properties)
 		{
-			string sDataType = properties["DataType"];
+			string sDataType = properties.GetProperty("DataType", "String"); // default as in PmNodeDataItem
 			if (sDataType == "String")
 			{
 				string sLength = properties.GetProperty("MaxLength",null);
