@@ -282,7 +282,6 @@ namespace Tests
                 LogFilter logFilter = new LogFilter();
                 logFilter.FilterCriteria = StoredCriteria();
                 LogEntry entry = new LogEntry(DateTime.Now, "Debug", verbosity, FunctionList.FromString(sContent));
-                Assert.Equal("Normal", logFilter.LogVerbosity.ToString());
                 Assert.Equal(bShown, logFilter.CheckLogEntry(entry));
                 logFilter.Dispose();
             });

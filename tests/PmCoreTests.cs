@@ -16,15 +16,6 @@ namespace Tests
     {
         const string ViewName = "PmCoreTestView";
 
-        /// <summary>
-        /// The test data folder next to the original Tests.dll: under Mono the runner shadow-copies
-        /// the assembly, so its Location (TestData.Path) points into a copy without data/.
-        /// </summary>
-        static string Data(string sName)
-        {
-            return Path.Combine(Path.Combine(Path.GetDirectoryName(new Uri(typeof(TestData).Assembly.CodeBase).LocalPath), "data/pmcore"), sName);
-        }
-
         static PmDataView Open(string sFileDbDir)
         {
             PmDataView view = new PmDataView();
@@ -32,10 +23,10 @@ namespace Tests
             Unit.SetStdUnitsAtPmDataView(view);
             PmDataManager pmDataManager = new PmDataManager();
             pmDataManager.InitForFileDb(sFileDbDir, sFileDbDir);
-            pmDataManager.AddModelXmlFile(Data("TestPmDataModel.xml"));
+            pmDataManager.AddModelXmlFile(TestData.Path("pmcore/TestPmDataModel.xml"));
             pmDataManager.LoadDataModel();
-            pmDataManager.AddPresetXmlFile(Data("TestPresets.xml"));
-            pmDataManager.AddPresetXmlFile(Data("TestPresets.txt"));
+            pmDataManager.AddPresetXmlFile(TestData.Path("pmcore/TestPresets.xml"));
+            pmDataManager.AddPresetXmlFile(TestData.Path("pmcore/TestPresets.txt"));
             PmFactory pmFactory = new PmFactory();
             pmFactory.AddPmDataManager("MatrixPmDataManager", pmDataManager);
             pmFactory.CreatePmDataViewport("SetupViewport", "MatrixPmDataManager", "");
@@ -140,10 +131,6 @@ namespace Tests
         public void UnitSystemSwitchesDisplayValue(string sPmId, string sSI, string sUs)
         {
             PmDataView view = OpenLoaded(TestData.NewDir() + "FileDb");
-            if (sPmId == "Machine.Coolant")
-            {
-                view.SetValue(sPmId, 0, "373.15");
-            }
             Assert.Equal(sSI, view.GetDisplayValue(sPmId, 0));
             view.CurrentUnitSystem = "us";
             Assert.Equal(sUs, view.GetDisplayValue(sPmId, 0));

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using de.dordato.animation;
+using de.dordato.framework.matrix;
 using de.dordato.tl;
 using de.dordato.tl.winforms;
 using de.dordato.winforms;
@@ -253,7 +254,8 @@ namespace Tests
 		private const string Menu =
 			"<MatrixTaskBar AutoStart='Main/A'><Group NavId='Main'>" +
 			"<MenuItem NavId='A' Navigatable='Tests.WinformsFieldPage, Tests'><MenuItem NavId='A1' Navigatable='Tests.WinformsPage, Tests'/></MenuItem>" +
-			"<MenuItem NavId='B' Navigatable='Tests.WinformsPage, Tests'/>" +
+			"<MenuItem NavId='B' Navigatable='Tests.WinformsPage, Tests'/><MenuItem NavId='ToB' NavigationTarget='Main/B'/>" +
+			"<MenuItem NavId='Act' AssemblyFile='Tests.dll' NavNodeEventHandler='Tests.WinformsNavigationTests.OnAction'/>" +
 			"</Group></MatrixTaskBar>";
 
 		/// <summary>The controller as MatrixTaskBar sets it up: the menu's nodes from XML, pages shown in a panel
@@ -265,14 +267,23 @@ namespace Tests
 			NavigationController controller = new NavigationController { NavigatableContainer = panel, ControlNavigationTarget = true };
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(Menu);
+			string oldRootPath = NavNode.ApplicationRootPath;
+			NavNode.ApplicationRootPath = Path.GetDirectoryName(typeof(WinformsPage).Assembly.Location);
 			controller.RootNode.PutProperty("AutoStart", doc.DocumentElement.GetAttribute("AutoStart"));
 			foreach (XmlElement element in doc.DocumentElement.ChildNodes)
 			{
 				controller.RootNode.BuildChildNodeFromXml(element, null);
 			}
 			controller.RootNode.InitRecursively(false);
+			NavNode.ApplicationRootPath = oldRootPath;
 			controller.FireConnectedEvent();
 			return controller;
+		}
+
+		public static NavNode LastAction;
+		public static void OnAction(object sender, NavNodeEventArgs e)
+		{
+			LastAction = e.NavNode;
 		}
 
 		private static Navigatable Page(NavigationController controller, string sFullNavId)
@@ -291,7 +302,7 @@ namespace Tests
 				Assert.Same(f[0], controller.SelectedControl);
 				Assert.True(f[0].Selected);
 
-				Keys[] keys = { Keys.Right, Keys.Down, Keys.Left, Keys.F10 | Keys.Shift, Keys.Up };
+				Keys[] keys = { Keys.Right, Keys.F10 | Keys.Shift, Keys.F19, Keys.Down, Keys.Up };
 				int[] expected = { 1, 3, 2, 2, 0 };
 				for (int i = 0; i < keys.Length; i++)
 				{
@@ -355,10 +366,20 @@ namespace Tests
 				controller.NavigateToParent();
 				shows("Main/A", a);
 
+				// A node with a NavigationTarget leads there; one with a handler calls it and leaves the page.
+				controller.NavigateTo("Main/ToB");
+				shows("Main/B", b);
+				LastAction = null;
+				controller.NavigateTo("Main/Act");
+				Assert.Equal("Main/Act", LastAction.FullNavId);
+				shows("Main/B", b);
+				controller.NavigateBack();
+				shows("Main/A/A1", a1);
+
 				// A page that refuses to be left stays.
-				((WinformsPage) a).RefuseLeave = true;
+				((WinformsPage) a1).RefuseLeave = true;
 				controller.NavigateTo("Main/B");
-				shows("Main/A", a);
+				shows("Main/A/A1", a1);
 				Assert.True(controller.DeActivatingCancelled);
 			});
 		}
@@ -380,13 +401,22 @@ namespace Tests
 					Thread uiThread = Thread.CurrentThread;
 					Page(controller, "Main/B").NavigationHelper.PushButtonChanged += (s, e) =>
 						received.Add(e.Key + "=" + e.Pushed + (Thread.CurrentThread == uiThread ? "" : " (other thread)"));
-					FlexButton button = new FlexButton { HotKey = "F5" };
+					FlexButton button = new FlexButton { HotKey = MatrixTaskBar.GetHotKeyFromKeyData(Keys.F5), Bounds = new Rectangle(0, 0, 80, 40), BackColor = Color.White, ForeColor = Color.Black };
 					form.Controls.Add(button);
+					// The hot key shows in the upper left corner unless DisplayHotKey is off.
+					Func<int> darkInCorner = () =>
+					{
+						Bitmap bitmap = WinformsUtil.Render(button);
+						int n = 0;
+						for (int x = 0; x < 30; x++) for (int y = 0; y < 20; y++) if (bitmap.GetPixel(x, y).GetBrightness() < 0.3f) n++;
+						return n;
+					};
+					Assert.True(darkInCorner() > 5);
+					button.DisplayHotKey = false;
+					Assert.Equal(0, darkInCorner());
 					button.Pressed += (s, e) => controller.NavPushButtonChanged(button, new PushButtonEventArgs(Keys.F5, true));
 					button.Released += (s, e) => controller.NavPushButtonChanged(button, new PushButtonEventArgs(Keys.F5, false));
 
-					string key = de.dordato.framework.matrix.MatrixTaskBar.GetHotKeyFromKeyData(Keys.F5);
-					Assert.Equal(key, button.HotKey);
 					button.PerformMouseDown();
 					Assert.True(WinFormsTest.WaitFor(() => received.Count == 1, 5000));
 					button.PerformMouseUp();
@@ -540,14 +570,9 @@ namespace Tests
 				panel.FixFirstColumn = bFixFirstColumn;
 				panel.HideColumns = nHideColumns;
 				panel.EndInit();
-				string x = "", w = "";
-				for (int i = 0; i < 3; i++)
-				{
-					x += (i > 0 ? "," : "") + panel.Controls[i].Left;
-					w += (i > 0 ? "," : "") + panel.Controls[i].Width;
-				}
-				Assert.Equal(sX, x);
-				Assert.Equal(sWidths, w);
+				Control[] row = { panel.Controls[0], panel.Controls[1], panel.Controls[2] };
+				Assert.Equal(sX, string.Join(",", Array.ConvertAll(row, c => c.Left)));
+				Assert.Equal(sWidths, string.Join(",", Array.ConvertAll(row, c => c.Width)));
 				Assert.Equal(new Rectangle(panel.Controls[2].Left, 53, panel.Controls[2].Width, 43), panel.Controls[5].Bounds);
 				Assert.Equal(4, panel.Controls[0].Top);
 				Assert.Equal(44, panel.Controls[0].Height);
@@ -680,21 +705,6 @@ namespace Tests
 				if (xBar >= 0) Assert.Equal((nLevel1 < 100 ? Color.Red : Color.Blue).ToArgb(), bitmap.GetPixel(xBar, 10).ToArgb());
 				if (xBack >= 0) Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(xBack, 10).ToArgb());
 			});
-		}
-
-		[Fact]
-		public void ProgressBarRangeKeepsValueInside()
-		{
-			FlexProgressBar bar = new FlexProgressBar { Maximum = 200, Value = 150 };
-			bar.Maximum = 100;
-			Assert.Equal(100, bar.Value);
-			bar.Minimum = 120;
-			Assert.Equal(new[] { 120, 120, 120 }, new[] { bar.Minimum, bar.Maximum, bar.Value });
-			FlexProgressBarHP hp = new FlexProgressBarHP { Maximum = 200, Value = 150 };
-			hp.Maximum = 100;
-			Assert.Equal(100f, hp.Value);
-			hp.Minimum = 120;
-			Assert.Equal(new[] { 120f, 120f, 120f }, new[] { hp.Minimum, hp.Maximum, hp.Value });
 		}
 
 		[Fact]

@@ -14,6 +14,10 @@ namespace de.dordato.framework.matrix
         static void Main()
         {
             MF.Create_MF_Services(Application.StartupPath + Path.DirectorySeparatorChar);
+            // Under Mono, libgdiplus sets up its fonts on the first text measurement, and that setup
+            // is not thread-safe: it must be done here before Run's splash thread and this thread
+            // both create forms.
+            new Form().Dispose();
             Run();
         }
     }

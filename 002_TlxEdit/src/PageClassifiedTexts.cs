@@ -95,6 +95,9 @@ namespace TlxEdit
             InitializeComponent();
 
             nvgAttributes.NameValueList.ValueChanged += new System.EventHandler(this.NameValueList_ValueChanged);
+            // Mono's PropertyGrid brings a context menu of its own (Reset, Description), which
+            // hides the one of nvgAttributes; the inner grid gets the attribute menu too.
+            nvgAttributes.PropertyGrid.ContextMenu = contextMenuNvgAttributes;
         }
 
         /// <summary>

@@ -1424,7 +1424,9 @@ namespace de.dordato.logging
 
         private void pmEditVerbosity_PmValueChange(object sender, de.dordato.pm.core.PmDataEventArgs e)
         {
-            this.LogVerbosity = (LogVerbosity)e.PmDataItems[0].GetValueInt(0);
+            // An empty setting means Normal, as for the write verbosity.
+            string sVerbosity = e.PmDataItems[0].GetValue(0);
+            this.LogVerbosity = (sVerbosity == null || sVerbosity.Trim().Length < 1) ? LogVerbosity.Normal : (LogVerbosity)e.PmDataItems[0].GetValueInt(0);
         }
 
         LogVerbosity _LogVerbosity = LogVerbosity.Normal;

@@ -740,7 +740,7 @@ namespace de.dordato.winforms
 			if (fTmpValueLength > 0)
 			{
 				//level 1
-				int nTmpPercentage=(int)(((fActValue-fMinimum)*100.0F)/fTmpValueLength);
+				int nTmpPercentage=(int)(((bSigned ? fActValue-fMinimum : fActValue)*100.0F)/fTmpValueLength);
 				// The comparison is strictly greater than, so a level of 100 never triggers. Level
 				// 2 is tested second and overrides level 1 when both apply.
 				if (nTmpPercentage > nColorChangeLevel1)

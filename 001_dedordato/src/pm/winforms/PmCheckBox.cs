@@ -546,9 +546,10 @@ namespace de.dordato.pm.winforms {
       } else {
         // Read-only rows are ignored. Toggling Checked raises CheckStateChanged, so the change
         // goes through the same access and validation path as a click. An indeterminate box counts
-        // as checked and becomes unchecked.
+        // as checked and becomes unchecked. CheckState is set, not Checked: Mono's Checked setter
+        // does not raise CheckStateChanged.
         if (IsWritable(PmRowsOffset + nIdxNavigation)) {
-          editFields[nIdxNavigation].Checked = !editFields[nIdxNavigation].Checked;
+          editFields[nIdxNavigation].CheckState = editFields[nIdxNavigation].Checked ? CheckState.Unchecked : CheckState.Checked;
         }
       }
     }

@@ -1419,6 +1419,10 @@ namespace de.dordato.pm.winforms
 		#region NavSelect
 		public override void NavSelect(int nIdx)
 		{
+			// Under Mono, Focus() and Select() below raise GotFocus of the edit field again, which
+			// comes back here through processClick; the nested call is skipped, else it recurses.
+			if (bNavSelectActive) return;
+			bNavSelectActive = true;
 			try
 			{
 				base.NavSelect(nIdx);
@@ -1463,6 +1467,10 @@ namespace de.dordato.pm.winforms
 			}
 			catch
 			{
+			}
+			finally
+			{
+				bNavSelectActive = false;
 			}
 			bPmTouchSelected = true;
 		}
@@ -2146,6 +2154,8 @@ namespace de.dordato.pm.winforms
 		private bool _LostFocusIsActive = false;
 
 		private bool bNavEnterCallsLostFocus = false;
+
+		private bool bNavSelectActive = false;
 		#endregion
 	}
 }

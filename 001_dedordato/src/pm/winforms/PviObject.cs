@@ -1120,9 +1120,8 @@ namespace de.dordato.pm.winforms
             }
             // A block write on the CPU object is still in flight (its state is RequestSent), or
             // this variable has no link yet. The value is not sent; the state goes back to
-            // WriteRequest so a later write picks it up. This dereferences pviCom.pviCpu without
-            // the null check that WriteAsync makes.
-            if (LinkID < 0 || pviCom.pviCpu.nWriteState == (int)WriteState.RequestSent)
+            // WriteRequest so a later write picks it up. A MININET line has no CPU object.
+            if (LinkID < 0 || (pviCom.pviCpu != null && pviCom.pviCpu.nWriteState == (int)WriteState.RequestSent))
             {// Cpu BlockWrite still active
                 nWriteState = (int)WriteState.WriteRequest;
                 return;

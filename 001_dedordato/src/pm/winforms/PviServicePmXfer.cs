@@ -360,8 +360,8 @@ namespace de.dordato.pm.winforms
         /// </summary>
         public void TransactionStart(string sTransactionId)
         {
-            // Only one transaction can be open at a time. TransactionAbort or the last transmitted
-            // object returns the state to Idle.
+            // Only one transaction can be open at a time. TransactionEnd, TransactionAbort or the
+            // last transmitted object returns the state to Idle.
             if (this._TransactionState != TransactionStates.Idle)
                 throw new ApplicationException("The transaction mechanism is already activ with TransactionId: " + this.sTransactionId + "\n\rIt is not allowed to call more than once!");
 
@@ -370,6 +370,16 @@ namespace de.dordato.pm.winforms
         }
         public void TransactionEnd()
         {
+            if (this._TransactionState == TransactionStates.CollectPviObjects)
+            {
+                this._TransactionState = TransactionStates.TransmitPviObjects;
+                if (this.htTransactionPviObjectByPviIndex.Count == 0)
+                {
+                    this._TransactionState = TransactionStates.Idle;
+                    OnTransmitTransactionReady(new de.dordato.util.StringEventArgs(this.sTransactionId));
+                    this.sTransactionId = "";
+                }
+            }
         }
         public void TransactionAbort()
         {
@@ -537,17 +547,17 @@ namespace de.dordato.pm.winforms
                                             break;
                                         }
                                     }
-                                    else if (variable.Value.DataType == BR.AN.PviServices.DataType.DInt)
+                                    else if (variable.Value.DataType == BR.AN.PviServices.DataType.UDInt)
                                     {
                                         if (!pud.ArrayObject)
                                         {
-                                            variable.Value = (Int32)pmDataItem.GetValueInt(nArrayIndex);
+                                            variable.Value = (UInt32)pmDataItem.GetValueInt(nArrayIndex);
                                         }
                                         else
                                         {
                                             for (int i = 0; i < variable.Value.ArrayLength; i++)
                                             {
-                                                variable.Value[i] = (Int32)pmDataItem.GetValueInt(i);
+                                                variable.Value[i] = (UInt32)pmDataItem.GetValueInt(i);
                                             }
                                             break;
                                         }
@@ -2150,7 +2160,7 @@ namespace de.dordato.pm.winforms
                     }
                     else
                     {
-                        pmDataView.SetValue(pud.PmId,nIndex,variable.ToString());
+                        pmDataView.SetValue(pud.PmId,nIndex,variable.Value.ToString());
                     }
                 }
                 catch (Exception ex)

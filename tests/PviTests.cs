@@ -1,0 +1,551 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Threading;
+using System.Windows.Forms;
+using BR.AN.PviServices;
+using de.dordato.pm.core;
+using de.dordato.pm.winforms;
+using de.dordato.winforms;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The two PLC links started the way FormMain.Init starts them, on the stand-ins of the PVI driver
+	/// (stubs/PviCom) and of the PVI services (stubs/BR.AN.PviServices), both on stubs/SimPlc.txt.
+	/// The simulated PLCs live as long as the process: a test checks only values it wrote itself.
+	/// </summary>
+	static class PviSetup
+	{
+		public const int Timeout = 10000;
+		public const string ViewName = "PviView";
+		public const string CpuName = "MatrixPviCpu";
+
+		/// <summary>
+		/// Runs the body in a message loop; like FormMain, the form is the default target of the
+		/// events raised through WinFormUtils.FireEventSynchronized.
+		/// </summary>
+		public static void Run(Action<Form> body)
+		{
+			WinFormsTest.Run(form =>
+			{
+				ISynchronizeInvoke previous = WinFormUtils.DefaultSynchronizeInvoke;
+				WinFormUtils.DefaultSynchronizeInvoke = form;
+				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+				try
+				{
+					body(form);
+				}
+				finally
+				{
+					WinFormUtils.DefaultSynchronizeInvoke = previous;
+					PmDataView.RemoveDataView(ViewName);
+				}
+			});
+		}
+
+		public static void Wait(Func<bool> condition)
+		{
+			Assert.True(WinFormsTest.WaitFor(condition, Timeout));
+		}
+
+		/// <summary>A data view of data/pvi/PviPmDataModel.xml, built as FormMain builds its views.</summary>
+		public static PmDataView CreateView()
+		{
+			string sDir = TestData.NewDir();
+			PmDataManager pmDataManager = new PmDataManager();
+			pmDataManager.InitForFileDb(sDir + "FileDB.xml", sDir + "FileDB.System");
+			pmDataManager.AddModelXmlFile(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(
+				new Uri(typeof(TestData).Assembly.CodeBase).LocalPath), "data", "pvi", "PviPmDataModel.xml"));
+			pmDataManager.LoadDataModel();
+			PmFactory pmFactory = new PmFactory();
+			pmFactory.AddPmDataManager("MatrixPmDataManager", pmDataManager);
+			pmFactory.CreatePmDataViewport("OperationViewport", "MatrixPmDataManager", "");
+			PmDataView pmDataView = new PmDataView();
+			pmDataView.PmDataViewName = ViewName;
+			pmDataView.InitDistributed(pmFactory, "OperationViewport", "MatrixPmDataManager");
+			pmDataView.LoadAll();
+			return pmDataView;
+		}
+
+		/// <summary>
+		/// PviCom as FormMain.Init creates it with BuRPvi/PviCom on: the same properties in the same
+		/// order, the System.Pvi* values of the program's model, the PLC at this machine.
+		/// </summary>
+		public static PviCom StartPviCom(PviCom.PviLine line, List<string> errors)
+		{
+			PviCom pviCom = new PviCom();
+			pviCom.BeginInit();
+			pviCom.Interface = "";
+			pviCom.PviCacheDir = @"C:\Temp\BuRCache";
+			pviCom.ResponseTimeout = 1000;
+			pviCom.PviWatchDog = false;
+			pviCom.PviWatchDogCycle = 1000;
+			pviCom.PviWatchDogTimeOutStartUp = 20000;
+			pviCom.PviWatchDogTimeOutApplicationRunning = 5000;
+			pviCom.PviError += (s, e) => errors.Add(e.Data);
+			pviCom.EndInit();
+			pviCom.PviLineType = line;
+			pviCom.Interface = line == PviCom.PviLine.MININET ? "COM1" : "TCPIP";
+			pviCom.SourceStationNumber = "1";
+			pviCom.TargetStationNumber = "2";
+			pviCom.AutomaticIpAdress = false;
+			pviCom.PviPlcIpAdress = "127.0.0.1";
+			pviCom.PviPlcTcpUdpPort = "11159";
+			pviCom.PviCacheDir = TestData.NewDir() + "PviCache";
+			System.IO.Directory.CreateDirectory(pviCom.PviCacheDir);
+			pviCom.PviWatchDog = false;
+			pviCom.Init();
+			return pviCom;
+		}
+
+		/// <summary>PviPmXfer on PviCom, as FormMain.Init starts it after pviCom.Init().</summary>
+		public static PviPmXfer StartPviPmXfer(PviCom pviCom, PmDataView pmDataView)
+		{
+			PviPmXfer pviPmXfer = new PviPmXfer();
+			pviPmXfer.PviCom = pviCom;
+			if (pviCom.Interface != "none")
+			{
+				pviPmXfer.TransactionStart("FirstSystemStartPviTransaction");
+			}
+			pviPmXfer.initialize(pmDataView);
+			// InitializeFinished ends the first transaction.
+			Wait(() => pviPmXfer.TransactionState == PviPmXfer.TransactionStates.Idle);
+			return pviPmXfer;
+		}
+
+		/// <summary>
+		/// PviServiceCom as FormMain.CreatePviServiceCom creates it (BuRPvi/PviServiceCom on); messages
+		/// collects its NewMessage texts.
+		/// </summary>
+		public static PviServiceCom StartPviServiceCom(List<string> messages)
+		{
+			PviServiceCom pviServiceCom = new PviServiceCom();
+			pviServiceCom.NewMessage += (s, e) => messages.Add(e.Data);
+			pviServiceCom.BeginInit();
+			pviServiceCom.EndInit();
+			return pviServiceCom;
+		}
+
+		/// <summary>The CPU parameters FormMain builds for System.PviInterface "TCPIP".</summary>
+		public static PviCpuObjectParam CpuParam()
+		{
+			return new PviCpuObjectParam(CpuName, DeviceType.ETHERNET, 2, 1, "127.0.0.1", 11159, 1000);
+		}
+
+		/// <summary>
+		/// PviServicePmXfer as FormMain.CreatePviServiceCom starts it (BuRPvi/PviServicePmXfer on), on
+		/// the given view; returns once the CPU and the model's tasks are connected.
+		/// </summary>
+		public static PviServicePmXfer StartPviServicePmXfer(PviServiceCom pviServiceCom, PmDataView pmDataView)
+		{
+			PviServicePmXfer pviServicePmXfer = new PviServicePmXfer();
+			pviServicePmXfer.PviServiceCom = pviServiceCom;
+			pviServicePmXfer.Initialize(pmDataView, CpuParam());
+			Wait(() => TaskConnected(pviServiceCom, "mainlogic") && TaskConnected(pviServiceCom, "visu"));
+			return pviServicePmXfer;
+		}
+
+		static bool TaskConnected(PviServiceCom pviServiceCom, string sTask)
+		{
+			BR.AN.PviServices.Task task = pviServiceCom.GetTaskByName(CpuName, sTask);
+			return task != null && task.IsConnected;
+		}
+
+		/// <summary>The PLC's value of a variable, read through a variable of its own.</summary>
+		public static string ReadPlc(PviServiceCom pviServiceCom, string sTask, string sVar)
+		{
+			string sName = "Check" + Guid.NewGuid().ToString("N");
+			Variable variable = pviServiceCom.AddVariable(CpuName, sTask, sName, sVar, 100, Access.Read, true, false);
+			Wait(() => variable.DataValid);
+			string sValue = variable.Value.ToString();
+			pviServiceCom.RemoveVariable(variable);
+			return sValue;
+		}
+	}
+
+	public class PviComTests
+	{
+		/// <summary>PageWatchSelect's way: task objects, each task's variables, a struct's members.</summary>
+		[Fact]
+		public void PviComConnectsAndListsTasksVariablesAndStructMembers()
+		{
+			PviSetup.Run(form =>
+			{
+				List<string> errors = new List<string>();
+				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
+				try
+				{
+					bool bFinished = false;
+					pviCom.InitializeFinished += (s, e) => bFinished = true;
+					PviSetup.Wait(() => bFinished);
+					Assert.True(pviCom.IsPresent);
+					Assert.Equal(new[] { "", "mainlogic", "visu" }, pviCom.GetTaskNamesFromPlc());
+
+					List<string> variables = new List<string>();
+					List<string> members = new List<string>();
+					bool bStructCreated = false;
+					pviCom.CreateTaskObjects("mainlogic", (s, e) =>
+					{
+						foreach (string sVarName in pviCom.GetVarNamesFromTask(e.PviObject.TaskName))
+						{
+							PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, e.PviObject.ObjectName, sVarName);
+							variables.Add(plcVarProperties.TaskVarName + " " + plcVarProperties.VarType + " " + plcVarProperties.VarScope);
+							if (plcVarProperties.VarType == "struct")
+							{
+								bStructCreated = pviCom.CreateVarObjects(plcVarProperties, true,
+									(s2, e2) => members.AddRange(pviCom.GetPviObjectNamesFromStruct((PviStruct)e2.PviObject)));
+							}
+						}
+					});
+					PviSetup.Wait(() => members.Count > 0);
+					Assert.True(bStructCreated);
+					Assert.Contains("mainlogic/gSpeed f32 l", variables);
+					Assert.Contains("mainlogic/gName string l", variables);
+					Assert.Contains("mainlogic/gAxis struct l", variables);
+					Assert.Contains(members, m => m.StartsWith("gAxis.Pos VT=f32"));
+					Assert.Contains(pviCom.GetVarNamesFromTask(""), v => v.StartsWith("gGlobalTemp VT=f32"));
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					pviCom.Dispose();
+				}
+			});
+		}
+
+		/// <summary>
+		/// PageWatch's way (stored properties, CreateVarObjects, PageWatchForce's typed setVal), then
+		/// a read request: two values each, so the check does not rest on the PLC's earlier value.
+		/// </summary>
+		[Theory]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gSpeed", "f32", "12.5", "-3.25")]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gDelta", "i32", "-123456", "7654321")]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gMode", "i16", "-1234", "4321")]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gSetPoint", "u16", "65000", "17")]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gTemp", "i8", "-100", "99")]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gLevel", "u8", "250", "3")]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gRunning", "boolean", "0", "1")]
+		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gName", "string", "Press7", "Line2")]
+		// MININET has a station and no CPU object (PviFloat32 wrote through pviCom.pviCpu).
+		[InlineData(PviCom.PviLine.MININET, "", "gGlobalTemp", "f32", "1.5", "-2.25")]
+		public void PviComWritesAndReadsBackEachType(PviCom.PviLine line, string sTask, string sVar, string sVarType, string sValue1, string sValue2)
+		{
+			PviSetup.Run(form =>
+			{
+				List<string> errors = new List<string>();
+				PviCom pviCom = PviSetup.StartPviCom(line, errors);
+				try
+				{
+					bool bFinished = false;
+					pviCom.InitializeFinished += (s, e) => bFinished = true;
+					PviSetup.Wait(() => bFinished);
+
+					PviObject pviObject = null;
+					PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, sTask, sVar, sVarType,
+						sTask == "" ? "g" : "l", sVarType == "string" ? "81" : "", "1");
+					Assert.True(pviCom.CreateVarObjects(plcVarProperties, true, (s, e) => pviObject = e.PviObject));
+					PviSetup.Wait(() => pviObject != null);
+					foreach (string sValue in new[] { sValue1, sValue2 })
+					{
+						if (pviObject is PviFloat32) ((PviFloat32)pviObject).setVal(float.Parse(sValue, CultureInfo.InvariantCulture));
+						else if (pviObject is PviInt32) ((PviInt32)pviObject).setVal(int.Parse(sValue));
+						else if (pviObject is PviInt16) ((PviInt16)pviObject).setVal(int.Parse(sValue));
+						else if (pviObject is PviUInt16) ((PviUInt16)pviObject).setVal(int.Parse(sValue));
+						else if (pviObject is PviInt8) ((PviInt8)pviObject).setVal(int.Parse(sValue));
+						else if (pviObject is PviUInt8) ((PviUInt8)pviObject).setVal(int.Parse(sValue));
+						else if (pviObject is PviBool) ((PviBool)pviObject).setVal(sValue == "1");
+						else ((PviString)pviObject).setVal(sValue);
+						PviSetup.Wait(() => pviObject.IsTransmitted);
+						pviObject.ReadNewValue();
+						PviSetup.Wait(() => pviObject.IsReceived);
+						Assert.Equal(sValue, pviObject.GetValString());
+					}
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					pviCom.Dispose();
+				}
+			});
+		}
+
+		[Fact]
+		public void PviComReportsAnUnknownVariableThroughPviError()
+		{
+			PviSetup.Run(form =>
+			{
+				List<string> errors = new List<string>();
+				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
+				try
+				{
+					bool bFinished = false;
+					pviCom.InitializeFinished += (s, e) => bFinished = true;
+					PviSetup.Wait(() => bFinished);
+
+					PviObject pviObject = null;
+					PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, "mainlogic", "gNoSuchVar", "i16", "l", "", "1");
+					Assert.True(pviCom.CreateVarObjects(plcVarProperties, true, (s, e) => pviObject = e.PviObject));
+					PviSetup.Wait(() => pviObject != null);
+					Assert.Equal(11020, pviObject.ErrorCode);
+					Assert.Contains("PVI Create Error #11020 " + pviObject.ObjectName, errors);
+				}
+				finally
+				{
+					pviCom.Dispose();
+				}
+			});
+		}
+	}
+
+	public class PviPmXferTests
+	{
+		/// <summary>A PM value reaches the PLC; the PLC's counter reaches the PM (ReceivedNewValue).</summary>
+		[Fact]
+		public void PviPmXferTransfersPmValuesBothWays()
+		{
+			PviSetup.Run(form =>
+			{
+				List<string> errors = new List<string>();
+				PmDataView pmDataView = PviSetup.CreateView();
+				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
+				PviPmXfer pviPmXfer = null;
+				try
+				{
+					pviPmXfer = PviSetup.StartPviPmXfer(pviCom, pmDataView);
+
+					pmDataView.SetFloatValue("Pvi.AxisSpeed", 0, 42.5f);
+					PviFloat32 pviFloat32 = null;
+					PviSetup.Wait(() => (pviFloat32 = pviCom.GetPviFloat32("mainlogic", "gAxis.Speed")) != null && pviFloat32.IsTransmitted);
+					pviFloat32.ReadNewValue();
+					PviSetup.Wait(() => pviFloat32.IsReceived);
+					Assert.Equal(42.5f, pviFloat32.getVal());
+
+					pmDataView.SetValue("Pvi.Cycle", 0, "-1");
+					PviSetup.Wait(() => pmDataView.GetIntValue("Pvi.Cycle", 0) >= 0);
+					int nFirst = pmDataView.GetIntValue("Pvi.Cycle", 0);
+					PviSetup.Wait(() => pmDataView.GetIntValue("Pvi.Cycle", 0) > nFirst);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					if (pviPmXfer != null) pviPmXfer.Dispose();
+					pviCom.Dispose();
+				}
+			});
+		}
+
+		/// <summary>A value set in a transaction is held until TransactionEnd, then sent and acknowledged.</summary>
+		[Fact]
+		public void PviPmXferCompletesATransaction()
+		{
+			PviSetup.Run(form =>
+			{
+				List<string> errors = new List<string>();
+				PmDataView pmDataView = PviSetup.CreateView();
+				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
+				PviPmXfer pviPmXfer = null;
+				try
+				{
+					pviPmXfer = PviSetup.StartPviPmXfer(pviCom, pmDataView);
+					string sReady = null;
+					pviPmXfer.TransmitTransactionReady += (s, e) => sReady = e.Data;
+
+					pviPmXfer.TransactionStart("PviTest");
+					pmDataView.SetFloatValue("Pvi.AxisPos", 0, 8.75f);
+					PviObject[] transactionObjects = pviPmXfer.GetTransactionPviObjects();
+					Assert.Single(transactionObjects);
+					Assert.False(transactionObjects[0].IsTransmitted);
+
+					pviPmXfer.TransactionEnd();
+					PviSetup.Wait(() => sReady == "PviTest");
+					Assert.Equal(PviPmXfer.TransactionStates.Idle, pviPmXfer.TransactionState);
+					PviFloat32 pviFloat32 = (PviFloat32)transactionObjects[0];
+					Assert.True(pviFloat32.IsTransmitted);
+					pviFloat32.ReadNewValue();
+					PviSetup.Wait(() => pviFloat32.IsReceived);
+					Assert.Equal(8.75f, pviFloat32.getVal());
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					if (pviPmXfer != null) pviPmXfer.Dispose();
+					pviCom.Dispose();
+				}
+			});
+		}
+	}
+
+	public class PviServiceComTests
+	{
+		/// <summary>After its check for the PVI manager service: service, CPU, task and variables.</summary>
+		[Fact]
+		public void PviServiceComFindsItsServiceAndCreatesCpuTaskAndVariables()
+		{
+			PviSetup.Run(form =>
+			{
+				List<string> messages = new List<string>();
+				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(messages);
+				try
+				{
+					Assert.Contains("InitService: Checking if service is running!", messages);
+					PviSetup.Wait(() => pviServiceCom.IsInitialized);
+
+					Cpu cpu = pviServiceCom.AddCpu(PviSetup.CpuParam());
+					PviSetup.Wait(() => cpu.IsConnected);
+					BR.AN.PviServices.Task task = pviServiceCom.AddTask(cpu, "visu");
+					PviSetup.Wait(() => task.IsConnected);
+					Variable local = pviServiceCom.AddVariable(PviSetup.CpuName, "visu", "Page", "vPage", 100, Access.Read, true, false);
+					Variable global = pviServiceCom.AddVariable(PviSetup.CpuName, "", "Temp", "gGlobalTemp", 100, Access.Read, true, false);
+					PviSetup.Wait(() => local.DataValid && global.DataValid);
+					Assert.Same(local, pviServiceCom.GetVariableByName(PviSetup.CpuName, "visu", "Page"));
+					Assert.Same(global, pviServiceCom.GetVariableByName(PviSetup.CpuName, "", "Temp"));
+					Assert.Equal(BR.AN.PviServices.DataType.Int, local.Value.DataType);
+					Assert.Equal(BR.AN.PviServices.DataType.Real, global.Value.DataType);
+				}
+				finally
+				{
+					pviServiceCom.Dispose();
+				}
+			});
+		}
+	}
+
+	public class PviServicePmXferTests
+	{
+		/// <summary>
+		/// The first change creates the variable, which writes the PM value when it connects; the
+		/// second is written at once.
+		/// </summary>
+		[Theory]
+		[InlineData("Pvi.Speed", "gSpeed", "12.5", "-3.25", "-3.25")]
+		[InlineData("Pvi.Delta", "gDelta", "-123456", "7654321", "7654321")]
+		[InlineData("Pvi.Mode", "gMode", "-1234", "4321", "4321")]
+		[InlineData("Pvi.SetPoint", "gSetPoint", "65000", "17", "17")]
+		[InlineData("Pvi.Temp", "gTemp", "-100", "99", "99")]
+		[InlineData("Pvi.Level", "gLevel", "250", "3", "3")]
+		[InlineData("Pvi.Running", "gRunning", "0", "1", "True")]
+		[InlineData("Pvi.Name", "gName", "Press7", "Line2", "Line2")]
+		public void PviServicePmXferWritesPmValuesOfEachType(string sPmId, string sVar, string sValue1, string sValue2, string sPlcValue)
+		{
+			PviSetup.Run(form =>
+			{
+				PmDataView pmDataView = PviSetup.CreateView();
+				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
+				PviServicePmXfer pviServicePmXfer = null;
+				try
+				{
+					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
+					int nWritten = 0;
+					pviServicePmXfer.PviValueWritten += (s, e) => { if (((Variable)s).Address == sVar) nWritten++; };
+
+					pmDataView.SetValue(sPmId, 0, sValue1);
+					PviSetup.Wait(() => nWritten == 1);
+					pmDataView.SetValue(sPmId, 0, sValue2);
+					PviSetup.Wait(() => nWritten == 2);
+					Assert.Equal(sPlcValue, PviSetup.ReadPlc(pviServiceCom, "mainlogic", sVar));
+				}
+				finally
+				{
+					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
+					pviServiceCom.Dispose();
+				}
+			});
+		}
+
+		/// <summary>The PLC's counter follows in the view, for an int item and one of the default type.</summary>
+		[Theory]
+		[InlineData("Pvi.Cycle", "-1")]
+		[InlineData("Pvi.CycleText", "x")]
+		public void PviServicePmXferTakesPlcChangesIntoTheView(string sPmId, string sTrigger)
+		{
+			PviSetup.Run(form =>
+			{
+				PmDataView pmDataView = PviSetup.CreateView();
+				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
+				PviServicePmXfer pviServicePmXfer = null;
+				try
+				{
+					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
+					uint nFirst = 0;
+					pmDataView.SetValue(sPmId, 0, sTrigger);
+					PviSetup.Wait(() => uint.TryParse(pmDataView.GetValue(sPmId, 0), out nFirst));
+					uint nNext = 0;
+					PviSetup.Wait(() => uint.TryParse(pmDataView.GetValue(sPmId, 0), out nNext) && nNext > nFirst);
+				}
+				finally
+				{
+					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
+					pviServiceCom.Dispose();
+				}
+			});
+		}
+
+		/// <summary>
+		/// WriteExplicit puts the PM value into the explicit UDINT variable (here one changed in a PM
+		/// transaction, so not yet distributed), WriteVariablesExplicite sends it.
+		/// </summary>
+		[Fact]
+		public void PviServicePmXferWritesExplicitItemsOnDemand()
+		{
+			PviSetup.Run(form =>
+			{
+				PmDataView pmDataView = PviSetup.CreateView();
+				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
+				PviServicePmXfer pviServicePmXfer = null;
+				try
+				{
+					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
+					pmDataView.SetValue("Pvi.Counter", 0, "5");
+					Variable variable = null;
+					PviSetup.Wait(() => (variable = pviServicePmXfer.GetVariableByPmIdAndIndex("Pvi.Counter", 0)) != null && variable.IsConnected);
+					bool bWritten = false;
+					pviServicePmXfer.PviValueWritten += (s, e) => bWritten = true;
+
+					pmDataView.BeginTransaction("Pvi.Counter");
+					pmDataView.SetIntValue("Pvi.Counter", 0, 3000000);
+					pviServicePmXfer.WriteExplicit("Pvi");
+					pviServicePmXfer.WriteVariablesExplicite(new[] { variable });
+					PviSetup.Wait(() => bWritten);
+					pmDataView.CancelTransaction("Pvi.Counter");
+					// the PLC counts on from the value written
+					Assert.InRange(uint.Parse(PviSetup.ReadPlc(pviServiceCom, "mainlogic", "gCounter")), 3000000u, 3100000u);
+				}
+				finally
+				{
+					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
+					pviServiceCom.Dispose();
+				}
+			});
+		}
+
+		[Fact]
+		public void PviServicePmXferCompletesATransaction()
+		{
+			PviSetup.Run(form =>
+			{
+				PmDataView pmDataView = PviSetup.CreateView();
+				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
+				PviServicePmXfer pviServicePmXfer = null;
+				try
+				{
+					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
+					string sReady = null;
+					pviServicePmXfer.TransmitTransactionReady += (s, e) => sReady = e.Data;
+
+					pviServicePmXfer.TransactionStart("PviTest");
+					pviServicePmXfer.TransactionEnd();
+					PviSetup.Wait(() => sReady == "PviTest");
+					Assert.Equal(PviServicePmXfer.TransactionStates.Idle, pviServicePmXfer.TransactionState);
+				}
+				finally
+				{
+					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
+					pviServiceCom.Dispose();
+				}
+			});
+		}
+	}
+}
