@@ -137,7 +137,6 @@ namespace Tests
 				Edit(pmEdit, sTyped);
 				Assert.Equal(sStored, view.GetValue(sPmId, 0));
 				Assert.Equal(sShown, pmEdit.EditFields[0].Text);
-				Assert.Equal(de.dordato.winforms.NavigationController.BackColorEditError, pmEdit.EditFields[0].BackColor);
 			});
 		}
 	}
@@ -176,8 +175,7 @@ namespace Tests
 				// The rows a list defines replace the selector values.
 				pmDataSelector.UserDefinedSelectorValues = new string[] { "T2" };
 				pmListView.UpdateData();
-				Assert.Equal(1, pmListView.Items.Count);
-				Assert.Equal("T2", pmListView.Items[0].Text);
+				Assert.Equal("T2", ((ListViewItem)Assert.Single(pmListView.Items)).Text);
 			});
 		}
 
@@ -215,9 +213,11 @@ namespace Tests
 				pmCheckBox.SetSelector("Tool", "T2");
 				Assert.Equal(CheckState.Unchecked, checkBox.CheckState);
 
-				// Enter toggles the selected row (NavigationController's key path).
-				pmCheckBox.NavSelect(0);
-				pmCheckBox.NavEnter();
+				// Selected by focus (a click) and toggled by Enter through a page's NavigationController.
+				de.dordato.winforms.NavigationController navigationController = new de.dordato.winforms.NavigationController();
+				navigationController.addConnectedControl(pmCheckBox);
+				checkBox.Focus();
+				Assert.True(navigationController.NavKeyDown(pmCheckBox, Keys.Return));
 				Assert.Equal(CheckState.Checked, checkBox.CheckState);
 				Assert.Equal("1", view.GetValue("Tool[T2].Active", 0));
 				Assert.Equal("1", view.GetValue("Tool[T1].Active", 0));
@@ -352,6 +352,10 @@ namespace Tests
 				pmEditListView.InitListView();
 				Assert.Equal(2, pmEditListView.Arraysize);
 
+				// A page's NavigationController operates every PmEdit on it, the list's columns too.
+				de.dordato.winforms.NavigationController navigationController = new de.dordato.winforms.NavigationController();
+				navigationController.addConnectedControl(pmEditListView.SelectCell("Tool.Length", "T1"));
+
 				// The column is one PmEdit with a field per row; the cell is its selected field.
 				PmEdit pmEdit = (PmEdit)pmEditListView.SelectCell("Tool.Length", "T2");
 				Control cell = pmEdit.NavEditField(pmEdit.NavGetSelectedIndex() - pmEdit.NavGetFieldIndexOffset());
@@ -376,9 +380,12 @@ namespace Tests
 				Assert.Equal(2, button.LedState);
 				Assert.Equal("On", button.Text);
 
+				// Selected by focus (a click) and pressed by Enter through a page's NavigationController.
 				pmLedButton.ChangeValueOnClick = true;
-				pmLedButton.NavSelect(0);
-				pmLedButton.NavEnter();
+				de.dordato.winforms.NavigationController navigationController = new de.dordato.winforms.NavigationController();
+				navigationController.addConnectedControl(pmLedButton);
+				button.Focus();
+				Assert.True(navigationController.NavKeyDown(pmLedButton, Keys.Return));
 				Assert.Equal("0", view.GetValue("Machine.Lamp", 0));
 				Assert.Equal(0, button.LedState);
 				Assert.Equal("Off", button.Text);

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -91,6 +92,16 @@ namespace Tests
 			{
 				graphics.FillRectangle(brush, p[0].X - 3, p[0].Y - 3, 6, 6);
 			}
+		}
+	}
+
+	/// <summary>A menu action: the static NavNodeEventHandler a menu item names.</summary>
+	public static class WinformsMenuAction
+	{
+		public static NavNode LastAction;
+		public static void OnAction(object sender, NavNodeEventArgs e)
+		{
+			LastAction = e.NavNode;
 		}
 	}
 
@@ -215,7 +226,7 @@ namespace Tests
 				WinFormUtils.DefaultSynchronizeInvoke = WinformsUtil.UiControl(form);
 				try
 				{
-					DelayedCallback callback = new DelayedCallback(400);
+					DelayedCallback callback = new DelayedCallback(800);
 					Stopwatch watch = Stopwatch.StartNew();
 					int count = 0;
 					long msElapsed = 0;
@@ -223,22 +234,23 @@ namespace Tests
 					callback.Elapsed += (s, e) => { count++; msElapsed = watch.ElapsedMilliseconds; thread = Thread.CurrentThread; };
 
 					callback.Trigger();
-					WinFormsTest.WaitFor(() => false, 200);
+					WinFormsTest.WaitFor(() => false, 250);
 					long msLastTrigger = watch.ElapsedMilliseconds;
 					Thread worker = new Thread(callback.Trigger);
 					worker.Start();
 					worker.Join();
 					Assert.True(WinFormsTest.WaitFor(() => count > 0, 5000));
-					WinFormsTest.WaitFor(() => false, 600);
+					WinFormsTest.WaitFor(() => false, 400);
 					Assert.Equal(1, count);
-					Assert.True(msElapsed - msLastTrigger >= 395, "Elapsed " + (msElapsed - msLastTrigger) + " ms after the last Trigger");
+					Assert.True(msElapsed - msLastTrigger >= 795, "Elapsed " + (msElapsed - msLastTrigger) + " ms after the last Trigger");
 					Assert.Same(Thread.CurrentThread, thread);
 					Assert.False(callback.Triggered);
 
 					// Disabling drops a pending Elapsed.
+					callback.Delay = 100;
 					callback.Trigger();
 					callback.Enabled = false;
-					WinFormsTest.WaitFor(() => false, 600);
+					WinFormsTest.WaitFor(() => false, 400);
 					Assert.Equal(1, count);
 				}
 				finally
@@ -255,7 +267,7 @@ namespace Tests
 			"<MatrixTaskBar AutoStart='Main/A'><Group NavId='Main'>" +
 			"<MenuItem NavId='A' Navigatable='Tests.WinformsFieldPage, Tests'><MenuItem NavId='A1' Navigatable='Tests.WinformsPage, Tests'/></MenuItem>" +
 			"<MenuItem NavId='B' Navigatable='Tests.WinformsPage, Tests'/><MenuItem NavId='ToB' NavigationTarget='Main/B'/>" +
-			"<MenuItem NavId='Act' AssemblyFile='Tests.dll' NavNodeEventHandler='Tests.WinformsNavigationTests.OnAction'/>" +
+			"<MenuItem NavId='Act' AssemblyFile='Tests.dll' NavNodeEventHandler='Tests.WinformsMenuAction.OnAction'/>" +
 			"</Group></MatrixTaskBar>";
 
 		/// <summary>The controller as MatrixTaskBar sets it up: the menu's nodes from XML, pages shown in a panel
@@ -280,12 +292,6 @@ namespace Tests
 			return controller;
 		}
 
-		public static NavNode LastAction;
-		public static void OnAction(object sender, NavNodeEventArgs e)
-		{
-			LastAction = e.NavNode;
-		}
-
 		private static Navigatable Page(NavigationController controller, string sFullNavId)
 		{
 			return controller.GetNavNodeByFullNavId(sFullNavId).Navigatable;
@@ -308,7 +314,7 @@ namespace Tests
 				{
 					Assert.True(controller.NavKeyDown(null, keys[i]));
 					Assert.Same(f[expected[i]], controller.SelectedControl);
-					Assert.Equal(1, Array.FindAll(f, x => x.Selected).Length);
+					Assert.Single(Array.FindAll(f, x => x.Selected));
 				}
 
 				// Read-only fields are passed over, other groups are left out, an editing field keeps the selection.
@@ -343,8 +349,7 @@ namespace Tests
 				Action<string, Navigatable> shows = (sFullNavId, page) =>
 				{
 					Assert.Equal(sFullNavId, controller.CurrentNode.FullNavId);
-					Assert.Same(page, controller.NavigatableContainer.Controls[0]);
-					Assert.Equal(1, controller.NavigatableContainer.Controls.Count);
+					Assert.Same(page, Assert.Single(controller.NavigatableContainer.Controls.Cast<Control>()));
 					Assert.True(page.NavigationHelper.Active);
 				};
 				Assert.False(controller.CanNavigateBack());
@@ -369,9 +374,9 @@ namespace Tests
 				// A node with a NavigationTarget leads there; one with a handler calls it and leaves the page.
 				controller.NavigateTo("Main/ToB");
 				shows("Main/B", b);
-				LastAction = null;
+				WinformsMenuAction.LastAction = null;
 				controller.NavigateTo("Main/Act");
-				Assert.Equal("Main/Act", LastAction.FullNavId);
+				Assert.Equal("Main/Act", WinformsMenuAction.LastAction.FullNavId);
 				shows("Main/B", b);
 				controller.NavigateBack();
 				shows("Main/A/A1", a1);
@@ -661,16 +666,12 @@ namespace Tests
 				Bitmap bitmap = WinformsUtil.Render(tag);
 				int top = -1, bottom = -1;
 				for (int y = 0; y < bitmap.Height; y++)
-				{
 					for (int x = 0; x < bitmap.Width; x++)
-					{
 						if (bitmap.GetPixel(x, y).GetBrightness() < 0.3f)
 						{
 							if (top < 0) top = y;
 							bottom = y;
 						}
-					}
-				}
 				Assert.True(top > 40 && bottom < 96, "text rows " + top + ".." + bottom);
 			});
 		}
@@ -783,7 +784,7 @@ namespace Tests
 				press("flexButtonBack");
 				Assert.True(pages[0].NavigationHelper.Active);
 				press("flexButtonNext");
-				wizard.Finishing += (s, e) => e.Cancel = finished == 0 && wizard.DialogResult == DialogResult.Cancel;
+				wizard.Finishing += (s, e) => e.Cancel = wizard.DialogResult == DialogResult.Cancel;
 				press("flexButtonCancel");
 				Assert.Equal(DialogResult.None, wizard.DialogResult);
 				press("flexButtonComplete");

@@ -52,6 +52,7 @@ namespace TlxEdit
 
             ApplyFontFromRegistry();
             UpdateTitle();
+            EnableMenuItems();
         }
 
         /// <summary>
@@ -115,7 +116,6 @@ namespace TlxEdit
             this.menuItemSeparator,
             this.menuItemExit});
             this.menuItemFile.Text = "&Datei";
-            this.menuItemFile.Popup += new System.EventHandler(this.menuItemFile_Popup);
             // 
             // menuItemOpen
             // 
@@ -335,6 +335,7 @@ namespace TlxEdit
             LocalServices.Instance.ValidateTlxPackage();
             pageClassifiedTexts.UpdateClassifiedTexts();
             UpdateTitle();
+            EnableMenuItems();
         }
 
         /// <summary>
@@ -474,7 +475,10 @@ namespace TlxEdit
             MessageBox.Show(this, nImportedTexts.ToString() + " Texte importiert (" + string.Join(", ", saImportLocales) + ").", "TlxEdit");
         }
 
-        private void menuItemFile_Popup(object sender, System.EventArgs e)
+        /// <summary>
+        /// Speichern und Importieren nur mit geöffnetem Paket (auch für die Tastenkürzel).
+        /// </summary>
+        private void EnableMenuItems()
         {
             bool bTlxPackageOpen = (sTlxFileName != null);
             menuItemSave.Enabled = bTlxPackageOpen;

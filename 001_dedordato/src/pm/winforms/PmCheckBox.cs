@@ -16,6 +16,7 @@ namespace de.dordato.pm.winforms {
     /// values just read from the model back into it.
     /// </summary>
     bool bReceivingNewValue = false;
+    bool bNavSelectActive = false;
     /// <summary>
     /// Pool of every checkbox created so far. InitControl reuses entries from it instead of
     /// creating new ones, and editFields holds the first PmRowsDisplayed of them.
@@ -497,6 +498,9 @@ namespace de.dordato.pm.winforms {
     }
 
     public override void NavSelect(int nIdx) {
+      // Under Mono, Focus() and Select() below raise GotFocus of the field again, which comes back
+      // here through the NavOperator; the nested call is skipped, else it recurses.
+      if (bNavSelectActive) return;
       try {
         base.NavSelect(nIdx);
         // A negative index throws into the catch below. No field is highlighted, but the control
@@ -513,10 +517,15 @@ namespace de.dordato.pm.winforms {
         }
         editFields[nIdxNavigation].Parent.BackColor =
           NavigationController.BackColorEditSelected;
-        editFields[nIdxNavigation].Focus();
-        editFields[nIdxNavigation].Select();
-        // Focus ends on this control itself, after the field.
-        this.Select();
+        bNavSelectActive = true;
+        try {
+          editFields[nIdxNavigation].Focus();
+          editFields[nIdxNavigation].Select();
+          // Focus ends on this control itself, after the field.
+          this.Select();
+        } finally {
+          bNavSelectActive = false;
+        }
       } catch { }
       bPmTouchSelected = true;
     }

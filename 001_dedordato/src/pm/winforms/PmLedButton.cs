@@ -20,6 +20,7 @@ namespace de.dordato.pm.winforms
 		protected int[] ledStateItems = new int[0];
 		private System.Drawing.Rectangle _DockPaddingEdit = new System.Drawing.Rectangle(2, 2, 2, 2);
 		private bool _ChangeValueOnClick = false;
+		private bool bNavSelectActive = false;
 
 		#endregion
 
@@ -286,6 +287,9 @@ namespace de.dordato.pm.winforms
 		/// <param name="nIdx"></param>
 		public override void NavSelect(int nIdx)
 		{
+			// Under Mono, Focus() and Select() below raise GotFocus of the button again, which
+			// comes back here through the NavOperator; the nested call is skipped, else it recurses.
+			if (this.bNavSelectActive) return;
 			base.NavSelect(nIdx);
 			// base.NavSelect runs before the check, so a negative index still reaches the base
 			// class first.
@@ -304,9 +308,17 @@ namespace de.dordato.pm.winforms
 				}
 			}
 			this.editFields[this.nIdxNavigation].Parent.BackColor = de.dordato.winforms.NavigationController.BackColorEditSelected;
-			editFields[this.nIdxNavigation].Focus();
-			editFields[this.nIdxNavigation].Select();
-			base.Select();
+			this.bNavSelectActive = true;
+			try
+			{
+				editFields[this.nIdxNavigation].Focus();
+				editFields[this.nIdxNavigation].Select();
+				base.Select();
+			}
+			finally
+			{
+				this.bNavSelectActive = false;
+			}
 			this.bPmTouchSelected = true;
 		}
 
