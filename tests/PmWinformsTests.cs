@@ -16,13 +16,9 @@ namespace Tests
 	{
 		public const string Name = "PmWinformsView";
 
-		/// <summary>
-		/// A file of data/pmwinforms beside the original Tests.dll (TestData.Path points into the
-		/// runner's shadow copy under Mono, which has no data folder).
-		/// </summary>
 		static string Data(string sName)
 		{
-			return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(typeof(TestData).Assembly.CodeBase).LocalPath), "data", "pmwinforms", sName);
+			return TestData.Path("pmwinforms/" + sName);
 		}
 
 		public static PmDataView Create()
