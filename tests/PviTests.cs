@@ -24,6 +24,26 @@ namespace Tests
 		public const string CpuName = "MatrixPviCpu";
 
 		/// <summary>
+		/// The test runner loads Matrix.dll from a shadow copy, where Mono looks for the driver
+		/// (Matrix.dll.config maps PVICom.dll to libPviCom.so); the driver finds the PLC file beside
+		/// itself. Both are put beside the shadow copy.
+		/// </summary>
+		static PviSetup()
+		{
+			System.Reflection.Assembly assembly = typeof(PviCom).Assembly;
+			string sShadowDir = System.IO.Path.GetDirectoryName(assembly.Location);
+			string sOutputDir = System.IO.Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
+			foreach (string sFile in new[] { "libPviCom.so", "SimPlc.txt" })
+			{
+				string sTarget = System.IO.Path.Combine(sShadowDir, sFile);
+				if (sShadowDir != sOutputDir && !System.IO.File.Exists(sTarget))
+				{
+					System.IO.File.Copy(System.IO.Path.Combine(sOutputDir, sFile), sTarget);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Runs the body in a message loop; like FormMain, the form is the default target of the
 		/// events raised through WinFormUtils.FireEventSynchronized.
 		/// </summary>

@@ -600,6 +600,7 @@ typedef void *(*fn_runtime_invoke)(void *, void *, void **, void **);
 static void *postMethod = NULL;
 static fn_runtime_invoke monoInvoke = NULL;
 static void *monoThread = NULL;
+static void *callerDomain = NULL;   /* AppDomain of the last PviXInitialize (a test runner has several) */
 
 /* Attaches the worker thread to Mono and finds XplatUI.PostMessage (once WinForms is loaded). */
 static int monoPrepare(void)
@@ -612,7 +613,7 @@ static int monoPrepare(void)
     fn_get_method getMethod = (fn_get_method)dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
     monoInvoke = (fn_runtime_invoke)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     if (!getRoot || !attach || !imageLoaded || !classFromName || !getMethod || !monoInvoke) return 0;
-    void *domain = getRoot();
+    void *domain = callerDomain ? callerDomain : getRoot();
     if (!domain) return 0;
     if (!monoThread) monoThread = attach(domain);
     void *image = imageLoaded("System.Windows.Forms");
@@ -1101,6 +1102,11 @@ EXPORT int PviXInitialize(int *hPvi, int nTimeout, int nRetryTime, const char *s
     if (h >= MAX_INST) { pthread_mutex_unlock(&mtx); return ERR_HANDLE; }
     instUsed[h] = 1;
     nInstances++;
+    {
+        /* the messages go to the WinForms of the caller's AppDomain */
+        void *(*domainGet)(void) = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_domain_get");
+        if (domainGet) callerDomain = domainGet();
+    }
     if (!workerRunning) {
         workerStop = 0;
         if (pthread_create(&worker, NULL, workerMain, NULL) == 0) workerRunning = 1;

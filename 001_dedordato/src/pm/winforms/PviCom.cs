@@ -148,6 +148,8 @@ namespace de.dordato.pm.winforms
         private bool bInitialized = false;
         private bool bPresent = false;
         private bool bInitializeFinished = false;
+        // Thread that called Init; InitializeFinished is raised there (see PostInitializeFinished)
+        private System.Threading.SynchronizationContext initContext = null;
 
         // Einstellungen
         private PviLine pviLineType = PviLine.INA2000;
@@ -222,6 +224,7 @@ namespace de.dordato.pm.winforms
         public void Init()
         {
             if (bInitialized) return;
+            initContext = System.Threading.SynchronizationContext.Current;
             try
             {
                 PviHelperForm = new PviHelperForm();
@@ -242,7 +245,7 @@ namespace de.dordato.pm.winforms
                     bInitialized = true;
                     CreateConnectionObjects();
                     bInitializeFinished = true;
-                    PviHelperForm.BeginInvoke(new MethodInvoker(FireInitializeFinished));
+                    PostInitializeFinished();
                     return;
                 }
 
@@ -387,6 +390,17 @@ namespace de.dordato.pm.winforms
         private void FireInitializeFinished()
         {
             OnInitializeFinished(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The driver may answer before the caller of Init has added its handlers (FormMain starts
+        /// PviPmXfer after Init), so InitializeFinished is raised on the caller's thread once that is
+        /// free again.
+        /// </summary>
+        private void PostInitializeFinished()
+        {
+            if (initContext != null) initContext.Post(delegate { FireInitializeFinished(); }, null);
+            else FireInitializeFinished();
         }
         #endregion
 
@@ -1208,7 +1222,7 @@ namespace de.dordato.pm.winforms
             if (nResult == 0 && !bInitializeFinished && (pviObject == pviCpu || (pviCpu == null && pviObject == pviStation)))
             {
                 bInitializeFinished = true;
-                OnInitializeFinished(EventArgs.Empty);
+                PostInitializeFinished();
             }
         }
 
