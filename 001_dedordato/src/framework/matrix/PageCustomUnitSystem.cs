@@ -289,18 +289,18 @@ namespace de.dordato.framework.matrix
 			{
 				if (!ht.ContainsKey(saFormats[iIndexFormats]))
 				{
-					// The next free row is taken as ht.Count, which assumes the filled rows are
-					// packed from index 0. For example, with 16 rows and 3 filled, the next new
-					// format is written to row 3.
-					int iPos = ht.Count;
+					// The new format takes the first free row, so rows after a gap stay as they are.
+					int iPos = 0;
+					while (iPos < arraySize && !dv.GetValue("Machine.CustomUnitSystem.SIUnitID", iPos).Equals(""))
+					{
+						iPos++;
+					}
 					if (iPos < arraySize)
 					{
 						dv.SetValue("Machine.CustomUnitSystem.SIUnitID", iPos, saFormats[iIndexFormats]);
 						dv.SetValue("Machine.CustomUnitSystem.UnitID", iPos, saFormats[iIndexFormats]);
 						dv.SetValue("Machine.CustomUnitSystem.OffsetFromSI", iPos, "0");
 						dv.SetValue("Machine.CustomUnitSystem.FactorFromSI", iPos, "1");
-						// Registering the new format keeps ht.Count in step, so the following
-						// format goes to the next row.
 						ht[saFormats[iIndexFormats]] = iPos;
 					}
 				}

@@ -419,10 +419,8 @@ namespace de.dordato.framework.matrix
 			// Save all IMeMode-keys
 			foreach (string pmCategory in pmCategories)
 			{
-				// Each pass saves the whole "System" category, so it is saved once per category
-				// found on the page; with no PM controls on the page nothing is saved before
-				// leaving.
-				MF.Services.PmDataViewForSetup.Save("System");
+				// With no PM controls on the page nothing is saved before leaving.
+				MF.Services.PmDataViewForSetup.Save(pmCategory);
 			}
 
 			MF.Services.MatrixTaskBar.NavigationController.NavigateToParent();
