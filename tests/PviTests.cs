@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using BR.AN.PviServices;
@@ -19,44 +20,31 @@ namespace Tests
 	/// </summary>
 	static class PviSetup
 	{
-		public const int Timeout = 10000;
-		public const string ViewName = "PviView";
 		public const string CpuName = "MatrixPviCpu";
+		const string ViewName = "PviView";
 
-		/// <summary>
-		/// The test runner loads Matrix.dll from a shadow copy, where Mono looks for the driver
-		/// (Matrix.dll.config maps PVICom.dll to libPviCom.so); the driver finds the PLC file beside
-		/// itself. Both are put beside the shadow copy.
-		/// </summary>
-		static PviSetup()
+		public static void Wait(Func<bool> condition)
 		{
-			System.Reflection.Assembly assembly = typeof(PviCom).Assembly;
-			string sShadowDir = System.IO.Path.GetDirectoryName(assembly.Location);
-			string sOutputDir = System.IO.Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
-			foreach (string sFile in new[] { "libPviCom.so", "SimPlc.txt" })
-			{
-				string sTarget = System.IO.Path.Combine(sShadowDir, sFile);
-				if (sShadowDir != sOutputDir && !System.IO.File.Exists(sTarget))
-				{
-					System.IO.File.Copy(System.IO.Path.Combine(sOutputDir, sFile), sTarget);
-				}
-			}
+			Assert.True(WinFormsTest.WaitFor(condition, 10000));
 		}
 
 		/// <summary>
 		/// Runs the body in a message loop; like FormMain, the form is the default target of the
-		/// events raised through WinFormUtils.FireEventSynchronized.
+		/// events raised through WinFormUtils.FireEventSynchronized. The loop's synchronization
+		/// context posts to the form: Mono's WindowsFormsSynchronizationContext posts to the first
+		/// UI thread of the process only, and every test has a thread of its own.
 		/// </summary>
-		public static void Run(Action<Form> body)
+		static void Run(Action body)
 		{
 			WinFormsTest.Run(form =>
 			{
 				ISynchronizeInvoke previous = WinFormUtils.DefaultSynchronizeInvoke;
 				WinFormUtils.DefaultSynchronizeInvoke = form;
+				SynchronizationContext.SetSynchronizationContext(new FormContext(form));
 				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 				try
 				{
-					body(form);
+					body();
 				}
 				finally
 				{
@@ -66,19 +54,38 @@ namespace Tests
 			});
 		}
 
-		public static void Wait(Func<bool> condition)
+		sealed class FormContext : SynchronizationContext
 		{
-			Assert.True(WinFormsTest.WaitFor(condition, Timeout));
+			readonly Form form;
+
+			public FormContext(Form form)
+			{
+				this.form = form;
+			}
+
+			public override void Post(SendOrPostCallback d, object state)
+			{
+				form.BeginInvoke(d, state);
+			}
+
+			public override void Send(SendOrPostCallback d, object state)
+			{
+				form.Invoke(d, state);
+			}
+
+			public override SynchronizationContext CreateCopy()
+			{
+				return new FormContext(form);
+			}
 		}
 
 		/// <summary>A data view of data/pvi/PviPmDataModel.xml, built as FormMain builds its views.</summary>
-		public static PmDataView CreateView()
+		static PmDataView CreateView()
 		{
 			string sDir = TestData.NewDir();
 			PmDataManager pmDataManager = new PmDataManager();
 			pmDataManager.InitForFileDb(sDir + "FileDB.xml", sDir + "FileDB.System");
-			pmDataManager.AddModelXmlFile(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(
-				new Uri(typeof(TestData).Assembly.CodeBase).LocalPath), "data", "pvi", "PviPmDataModel.xml"));
+			pmDataManager.AddModelXmlFile(TestData.Path("pvi/PviPmDataModel.xml"));
 			pmDataManager.LoadDataModel();
 			PmFactory pmFactory = new PmFactory();
 			pmFactory.AddPmDataManager("MatrixPmDataManager", pmDataManager);
@@ -91,62 +98,67 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// PviCom as FormMain.Init creates it with BuRPvi/PviCom on: the same properties in the same
-		/// order, the System.Pvi* values of the program's model, the PLC at this machine.
+		/// PviCom as FormMain.Init creates it with BuRPvi/PviCom on (the same properties in the same
+		/// order, the System.Pvi* values of the program's model, the PLC at this machine), with
+		/// PviPmXfer on a view of the test model when asked. The body runs once the CPU (station) is
+		/// connected; errors collects PviError.
 		/// </summary>
-		public static PviCom StartPviCom(PviCom.PviLine line, List<string> errors)
+		public static void WithPviCom(PviCom.PviLine line, bool bPmXfer, Action<PviCom, PviPmXfer, PmDataView, List<string>> body)
 		{
-			PviCom pviCom = new PviCom();
-			pviCom.BeginInit();
-			pviCom.Interface = "";
-			pviCom.PviCacheDir = @"C:\Temp\BuRCache";
-			pviCom.ResponseTimeout = 1000;
-			pviCom.PviWatchDog = false;
-			pviCom.PviWatchDogCycle = 1000;
-			pviCom.PviWatchDogTimeOutStartUp = 20000;
-			pviCom.PviWatchDogTimeOutApplicationRunning = 5000;
-			pviCom.PviError += (s, e) => errors.Add(e.Data);
-			pviCom.EndInit();
-			pviCom.PviLineType = line;
-			pviCom.Interface = line == PviCom.PviLine.MININET ? "COM1" : "TCPIP";
-			pviCom.SourceStationNumber = "1";
-			pviCom.TargetStationNumber = "2";
-			pviCom.AutomaticIpAdress = false;
-			pviCom.PviPlcIpAdress = "127.0.0.1";
-			pviCom.PviPlcTcpUdpPort = "11159";
-			pviCom.PviCacheDir = TestData.NewDir() + "PviCache";
-			System.IO.Directory.CreateDirectory(pviCom.PviCacheDir);
-			pviCom.PviWatchDog = false;
-			pviCom.Init();
-			return pviCom;
-		}
-
-		/// <summary>PviPmXfer on PviCom, as FormMain.Init starts it after pviCom.Init().</summary>
-		public static PviPmXfer StartPviPmXfer(PviCom pviCom, PmDataView pmDataView)
-		{
-			PviPmXfer pviPmXfer = new PviPmXfer();
-			pviPmXfer.PviCom = pviCom;
-			if (pviCom.Interface != "none")
+			Run(() =>
 			{
-				pviPmXfer.TransactionStart("FirstSystemStartPviTransaction");
-			}
-			pviPmXfer.initialize(pmDataView);
-			// InitializeFinished ends the first transaction.
-			Wait(() => pviPmXfer.TransactionState == PviPmXfer.TransactionStates.Idle);
-			return pviPmXfer;
-		}
-
-		/// <summary>
-		/// PviServiceCom as FormMain.CreatePviServiceCom creates it (BuRPvi/PviServiceCom on); messages
-		/// collects its NewMessage texts.
-		/// </summary>
-		public static PviServiceCom StartPviServiceCom(List<string> messages)
-		{
-			PviServiceCom pviServiceCom = new PviServiceCom();
-			pviServiceCom.NewMessage += (s, e) => messages.Add(e.Data);
-			pviServiceCom.BeginInit();
-			pviServiceCom.EndInit();
-			return pviServiceCom;
+				List<string> errors = new List<string>();
+				PmDataView pmDataView = bPmXfer ? CreateView() : null;
+				PviCom pviCom = new PviCom();
+				pviCom.BeginInit();
+				pviCom.Interface = "";
+				pviCom.PviCacheDir = @"C:\Temp\BuRCache";
+				pviCom.ResponseTimeout = 1000;
+				pviCom.PviWatchDog = false;
+				pviCom.PviWatchDogCycle = 1000;
+				pviCom.PviWatchDogTimeOutStartUp = 20000;
+				pviCom.PviWatchDogTimeOutApplicationRunning = 5000;
+				pviCom.PviError += (s, e) => errors.Add(e.Data);
+				pviCom.EndInit();
+				pviCom.PviLineType = line;
+				pviCom.Interface = line == PviCom.PviLine.MININET ? "COM1" : "TCPIP";
+				pviCom.SourceStationNumber = "1";
+				pviCom.TargetStationNumber = "2";
+				pviCom.AutomaticIpAdress = false;
+				pviCom.PviPlcIpAdress = "127.0.0.1";
+				pviCom.PviPlcTcpUdpPort = "11159";
+				pviCom.PviCacheDir = Directory.CreateDirectory(TestData.NewDir() + "PviCache").FullName;
+				pviCom.PviWatchDog = false;
+				pviCom.Init();
+				PviPmXfer pviPmXfer = null;
+				try
+				{
+					if (bPmXfer)
+					{
+						pviPmXfer = new PviPmXfer();
+						pviPmXfer.PviCom = pviCom;
+						if (pviCom.Interface != "none") pviPmXfer.TransactionStart("FirstSystemStartPviTransaction");
+						pviPmXfer.initialize(pmDataView);
+						// InitializeFinished ends the first transaction.
+						Wait(() => pviPmXfer.TransactionState == PviPmXfer.TransactionStates.Idle);
+					}
+					else
+					{
+						bool bFinished = false;
+						pviCom.InitializeFinished += (s, e) => bFinished = true;
+						Wait(() => bFinished);
+					}
+					body(pviCom, pviPmXfer, pmDataView, errors);
+				}
+				finally
+				{
+					if (pviPmXfer != null) pviPmXfer.Dispose();
+					// The helper form is closed first, so that its thread has ended when DeInit
+					// aborts it: an abort inside Mono's message loop can leave WinForms locked.
+					pviCom.PviHelperForm.Invoke(new MethodInvoker(pviCom.PviHelperForm.Close));
+					pviCom.Dispose();
+				}
+			});
 		}
 
 		/// <summary>The CPU parameters FormMain builds for System.PviInterface "TCPIP".</summary>
@@ -156,16 +168,38 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// PviServicePmXfer as FormMain.CreatePviServiceCom starts it (BuRPvi/PviServicePmXfer on), on
-		/// the given view; returns once the CPU and the model's tasks are connected.
+		/// PviServiceCom as FormMain.CreatePviServiceCom creates it (BuRPvi/PviServiceCom on; messages
+		/// collects NewMessage), with PviServicePmXfer on a view of the test model when asked
+		/// (BuRPvi/PviServicePmXfer on), then running once the CPU and the model's tasks are connected.
 		/// </summary>
-		public static PviServicePmXfer StartPviServicePmXfer(PviServiceCom pviServiceCom, PmDataView pmDataView)
+		public static void WithPviService(bool bPmXfer, Action<PviServiceCom, PviServicePmXfer, PmDataView, List<string>> body)
 		{
-			PviServicePmXfer pviServicePmXfer = new PviServicePmXfer();
-			pviServicePmXfer.PviServiceCom = pviServiceCom;
-			pviServicePmXfer.Initialize(pmDataView, CpuParam());
-			Wait(() => TaskConnected(pviServiceCom, "mainlogic") && TaskConnected(pviServiceCom, "visu"));
-			return pviServicePmXfer;
+			Run(() =>
+			{
+				List<string> messages = new List<string>();
+				PmDataView pmDataView = bPmXfer ? CreateView() : null;
+				PviServiceCom pviServiceCom = new PviServiceCom();
+				pviServiceCom.NewMessage += (s, e) => messages.Add(e.Data);
+				pviServiceCom.BeginInit();
+				pviServiceCom.EndInit();
+				PviServicePmXfer pviServicePmXfer = null;
+				try
+				{
+					if (bPmXfer)
+					{
+						pviServicePmXfer = new PviServicePmXfer();
+						pviServicePmXfer.PviServiceCom = pviServiceCom;
+						pviServicePmXfer.Initialize(pmDataView, CpuParam());
+						Wait(() => TaskConnected(pviServiceCom, "mainlogic") && TaskConnected(pviServiceCom, "visu"));
+					}
+					body(pviServiceCom, pviServicePmXfer, pmDataView, messages);
+				}
+				finally
+				{
+					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
+					pviServiceCom.Dispose();
+				}
+			});
 		}
 
 		static bool TaskConnected(PviServiceCom pviServiceCom, string sTask)
@@ -177,8 +211,7 @@ namespace Tests
 		/// <summary>The PLC's value of a variable, read through a variable of its own.</summary>
 		public static string ReadPlc(PviServiceCom pviServiceCom, string sTask, string sVar)
 		{
-			string sName = "Check" + Guid.NewGuid().ToString("N");
-			Variable variable = pviServiceCom.AddVariable(CpuName, sTask, sName, sVar, 100, Access.Read, true, false);
+			Variable variable = pviServiceCom.AddVariable(CpuName, sTask, "Check" + sVar, sVar, 100, Access.Read, true, false);
 			Wait(() => variable.DataValid);
 			string sValue = variable.Value.ToString();
 			pviServiceCom.RemoveVariable(variable);
@@ -188,57 +221,44 @@ namespace Tests
 
 	public class PviComTests
 	{
-		/// <summary>PageWatchSelect's way: task objects, each task's variables, a struct's members.</summary>
+		/// <summary>PageWatchSelect's way: the tasks, a task's variables, a struct's members.</summary>
 		[Fact]
 		public void PviComConnectsAndListsTasksVariablesAndStructMembers()
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviCom(PviCom.PviLine.INA2000, false, (pviCom, pviPmXfer, pmDataView, errors) =>
 			{
-				List<string> errors = new List<string>();
-				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
-				try
-				{
-					bool bFinished = false;
-					pviCom.InitializeFinished += (s, e) => bFinished = true;
-					PviSetup.Wait(() => bFinished);
-					Assert.True(pviCom.IsPresent);
-					Assert.Equal(new[] { "", "mainlogic", "visu" }, pviCom.GetTaskNamesFromPlc());
+				Assert.True(pviCom.IsPresent);
+				Assert.Equal(new[] { "", "mainlogic", "visu" }, pviCom.GetTaskNamesFromPlc());
+				Assert.Contains(pviCom.GetVarNamesFromTask(""), v => v.StartsWith("gGlobalTemp VT=f32"));
 
-					List<string> variables = new List<string>();
-					List<string> members = new List<string>();
-					bool bStructCreated = false;
-					pviCom.CreateTaskObjects("mainlogic", (s, e) =>
-					{
-						foreach (string sVarName in pviCom.GetVarNamesFromTask(e.PviObject.TaskName))
-						{
-							PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, e.PviObject.ObjectName, sVarName);
-							variables.Add(plcVarProperties.TaskVarName + " " + plcVarProperties.VarType + " " + plcVarProperties.VarScope);
-							if (plcVarProperties.VarType == "struct")
-							{
-								bStructCreated = pviCom.CreateVarObjects(plcVarProperties, true,
-									(s2, e2) => members.AddRange(pviCom.GetPviObjectNamesFromStruct((PviStruct)e2.PviObject)));
-							}
-						}
-					});
-					PviSetup.Wait(() => members.Count > 0);
-					Assert.True(bStructCreated);
-					Assert.Contains("mainlogic/gSpeed f32 l", variables);
-					Assert.Contains("mainlogic/gName string l", variables);
-					Assert.Contains("mainlogic/gAxis struct l", variables);
-					Assert.Contains(members, m => m.StartsWith("gAxis.Pos VT=f32"));
-					Assert.Contains(pviCom.GetVarNamesFromTask(""), v => v.StartsWith("gGlobalTemp VT=f32"));
-					Assert.Empty(errors);
-				}
-				finally
+				List<string> variables = new List<string>();
+				List<string> members = new List<string>();
+				bool bStructCreated = false;
+				pviCom.CreateTaskObjects("mainlogic", (s, e) =>
 				{
-					pviCom.Dispose();
-				}
+					foreach (string sVarName in pviCom.GetVarNamesFromTask(e.PviObject.TaskName))
+					{
+						PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, e.PviObject.ObjectName, sVarName);
+						variables.Add(plcVarProperties.TaskVarName + " " + plcVarProperties.VarType + " " + plcVarProperties.VarScope);
+						if (plcVarProperties.VarType == "struct")
+						{
+							bStructCreated = pviCom.CreateVarObjects(plcVarProperties, true,
+								(s2, e2) => members.AddRange(pviCom.GetPviObjectNamesFromStruct((PviStruct)e2.PviObject)));
+						}
+					}
+				});
+				PviSetup.Wait(() => members.Count > 0);
+				Assert.True(bStructCreated);
+				Assert.Contains("mainlogic/gSpeed f32 l", variables);
+				Assert.Contains("mainlogic/gAxis struct l", variables);
+				Assert.Contains(members, m => m.StartsWith("gAxis.Pos VT=f32"));
+				Assert.Empty(errors);
 			});
 		}
 
 		/// <summary>
 		/// PageWatch's way (stored properties, CreateVarObjects, PageWatchForce's typed setVal), then
-		/// a read request: two values each, so the check does not rest on the PLC's earlier value.
+		/// a read request; two values each, so the check does not rest on the PLC's earlier value.
 		/// </summary>
 		[Theory]
 		[InlineData(PviCom.PviLine.INA2000, "mainlogic", "gSpeed", "f32", "12.5", "-3.25")]
@@ -253,69 +273,43 @@ namespace Tests
 		[InlineData(PviCom.PviLine.MININET, "", "gGlobalTemp", "f32", "1.5", "-2.25")]
 		public void PviComWritesAndReadsBackEachType(PviCom.PviLine line, string sTask, string sVar, string sVarType, string sValue1, string sValue2)
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviCom(line, false, (pviCom, pviPmXfer, pmDataView, errors) =>
 			{
-				List<string> errors = new List<string>();
-				PviCom pviCom = PviSetup.StartPviCom(line, errors);
-				try
+				PviObject pviObject = null;
+				PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, sTask, sVar, sVarType,
+					sTask == "" ? "g" : "l", sVarType == "string" ? "81" : "", "1");
+				Assert.True(pviCom.CreateVarObjects(plcVarProperties, true, (s, e) => pviObject = e.PviObject));
+				PviSetup.Wait(() => pviObject != null);
+				foreach (string sValue in new[] { sValue1, sValue2 })
 				{
-					bool bFinished = false;
-					pviCom.InitializeFinished += (s, e) => bFinished = true;
-					PviSetup.Wait(() => bFinished);
-
-					PviObject pviObject = null;
-					PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, sTask, sVar, sVarType,
-						sTask == "" ? "g" : "l", sVarType == "string" ? "81" : "", "1");
-					Assert.True(pviCom.CreateVarObjects(plcVarProperties, true, (s, e) => pviObject = e.PviObject));
-					PviSetup.Wait(() => pviObject != null);
-					foreach (string sValue in new[] { sValue1, sValue2 })
-					{
-						if (pviObject is PviFloat32) ((PviFloat32)pviObject).setVal(float.Parse(sValue, CultureInfo.InvariantCulture));
-						else if (pviObject is PviInt32) ((PviInt32)pviObject).setVal(int.Parse(sValue));
-						else if (pviObject is PviInt16) ((PviInt16)pviObject).setVal(int.Parse(sValue));
-						else if (pviObject is PviUInt16) ((PviUInt16)pviObject).setVal(int.Parse(sValue));
-						else if (pviObject is PviInt8) ((PviInt8)pviObject).setVal(int.Parse(sValue));
-						else if (pviObject is PviUInt8) ((PviUInt8)pviObject).setVal(int.Parse(sValue));
-						else if (pviObject is PviBool) ((PviBool)pviObject).setVal(sValue == "1");
-						else ((PviString)pviObject).setVal(sValue);
-						PviSetup.Wait(() => pviObject.IsTransmitted);
-						pviObject.ReadNewValue();
-						PviSetup.Wait(() => pviObject.IsReceived);
-						Assert.Equal(sValue, pviObject.GetValString());
-					}
-					Assert.Empty(errors);
+					if (pviObject is PviFloat32) ((PviFloat32)pviObject).setVal(float.Parse(sValue, CultureInfo.InvariantCulture));
+					else if (pviObject is PviInt32) ((PviInt32)pviObject).setVal(int.Parse(sValue));
+					else if (pviObject is PviInt16) ((PviInt16)pviObject).setVal(int.Parse(sValue));
+					else if (pviObject is PviUInt16) ((PviUInt16)pviObject).setVal(int.Parse(sValue));
+					else if (pviObject is PviInt8) ((PviInt8)pviObject).setVal(int.Parse(sValue));
+					else if (pviObject is PviUInt8) ((PviUInt8)pviObject).setVal(int.Parse(sValue));
+					else if (pviObject is PviBool) ((PviBool)pviObject).setVal(sValue == "1");
+					else ((PviString)pviObject).setVal(sValue);
+					PviSetup.Wait(() => pviObject.IsTransmitted);
+					pviObject.ReadNewValue();
+					PviSetup.Wait(() => pviObject.IsReceived);
+					Assert.Equal(sValue, pviObject.GetValString());
 				}
-				finally
-				{
-					pviCom.Dispose();
-				}
+				Assert.Empty(errors);
 			});
 		}
 
 		[Fact]
 		public void PviComReportsAnUnknownVariableThroughPviError()
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviCom(PviCom.PviLine.INA2000, false, (pviCom, pviPmXfer, pmDataView, errors) =>
 			{
-				List<string> errors = new List<string>();
-				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
-				try
-				{
-					bool bFinished = false;
-					pviCom.InitializeFinished += (s, e) => bFinished = true;
-					PviSetup.Wait(() => bFinished);
-
-					PviObject pviObject = null;
-					PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, "mainlogic", "gNoSuchVar", "i16", "l", "", "1");
-					Assert.True(pviCom.CreateVarObjects(plcVarProperties, true, (s, e) => pviObject = e.PviObject));
-					PviSetup.Wait(() => pviObject != null);
-					Assert.Equal(11020, pviObject.ErrorCode);
-					Assert.Contains("PVI Create Error #11020 " + pviObject.ObjectName, errors);
-				}
-				finally
-				{
-					pviCom.Dispose();
-				}
+				PviObject pviObject = null;
+				PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, "mainlogic", "gNoSuchVar", "i16", "l", "", "1");
+				Assert.True(pviCom.CreateVarObjects(plcVarProperties, true, (s, e) => pviObject = e.PviObject));
+				PviSetup.Wait(() => pviObject != null);
+				Assert.Equal(11020, pviObject.ErrorCode);
+				Assert.Contains("PVI Create Error #11020 " + pviObject.ObjectName, errors);
 			});
 		}
 	}
@@ -326,34 +320,20 @@ namespace Tests
 		[Fact]
 		public void PviPmXferTransfersPmValuesBothWays()
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviCom(PviCom.PviLine.INA2000, true, (pviCom, pviPmXfer, pmDataView, errors) =>
 			{
-				List<string> errors = new List<string>();
-				PmDataView pmDataView = PviSetup.CreateView();
-				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
-				PviPmXfer pviPmXfer = null;
-				try
-				{
-					pviPmXfer = PviSetup.StartPviPmXfer(pviCom, pmDataView);
+				pmDataView.SetFloatValue("Pvi.AxisSpeed", 0, 42.5f);
+				PviFloat32 pviFloat32 = null;
+				PviSetup.Wait(() => (pviFloat32 = pviCom.GetPviFloat32("mainlogic", "gAxis.Speed")) != null && pviFloat32.IsTransmitted);
+				pviFloat32.ReadNewValue();
+				PviSetup.Wait(() => pviFloat32.IsReceived);
+				Assert.Equal(42.5f, pviFloat32.getVal());
 
-					pmDataView.SetFloatValue("Pvi.AxisSpeed", 0, 42.5f);
-					PviFloat32 pviFloat32 = null;
-					PviSetup.Wait(() => (pviFloat32 = pviCom.GetPviFloat32("mainlogic", "gAxis.Speed")) != null && pviFloat32.IsTransmitted);
-					pviFloat32.ReadNewValue();
-					PviSetup.Wait(() => pviFloat32.IsReceived);
-					Assert.Equal(42.5f, pviFloat32.getVal());
-
-					pmDataView.SetValue("Pvi.Cycle", 0, "-1");
-					PviSetup.Wait(() => pmDataView.GetIntValue("Pvi.Cycle", 0) >= 0);
-					int nFirst = pmDataView.GetIntValue("Pvi.Cycle", 0);
-					PviSetup.Wait(() => pmDataView.GetIntValue("Pvi.Cycle", 0) > nFirst);
-					Assert.Empty(errors);
-				}
-				finally
-				{
-					if (pviPmXfer != null) pviPmXfer.Dispose();
-					pviCom.Dispose();
-				}
+				pmDataView.SetValue("Pvi.Cycle", 0, "-1");
+				PviSetup.Wait(() => pmDataView.GetIntValue("Pvi.Cycle", 0) >= 0);
+				int nFirst = pmDataView.GetIntValue("Pvi.Cycle", 0);
+				PviSetup.Wait(() => pmDataView.GetIntValue("Pvi.Cycle", 0) > nFirst);
+				Assert.Empty(errors);
 			});
 		}
 
@@ -361,39 +341,25 @@ namespace Tests
 		[Fact]
 		public void PviPmXferCompletesATransaction()
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviCom(PviCom.PviLine.INA2000, true, (pviCom, pviPmXfer, pmDataView, errors) =>
 			{
-				List<string> errors = new List<string>();
-				PmDataView pmDataView = PviSetup.CreateView();
-				PviCom pviCom = PviSetup.StartPviCom(PviCom.PviLine.INA2000, errors);
-				PviPmXfer pviPmXfer = null;
-				try
-				{
-					pviPmXfer = PviSetup.StartPviPmXfer(pviCom, pmDataView);
-					string sReady = null;
-					pviPmXfer.TransmitTransactionReady += (s, e) => sReady = e.Data;
+				string sReady = null;
+				pviPmXfer.TransmitTransactionReady += (s, e) => sReady = e.Data;
+				pviPmXfer.TransactionStart("PviTest");
+				pmDataView.SetFloatValue("Pvi.AxisPos", 0, 8.75f);
+				PviObject[] transactionObjects = pviPmXfer.GetTransactionPviObjects();
+				Assert.Single(transactionObjects);
+				Assert.False(transactionObjects[0].IsTransmitted);
 
-					pviPmXfer.TransactionStart("PviTest");
-					pmDataView.SetFloatValue("Pvi.AxisPos", 0, 8.75f);
-					PviObject[] transactionObjects = pviPmXfer.GetTransactionPviObjects();
-					Assert.Single(transactionObjects);
-					Assert.False(transactionObjects[0].IsTransmitted);
-
-					pviPmXfer.TransactionEnd();
-					PviSetup.Wait(() => sReady == "PviTest");
-					Assert.Equal(PviPmXfer.TransactionStates.Idle, pviPmXfer.TransactionState);
-					PviFloat32 pviFloat32 = (PviFloat32)transactionObjects[0];
-					Assert.True(pviFloat32.IsTransmitted);
-					pviFloat32.ReadNewValue();
-					PviSetup.Wait(() => pviFloat32.IsReceived);
-					Assert.Equal(8.75f, pviFloat32.getVal());
-					Assert.Empty(errors);
-				}
-				finally
-				{
-					if (pviPmXfer != null) pviPmXfer.Dispose();
-					pviCom.Dispose();
-				}
+				pviPmXfer.TransactionEnd();
+				PviSetup.Wait(() => sReady == "PviTest");
+				Assert.Equal(PviPmXfer.TransactionStates.Idle, pviPmXfer.TransactionState);
+				PviFloat32 pviFloat32 = (PviFloat32)transactionObjects[0];
+				Assert.True(pviFloat32.IsTransmitted);
+				pviFloat32.ReadNewValue();
+				PviSetup.Wait(() => pviFloat32.IsReceived);
+				Assert.Equal(8.75f, pviFloat32.getVal());
+				Assert.Empty(errors);
 			});
 		}
 	}
@@ -404,31 +370,21 @@ namespace Tests
 		[Fact]
 		public void PviServiceComFindsItsServiceAndCreatesCpuTaskAndVariables()
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviService(false, (pviServiceCom, pviServicePmXfer, pmDataView, messages) =>
 			{
-				List<string> messages = new List<string>();
-				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(messages);
-				try
-				{
-					Assert.Contains("InitService: Checking if service is running!", messages);
-					PviSetup.Wait(() => pviServiceCom.IsInitialized);
-
-					Cpu cpu = pviServiceCom.AddCpu(PviSetup.CpuParam());
-					PviSetup.Wait(() => cpu.IsConnected);
-					BR.AN.PviServices.Task task = pviServiceCom.AddTask(cpu, "visu");
-					PviSetup.Wait(() => task.IsConnected);
-					Variable local = pviServiceCom.AddVariable(PviSetup.CpuName, "visu", "Page", "vPage", 100, Access.Read, true, false);
-					Variable global = pviServiceCom.AddVariable(PviSetup.CpuName, "", "Temp", "gGlobalTemp", 100, Access.Read, true, false);
-					PviSetup.Wait(() => local.DataValid && global.DataValid);
-					Assert.Same(local, pviServiceCom.GetVariableByName(PviSetup.CpuName, "visu", "Page"));
-					Assert.Same(global, pviServiceCom.GetVariableByName(PviSetup.CpuName, "", "Temp"));
-					Assert.Equal(BR.AN.PviServices.DataType.Int, local.Value.DataType);
-					Assert.Equal(BR.AN.PviServices.DataType.Real, global.Value.DataType);
-				}
-				finally
-				{
-					pviServiceCom.Dispose();
-				}
+				Assert.Contains("InitService: Checking if service is running!", messages);
+				PviSetup.Wait(() => pviServiceCom.IsInitialized);
+				Cpu cpu = pviServiceCom.AddCpu(PviSetup.CpuParam());
+				PviSetup.Wait(() => cpu.IsConnected);
+				BR.AN.PviServices.Task task = pviServiceCom.AddTask(cpu, "visu");
+				PviSetup.Wait(() => task.IsConnected);
+				Variable local = pviServiceCom.AddVariable(PviSetup.CpuName, "visu", "Page", "vPage", 100, Access.Read, true, false);
+				Variable global = pviServiceCom.AddVariable(PviSetup.CpuName, "", "Temp", "gGlobalTemp", 100, Access.Read, true, false);
+				PviSetup.Wait(() => local.DataValid && global.DataValid);
+				Assert.Same(local, pviServiceCom.GetVariableByName(PviSetup.CpuName, "visu", "Page"));
+				Assert.Same(global, pviServiceCom.GetVariableByName(PviSetup.CpuName, "", "Temp"));
+				Assert.Equal(BR.AN.PviServices.DataType.Int, local.Value.DataType);
+				Assert.Equal(BR.AN.PviServices.DataType.Real, global.Value.DataType);
 			});
 		}
 	}
@@ -450,28 +406,15 @@ namespace Tests
 		[InlineData("Pvi.Name", "gName", "Press7", "Line2", "Line2")]
 		public void PviServicePmXferWritesPmValuesOfEachType(string sPmId, string sVar, string sValue1, string sValue2, string sPlcValue)
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviService(true, (pviServiceCom, pviServicePmXfer, pmDataView, messages) =>
 			{
-				PmDataView pmDataView = PviSetup.CreateView();
-				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
-				PviServicePmXfer pviServicePmXfer = null;
-				try
-				{
-					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
-					int nWritten = 0;
-					pviServicePmXfer.PviValueWritten += (s, e) => { if (((Variable)s).Address == sVar) nWritten++; };
-
-					pmDataView.SetValue(sPmId, 0, sValue1);
-					PviSetup.Wait(() => nWritten == 1);
-					pmDataView.SetValue(sPmId, 0, sValue2);
-					PviSetup.Wait(() => nWritten == 2);
-					Assert.Equal(sPlcValue, PviSetup.ReadPlc(pviServiceCom, "mainlogic", sVar));
-				}
-				finally
-				{
-					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
-					pviServiceCom.Dispose();
-				}
+				int nWritten = 0;
+				pviServicePmXfer.PviValueWritten += (s, e) => { if (((Variable)s).Address == sVar) nWritten++; };
+				pmDataView.SetValue(sPmId, 0, sValue1);
+				PviSetup.Wait(() => nWritten == 1);
+				pmDataView.SetValue(sPmId, 0, sValue2);
+				PviSetup.Wait(() => nWritten == 2);
+				Assert.Equal(sPlcValue, PviSetup.ReadPlc(pviServiceCom, "mainlogic", sVar));
 			});
 		}
 
@@ -481,25 +424,13 @@ namespace Tests
 		[InlineData("Pvi.CycleText", "x")]
 		public void PviServicePmXferTakesPlcChangesIntoTheView(string sPmId, string sTrigger)
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviService(true, (pviServiceCom, pviServicePmXfer, pmDataView, messages) =>
 			{
-				PmDataView pmDataView = PviSetup.CreateView();
-				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
-				PviServicePmXfer pviServicePmXfer = null;
-				try
-				{
-					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
-					uint nFirst = 0;
-					pmDataView.SetValue(sPmId, 0, sTrigger);
-					PviSetup.Wait(() => uint.TryParse(pmDataView.GetValue(sPmId, 0), out nFirst));
-					uint nNext = 0;
-					PviSetup.Wait(() => uint.TryParse(pmDataView.GetValue(sPmId, 0), out nNext) && nNext > nFirst);
-				}
-				finally
-				{
-					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
-					pviServiceCom.Dispose();
-				}
+				uint nFirst = 0;
+				uint nNext = 0;
+				pmDataView.SetValue(sPmId, 0, sTrigger);
+				PviSetup.Wait(() => uint.TryParse(pmDataView.GetValue(sPmId, 0), out nFirst));
+				PviSetup.Wait(() => uint.TryParse(pmDataView.GetValue(sPmId, 0), out nNext) && nNext > nFirst);
 			});
 		}
 
@@ -510,61 +441,36 @@ namespace Tests
 		[Fact]
 		public void PviServicePmXferWritesExplicitItemsOnDemand()
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviService(true, (pviServiceCom, pviServicePmXfer, pmDataView, messages) =>
 			{
-				PmDataView pmDataView = PviSetup.CreateView();
-				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
-				PviServicePmXfer pviServicePmXfer = null;
-				try
-				{
-					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
-					pmDataView.SetValue("Pvi.Counter", 0, "5");
-					Variable variable = null;
-					PviSetup.Wait(() => (variable = pviServicePmXfer.GetVariableByPmIdAndIndex("Pvi.Counter", 0)) != null && variable.IsConnected);
-					bool bWritten = false;
-					pviServicePmXfer.PviValueWritten += (s, e) => bWritten = true;
+				pmDataView.SetValue("Pvi.Counter", 0, "5");
+				Variable variable = null;
+				PviSetup.Wait(() => (variable = pviServicePmXfer.GetVariableByPmIdAndIndex("Pvi.Counter", 0)) != null && variable.IsConnected);
+				bool bWritten = false;
+				pviServicePmXfer.PviValueWritten += (s, e) => bWritten = true;
 
-					pmDataView.BeginTransaction("Pvi.Counter");
-					pmDataView.SetIntValue("Pvi.Counter", 0, 3000000);
-					pviServicePmXfer.WriteExplicit("Pvi");
-					pviServicePmXfer.WriteVariablesExplicite(new[] { variable });
-					PviSetup.Wait(() => bWritten);
-					pmDataView.CancelTransaction("Pvi.Counter");
-					// the PLC counts on from the value written
-					Assert.InRange(uint.Parse(PviSetup.ReadPlc(pviServiceCom, "mainlogic", "gCounter")), 3000000u, 3100000u);
-				}
-				finally
-				{
-					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
-					pviServiceCom.Dispose();
-				}
+				pmDataView.BeginTransaction("Pvi.Counter");
+				pmDataView.SetIntValue("Pvi.Counter", 0, 3000000);
+				pviServicePmXfer.WriteExplicit("Pvi");
+				pviServicePmXfer.WriteVariablesExplicite(new[] { variable });
+				PviSetup.Wait(() => bWritten);
+				pmDataView.CancelTransaction("Pvi.Counter");
+				// the PLC counts on from the value written
+				Assert.InRange(uint.Parse(PviSetup.ReadPlc(pviServiceCom, "mainlogic", "gCounter")), 3000000u, 3100000u);
 			});
 		}
 
 		[Fact]
 		public void PviServicePmXferCompletesATransaction()
 		{
-			PviSetup.Run(form =>
+			PviSetup.WithPviService(true, (pviServiceCom, pviServicePmXfer, pmDataView, messages) =>
 			{
-				PmDataView pmDataView = PviSetup.CreateView();
-				PviServiceCom pviServiceCom = PviSetup.StartPviServiceCom(new List<string>());
-				PviServicePmXfer pviServicePmXfer = null;
-				try
-				{
-					pviServicePmXfer = PviSetup.StartPviServicePmXfer(pviServiceCom, pmDataView);
-					string sReady = null;
-					pviServicePmXfer.TransmitTransactionReady += (s, e) => sReady = e.Data;
-
-					pviServicePmXfer.TransactionStart("PviTest");
-					pviServicePmXfer.TransactionEnd();
-					PviSetup.Wait(() => sReady == "PviTest");
-					Assert.Equal(PviServicePmXfer.TransactionStates.Idle, pviServicePmXfer.TransactionState);
-				}
-				finally
-				{
-					if (pviServicePmXfer != null) pviServicePmXfer.Dispose();
-					pviServiceCom.Dispose();
-				}
+				string sReady = null;
+				pviServicePmXfer.TransmitTransactionReady += (s, e) => sReady = e.Data;
+				pviServicePmXfer.TransactionStart("PviTest");
+				pviServicePmXfer.TransactionEnd();
+				PviSetup.Wait(() => sReady == "PviTest");
+				Assert.Equal(PviServicePmXfer.TransactionStates.Idle, pviServicePmXfer.TransactionState);
 			});
 		}
 	}

@@ -7,9 +7,7 @@ namespace Tests
     {
         public static string Path(string name)
         {
-            // CodeBase, not Location: the runner shadow-copies the test assembly without its data.
-            string sDir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(TestData).Assembly.CodeBase).LocalPath);
-            return System.IO.Path.Combine(sDir, "data", name);
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(TestData).Assembly.Location), "data", name);
         }
 
         public static string NewDir()

@@ -614,9 +614,8 @@ namespace de.dordato.framework.matrix
 								MF.Services.FormMain.ApplicationShortName,
 								MessageBoxButtons.OKCancel) == DialogResult.OK)
 							{
-								// After the sort, index 0 is the file with the lowest timestamp,
-								// so this restores the oldest backup still kept, not the newest.
-								FileInfo fileInfo = existingFiles[0];
+								// After the sort the newest backup is the last file.
+								FileInfo fileInfo = existingFiles[existingFiles.Length - 1];
 								string newFileDbPath = fileInfo.FullName;
 								// The archive is extracted into the parent of the FileDb
 								// directory, so the directory names stored in the zip recreate the

@@ -1165,7 +1165,7 @@ namespace de.dordato.framework.matrix
 
 		    // this works for F1..F9 only, F10..F32 not supported
 		    if ( hotKey.StartsWith("F") && hotKey.Length == 2 )
-			    keyData = 0x70 + (hotKey[1] - '0');
+			    keyData = 0x70 + (hotKey[1] - '1');
 		    else if ( hotKey.Length == 1 )
 			    keyData = hotKey[0];
 
@@ -3007,8 +3007,9 @@ namespace de.dordato.framework.matrix
 	    private void delayedCallbackSetProperty_Elapsed(object sender, EventArgs e)
 	    {
 		    // The rebuild waits until the control's handle exists, re-triggering itself until
-		    // then.
-		    if (Created)
+		    // then. A call that still came on the timer's thread (the handle was created meanwhile)
+		    // re-triggers too, so the rebuild runs on the control's thread.
+		    if (Created && !InvokeRequired)
 		    {
 			    InitVisualControls();
 		    }
@@ -3178,7 +3179,7 @@ namespace de.dordato.framework.matrix
 
             // The target and every ancestor must pass their AccessLevel and not have
             // Enabled="false". Otherwise the favourite is removed and the earlier siblings are
-            // renumbered from this entry's Text, which must parse as an integer.
+            // renumbered from this entry's number ("Favorite<n>" NavId), as FavoritesAdd does.
             while (navTarget != null)
             {
                 int access = 0;
@@ -3212,11 +3213,11 @@ namespace de.dordato.framework.matrix
             {
                 NavNode popupNode = n.ParentNode;
                 NavNode navTemp = n.GetPreviousSibling();
-                int number = int.Parse(n.GetProperty("Text"));
+                int number = int.Parse(n.GetProperty("NavId").Substring("Favorite".Length));
                 popupNode.RemoveNode(n);
                 while (navTemp != null)
                 {
-                    navTemp.PutProperty("Text", number.ToString());
+                    navTemp.PutProperty("NavId", "Favorite" + number.ToString());
                     navTemp = navTemp.GetPreviousSibling();
                     number++;
                 }

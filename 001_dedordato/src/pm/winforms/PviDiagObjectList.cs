@@ -280,7 +280,9 @@ namespace de.dordato.pm.winforms
 				htNrAndObjects.Keys.CopyTo (sKeys, 0);
 				System.Array.Sort (sKeys);
 				System.Windows.Forms.ListViewItem lvItem = pmListViewPviObjects.TopItem;
-				if (lvItem != null)
+				// Under Mono rows added inside BeginUpdate have no bounds until the list is laid out
+				// again; they are filled in on the next tick.
+				if (lvItem != null && lvItem.Bounds.Height > 0)
 				{
 					int nFirst = lvItem.Index;
 					// Example: a 344-pixel client height with 17-pixel rows shows items nFirst to
