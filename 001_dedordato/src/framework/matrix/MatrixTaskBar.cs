@@ -3008,8 +3008,10 @@ namespace de.dordato.framework.matrix
 	    {
 		    // The rebuild waits until the control's handle exists, re-triggering itself until
 		    // then. A call that still came on the timer's thread (the handle was created meanwhile)
-		    // re-triggers too, so the rebuild runs on the control's thread.
-		    if (Created && !InvokeRequired)
+		    // re-triggers too, so the rebuild runs on the control's thread. Under Mono, Created is
+		    // already true and InvokeRequired still false while the handles are being created, so
+		    // the timer's (pool) thread is recognised by itself.
+		    if (Created && !InvokeRequired && !System.Threading.Thread.CurrentThread.IsThreadPoolThread)
 		    {
 			    InitVisualControls();
 		    }

@@ -341,6 +341,10 @@ namespace de.dordato.framework.matrix
 
 				// Setting Width and Height raises OnResize only when the size changes, so this
 				// call also repositions a menu of unchanged size.
+				// Under Mono a move made by OnResize while the size is being set is undone by that
+				// size change (the window stays put, Location already holds the new place); taking
+				// the bounds back from the window lets the call below move it.
+				UpdateBounds();
 				OnResize(EventArgs.Empty);												// Correct location of menu can only be calculated here!
 
 				PrepareFlexButtonsForDispose();

@@ -767,6 +767,10 @@ namespace de.dordato.framework.matrix
 		public void ShowDialog (de.dordato.winforms.DialogResultHandler dialogResultHandler)
 		{
 			this.dialogResultHandler = dialogResultHandler;
+			// Under Mono the keyboard focus stays on a control of the page that was taken off the
+			// form for this dialog, so the form's key preview (the F keys) gets no key: the
+			// dialog takes the focus itself.
+			Focus();
 
 
 			Invalidate();

@@ -1,0 +1,893 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using de.dordato.framework.matrix;
+using de.dordato.pm.core;
+using de.dordato.winforms;
+using Xunit;
+using Timer = System.Windows.Forms.Timer;
+
+namespace Tests
+{
+	/// <summary>
+	/// The program MatrixMain, started once for all Program tests in an application domain of its
+	/// own whose entry assembly is MatrixMain.exe: its Main runs through AppDomain.ExecuteAssembly
+	/// (MF's services for the program folder, the splash, FormMain.Init on the shipped resources/,
+	/// Application.Run). MF is a once-per-domain singleton that ends the process on a second start or
+	/// on a restart, and its window stays open until the process ends. Main takes the folder from the
+	/// command line (here the test host's), so MF's services for the test's program folder are made
+	/// first, on the same thread; Main's own call then finds them made.
+	/// The program's statics (MF, the error handler, the synchronizing control, the translators, the
+	/// data views) stay in its domain, away from the other test classes. A test's body is a lambda
+	/// without captures (its class is serializable) that runs in the program's domain; P holds the
+	/// steps a user takes there.
+	/// </summary>
+	public sealed class ProgramFixture
+	{
+		readonly ProgramDriver driver;
+
+		public ProgramFixture()
+		{
+			string sOut = Path.GetDirectoryName(typeof(ProgramFixture).Assembly.Location);
+			// The program folder lies one level down, so the backup and Temp folders PageUpdate puts
+			// beside it stay in this test's folder.
+			string sRoot = TestData.NewDir() + "MatrixMain" + Path.DirectorySeparatorChar;
+			Directory.CreateDirectory(sRoot + "resources");
+			foreach (string sFile in Directory.GetFiles(Path.Combine(sOut, "resources")))
+				File.Copy(sFile, sRoot + "resources" + Path.DirectorySeparatorChar + Path.GetFileName(sFile));
+			// The program's build output (with the test assemblies the lambdas need); the menu loads
+			// its pages from <root>/Matrix.Dll: a copy of the loaded assembly resolves to it.
+			foreach (string sFile in Directory.GetFiles(sOut))
+				File.Copy(sFile, sRoot + Path.GetFileName(sFile));
+			File.Copy(sRoot + "Matrix.dll", sRoot + "Matrix.Dll");
+			P.SeedFileDb(sRoot);
+
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = sRoot;
+			setup.ConfigurationFile = sRoot + "MatrixMain.exe.config";
+			AppDomain domain = AppDomain.CreateDomain("MatrixMain", null, setup);
+			domain.SetData("Root", sRoot);
+			domain.SetData("Out", sOut);
+			Thread thread = new Thread(() =>
+			{
+				domain.DoCallBack(P.CreateServices);
+				domain.ExecuteAssembly(sRoot + "MatrixMain.exe");
+			});
+			thread.IsBackground = true;
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			driver = (ProgramDriver)domain.CreateInstanceAndUnwrap(typeof(ProgramDriver).Assembly.FullName, typeof(ProgramDriver).FullName);
+			DateTime dtEnd = DateTime.Now.AddSeconds(120);
+			while (!driver.Started())
+			{
+				if (!thread.IsAlive || DateTime.Now > dtEnd)
+					throw new Xunit.Sdk.XunitException("MatrixMain did not start");
+				Thread.Sleep(100);
+			}
+		}
+
+		/// <summary>Runs a test's body in the program's domain.</summary>
+		public void Run(Action body)
+		{
+			Throw(driver.Run(body, null));
+		}
+
+		public void Run<T>(Action<T> body, T arg)
+		{
+			Throw(driver.Run(body, new object[] { arg }));
+		}
+
+		static void Throw(string sFailure)
+		{
+			if (sFailure != null)
+				throw new Xunit.Sdk.XunitException(sFailure);
+		}
+	}
+
+	/// <summary>Lives in the program's domain; failures come back as text.</summary>
+	public sealed class ProgramDriver : MarshalByRefObject
+	{
+		/// <summary>True once the main window shows; notes the page the program started on.</summary>
+		public bool Started()
+		{
+			if (MF.Services == null || !MF.Services.MatrixInitialized || P.Main == null || !P.Main.IsHandleCreated)
+				return false;
+			return P.Ui(() =>
+			{
+				if (P.PageAtStart == null && P.Main.Visible)
+					P.PageAtStart = P.Nav.CurrentNode.FullNavId;
+				return P.Main.Visible;
+			});
+		}
+
+		public string Run(Delegate body, object[] args)
+		{
+			try
+			{
+				body.DynamicInvoke(args);
+				return null;
+			}
+			catch (System.Reflection.TargetInvocationException ex)
+			{
+				return ex.InnerException.ToString();
+			}
+			catch (Exception ex)
+			{
+				return ex.ToString();
+			}
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+	}
+
+
+	/// <summary>The user's steps in the running program; the UI parts run on its UI thread.</summary>
+	public static class P
+	{
+		public static string PageAtStart;
+
+		public static FormMain Main
+		{
+			get { return MF.Services.FormMain as FormMain; }
+		}
+
+		public static NavigationController Nav
+		{
+			get { return MF.Services.NavigationController; }
+		}
+
+		public static PmDataView Setup
+		{
+			get { return MF.Services.PmDataViewForSetup; }
+		}
+
+		/// <summary>
+		/// The data the program finds at its start: the FileDB holds a file it can't read, the
+		/// backup folder an older and a newer backup of the machine's data.
+		/// </summary>
+		public static void SeedFileDb(string sRoot)
+		{
+			string sStage = TestData.NewDir();
+			string sMachineDir = Path.Combine(sStage, "FileDB.xml", "PmMachine");
+			Directory.CreateDirectory(sMachineDir);
+			Directory.CreateDirectory(sRoot + "FileDB.Backups");
+			foreach (string sBackup in new[] { "20000101T000000", "20100101T000000" })
+			{
+				string sType = sBackup.StartsWith("2010") ? "Newest backup" : "Oldest backup";
+				File.WriteAllText(Path.Combine(sMachineDir, "T.dat"),
+					"H: Category(\"Machine\")\r\nH: Type(\"\")\r\nD:Machine.MachineType=\"" + sType + "\";\r\n");
+				ZipUtils.WriteDir2ZipFile(Path.Combine(sStage, "FileDB.xml"), sRoot + "FileDB.Backups" + Path.DirectorySeparatorChar + sBackup + "_FileDb.zip");
+			}
+			Directory.CreateDirectory(sRoot + Path.Combine("FileDB.xml", "PmMachine"));
+			File.WriteAllText(sRoot + Path.Combine("FileDB.xml", "PmMachine", "T.dat"), "<broken");
+		}
+
+		/// <summary>
+		/// Main's first step with the test's program folder, on Main's thread; the user answers the
+		/// start's offer to restore the FileDB with OK.
+		/// </summary>
+		public static void CreateServices()
+		{
+			MF.Create_MF_Services((string)AppDomain.CurrentDomain.GetData("Root"));
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form form in OpenForms())
+				{
+					Button ok = form.Modal && form.Text == "MatrixMain" ? FindButton(form, DialogResult.OK) : null;
+					if (ok != null)
+					{
+						ok.PerformClick();
+						timer.Dispose();
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		public static T Ui<T>(Func<T> step)
+		{
+			T result = default(T);
+			Exception failure = null;
+			IAsyncResult ar = Main.BeginInvoke(new MethodInvoker(() =>
+			{
+				try { result = step(); }
+				catch (Exception ex) { failure = ex; }
+			}));
+			if (!ar.AsyncWaitHandle.WaitOne(60000))
+				throw new TimeoutException("UI step did not end");
+			Main.EndInvoke(ar);
+			if (failure != null)
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+			return result;
+		}
+
+		public static void Ui(Action step)
+		{
+			Ui(() => { step(); return 0; });
+		}
+
+		public static void WaitFor(Func<bool> condition, string sWhat)
+		{
+			DateTime dtEnd = DateTime.Now.AddSeconds(20);
+			while (!Ui(condition))
+			{
+				Assert.True(DateTime.Now < dtEnd, "Timed out waiting for " + sWhat);
+				Thread.Sleep(50);
+			}
+		}
+
+		/// <summary>
+		/// Each test starts on the start page with admin logged on, no dialog open and the data as
+		/// saved (a page left with changes asks whether to keep them: No).
+		/// </summary>
+		public static void Home()
+		{
+			Answering(() =>
+			{
+				while (Nav.IsNavigationSuspended)
+					Nav.ShowDialogEnd(true);
+				MF.Services.UserManager.UserLogOn("admin", "");
+				Nav.NavigateTo("Start");
+				if (Setup.IsAnyDirty())
+					Setup.LoadAll();
+			}, DialogResult.No);
+			ErrorFiles = Directory.GetFiles(MF.Services.LogDir.FullName, "*_Exception.txt").Length;
+		}
+
+		static int ErrorFiles;
+
+		/// <summary>An error shows as the program's exception box (a dialog page) and a file.</summary>
+		public static void AssertNoError()
+		{
+			Thread.Sleep(300);
+			string sDialog = Ui(() =>
+			{
+				if (!Nav.IsNavigationSuspended)
+					return null;
+				foreach (Control control in Nav.NavigatableContainer.Controls)
+					if (control is PageMessageBox)
+						return ((PageMessageBox)control).MessageBoxText;
+				return "a dialog";
+			});
+			Assert.Null(sDialog);
+			Assert.Equal(ErrorFiles, Directory.GetFiles(MF.Services.LogDir.FullName, "*_Exception.txt").Length);
+		}
+
+		/// <summary>As the task bar does: the navigation controller goes to a full nav id.</summary>
+		public static Control Navigate(string sFullNavId)
+		{
+			return Ui(() =>
+			{
+				Nav.NavigateTo(sFullNavId);
+				return Nav.CurrentNode.Navigatable as Control;
+			});
+		}
+
+		public static Control Find(Control parent, string sName)
+		{
+			Control[] found = parent.Controls.Find(sName, true);
+			Assert.True(found.Length == 1, sName + " not found");
+			return found[0];
+		}
+
+		public static void Click(Control parent, string sName)
+		{
+			((Button)Find(parent, sName)).PerformClick();
+		}
+
+		public static PageMessageBox Dialog()
+		{
+			foreach (Control control in Nav.NavigatableContainer.Controls)
+				if (control is PageMessageBox && control.Visible)
+					return (PageMessageBox)control;
+			return null;
+		}
+
+		static Form[] OpenForms()
+		{
+			List<Form> forms = new List<Form>();
+			foreach (Form form in Application.OpenForms)
+				forms.Add(form);
+			return forms.ToArray();
+		}
+
+		/// <summary>The button of a box for an answer: the program's boxes name them, Mono's label them.</summary>
+		static Button FindButton(Control parent, DialogResult answer)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				Button button = control as Button;
+				if (button != null && button.Visible && (button.Text == answer.ToString()
+					|| string.Equals(button.Name, "flexButton" + answer, StringComparison.OrdinalIgnoreCase)))
+					return button;
+				button = FindButton(control, answer);
+				if (button != null)
+					return button;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Runs a step on the UI thread; the modal boxes it opens are answered in turn as a user
+		/// clicks (the last answer for any further box). Gives the boxes' texts.
+		/// </summary>
+		public static List<string> Answering(Action step, params DialogResult[] answers)
+		{
+			return Ui(() =>
+			{
+				List<string> texts = new List<string>();
+				// a box is answered once per showing (a page may show the same box again)
+				HashSet<Form> answered = new HashSet<Form>();
+				EventHandler hidden = (s, e) => answered.Remove((Form)s);
+				Timer timer = new Timer();
+				timer.Interval = 100;
+				timer.Tick += (s, e) =>
+				{
+					foreach (Form form in OpenForms())
+					{
+						Button button = form.Visible && form.Modal && !answered.Contains(form)
+							? FindButton(form, answers[Math.Min(texts.Count, answers.Length - 1)]) : null;
+						if (button != null)
+						{
+							answered.Add(form);
+							form.VisibleChanged -= hidden;
+							form.VisibleChanged += hidden;
+							FormMessageBoxWithTimeout box = form as FormMessageBoxWithTimeout;
+							texts.Add(box != null ? box.MessageBoxText : form.Text);
+							button.PerformClick();
+						}
+					}
+				};
+				timer.Start();
+				try
+				{
+					step();
+				}
+				finally
+				{
+					timer.Dispose();
+					foreach (Form form in OpenForms())
+						form.VisibleChanged -= hidden;
+				}
+				return texts;
+			});
+		}
+	}
+
+	[CollectionDefinition("Program")]
+	public class ProgramCollection : ICollectionFixture<ProgramFixture>
+	{
+	}
+
+	/// <summary>Issue 10: the program's start and the user's first jobs.</summary>
+	[Collection("Program")]
+	public class ProgramStartTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramStartTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		[Fact]
+		public void Start_ShowsHeaderTaskBarAndStartPageWithServicesUp()
+		{
+			p.Run(() => P.Ui(() =>
+			{
+				Assert.Equal("Start", P.PageAtStart);
+				Assert.IsType<PageMatrixStartPage>(P.Nav.GetNavNodeByFullNavId("Start").Navigatable);
+				MatrixHeader header = Assert.IsType<MatrixHeader>(P.Main.Header);
+				Assert.True(header.Visible && MF.Services.MatrixTaskBar.Visible);
+				Assert.Equal("MatrixMain", P.Main.Text);
+				Assert.NotNull(P.Nav.GetNavNodeByFullNavId("Settings").FlexButton);
+				Assert.Same(MF.Services.TranslateServiceGeneral, de.dordato.tl.TranslateServiceRegistry.Instance["MatrixGeneral"]);
+				Assert.True(MF.Services.MessagingService != null && MF.Services.SystemMessagingService != null);
+				Assert.True(Directory.Exists(Path.Combine(MF.Services.ApplicationDir.FullName, "LogFiles")));
+				Assert.Equal("admin", P.Setup.GetSelectorValues("User")[0]);
+			}));
+		}
+
+		/// <summary>The FileDB it can't read is restored from the newest backup (it took the oldest).</summary>
+		[Fact]
+		public void Start_RestoresTheNewestFileDbBackup()
+		{
+			p.Run(() => P.Ui(() =>
+			{
+				Assert.Equal("Newest backup", P.Setup.GetValue("Machine.MachineType", 0));
+				Assert.Equal("Newest backup", ((Header)P.Main.Header).MachineType);
+			}));
+		}
+
+		/// <summary>The menu's entries that open a page (the hidden ones are opened by their parent page).</summary>
+		public static IEnumerable<object[]> Pages()
+		{
+			System.Xml.XmlDocument menu = new System.Xml.XmlDocument();
+			menu.Load(Path.Combine(Path.GetDirectoryName(typeof(P).Assembly.Location), "resources", "MatrixMainStartMenuStructure.xml"));
+			foreach (System.Xml.XmlElement element in menu.SelectNodes("//*[@Navigatable and not(@Visible='false')]"))
+			{
+				string sFullNavId = element.GetAttribute("NavId");
+				for (System.Xml.XmlElement parent = (System.Xml.XmlElement)element.ParentNode; parent != menu.DocumentElement; parent = (System.Xml.XmlElement)parent.ParentNode)
+					sFullNavId = parent.GetAttribute("NavId") + "/" + sFullNavId;
+				yield return new object[] { sFullNavId };
+			}
+		}
+
+		/// <summary>Every page opens without an error; the PLC pages say that PVI is off (this start's setting).</summary>
+		[Theory]
+		[MemberData(nameof(Pages))]
+		public void Navigate_OpensEveryPageOfTheMenu(string sFullNavId)
+		{
+			p.Run(id =>
+			{
+				P.Home();
+				Control page = P.Navigate(id);
+				P.Ui(() =>
+				{
+					if (id.StartsWith("Diagnosis/Pvi/"))
+					{
+						Assert.Equal("Die PVI-Schnittstelle ist nicht aktiviert!", P.Dialog().MessageBoxText);
+						P.Nav.ShowDialogEnd(true);
+					}
+					else
+					{
+						Assert.Equal(id, P.Nav.CurrentNode.FullNavId);
+						Assert.True(page != null && page.Visible);
+					}
+				});
+				P.AssertNoError();
+				P.Home();
+			}, sFullNavId);
+		}
+
+		/// <summary>As PageUserLogOnDialog does: a wrong password is refused, admin's is taken; then log off.</summary>
+		[Fact]
+		public void LogOn_AdminThroughTheLogOnPage_ThenLogOff()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				P.Navigate("User/UserLogOff");
+				Control page = P.Navigate("User/UserLogOn/admin");
+				P.Ui(() =>
+				{
+					Assert.Equal("", MF.Services.UserManager.CurrentUser);
+					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditPassword")).SetValue(0, "wrong");
+					P.Click(page, "matrixButtonLogOn");
+					Assert.Equal("", MF.Services.UserManager.CurrentUser);
+					Assert.Equal("Falsches Passwort - Anmeldung abgelehnt", P.Dialog().MessageBoxText);
+					P.Click(P.Dialog(), "matrixButton3");
+					Assert.False(P.Nav.IsNavigationSuspended);
+
+					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditPassword")).SetValue(0, "");
+					P.Click(page, "matrixButtonLogOn");
+					Assert.Equal("admin", MF.Services.UserManager.CurrentUser);
+					Assert.Equal(MF.Services.UserManager.CurrentUserDisplayName, ((Header)P.Main.Header).User);
+					Assert.Contains("Administrator", ((Header)P.Main.Header).User);
+				});
+				P.Navigate("User/UserLogOff");
+				P.Ui(() => Assert.Equal("", MF.Services.UserManager.CurrentUser));
+				P.AssertNoError();
+				P.Home();
+			});
+		}
+
+		/// <summary>The language menu switches the shell to English and back.</summary>
+		[Fact]
+		public void Language_SwitchesToEnglishAndBack()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				P.Navigate("User/Language/en");
+				P.WaitFor(() => P.Nav.GetNavNodeByFullNavId("Settings").FlexButton.Text == "Settings", "the English task bar");
+				P.Ui(() => Assert.Equal("en", MF.Services.TranslateServiceGeneral.CurrentLocales[0]));
+				P.Navigate("User/Language/de");
+				P.WaitFor(() => P.Nav.GetNavNodeByFullNavId("Settings").FlexButton.Text == "Einstellungen", "the German task bar");
+				P.AssertNoError();
+				P.Home();
+			});
+		}
+
+		/// <summary>
+		/// A setting edited on PageGeneralSettings and saved with its OK is read back by a new data
+		/// manager on the same FileDB, as at the next start.
+		/// </summary>
+		[Fact]
+		public void Setting_EditedSavedWithOk_IsKeptForTheNextStart()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				Control page = P.Navigate("Settings/GeneralSettings");
+				P.Ui(() =>
+				{
+					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditSerialNr")).SetValue(0, "SN-4711");
+					Assert.True(P.Setup.IsDirty("Machine"));
+					P.Click(page, "matrixButtonOk");
+					Assert.False(P.Setup.IsDirty("Machine"));
+					Assert.Equal("Start", P.Nav.CurrentNode.FullNavId);
+				});
+				P.AssertNoError();
+
+				PmDataManager manager = new PmDataManager();
+				manager.InitForFileDb(MF.Services.FileDbDir.FullName, MF.Services.FileDbSystemDir.FullName);
+				foreach (string sModel in new[] { "MatrixPmDataModel.xml", "MatrixMainPmDataModel.xml" })
+					manager.AddModelXmlFile(Path.Combine(MF.Services.ResourceDir.FullName, sModel));
+				manager.LoadDataModel();
+				manager.AddPresetXmlFile(Path.Combine(MF.Services.ResourceDir.FullName, "MatrixMainPresets.xml"));
+				PmFactory factory = new PmFactory();
+				factory.AddPmDataManager("MatrixPmDataManager", manager);
+				factory.CreatePmDataViewport("SetupViewport", "MatrixPmDataManager", "");
+				PmDataView view = new PmDataView();
+				view.PmDataViewName = "NextStart";
+				try
+				{
+					view.InitDistributed(factory, "SetupViewport", "MatrixPmDataManager");
+					view.LoadAll();
+					Assert.Equal("SN-4711", view.GetValue("Machine.SerialNr", 0));
+				}
+				finally
+				{
+					PmDataView.RemoveDataView("NextStart");
+				}
+			});
+		}
+
+		/// <summary>
+		/// Cancel on a changed page asks before discarding: "Abbruch" (with the menu's F-keys) keeps
+		/// the page and its change (it answered OK and discarded), OK discards and leaves.
+		/// </summary>
+		[Fact]
+		public void Cancel_OnAChangedPage_AsksBeforeDiscarding()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				Control page = P.Navigate("Settings/GeneralSettings");
+				P.Ui(() =>
+				{
+					string sSaved = P.Setup.GetValue("Machine.SerialNr", 0);
+					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditSerialNr")).SetValue(0, "SN-unsaved");
+					P.Click(page, "matrixButtonCancel");
+					Assert.Equal("Wollen Sie die Änderungen wirklich verwerfen?", P.Dialog().MessageBoxText);
+					P.Click(P.Dialog(), "matrixButton2");
+					Assert.False(P.Nav.IsNavigationSuspended);
+					Assert.Equal("Settings/GeneralSettings", P.Nav.CurrentNode.FullNavId);
+					Assert.Equal("SN-unsaved", P.Setup.GetValue("Machine.SerialNr", 0));
+
+					P.Click(page, "matrixButtonCancel");
+					P.Click(P.Dialog(), "matrixButton3");
+					Assert.Equal("Start", P.Nav.CurrentNode.FullNavId);
+					Assert.Equal(sSaved, P.Setup.GetValue("Machine.SerialNr", 0));
+				});
+				P.AssertNoError();
+			});
+		}
+	}
+
+	/// <summary>Slips on the start path: the task bar's hot keys and favourites.</summary>
+	[Collection("Program")]
+	public class ProgramTaskBarTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramTaskBarTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		/// <summary>F1 is Keys.F1 (it gave F2); digits stand for themselves.</summary>
+		[Theory]
+		[InlineData("F1", Keys.F1)]
+		[InlineData("F9", Keys.F9)]
+		[InlineData("5", Keys.D5)]
+		public void HotKey_GivesItsKey(string sHotKey, Keys key)
+		{
+			Assert.Equal((int)key, MatrixTaskBar.GetKeyDataFromHotKey(sHotKey));
+		}
+
+		/// <summary>
+		/// A favourite whose page is disabled is removed when chosen, and the one added after it is
+		/// renumbered (it parsed the page's title as a number); adding a favourite twice removes it.
+		/// </summary>
+		[Fact]
+		public void Favorites_DisabledPageIsRemovedAndTheOthersRenumbered()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				P.Navigate("System/Administration");
+				P.Navigate("Extras/FavoritesAdd");
+				P.Navigate("Settings/GeneralSettings");
+				P.Navigate("Extras/FavoritesAdd");
+				P.Ui(() =>
+				{
+					Assert.Equal("Favorite1", Favorite("System/Administration").GetProperty("NavId"));
+					Assert.Equal("Favorite2", Favorite("Settings/GeneralSettings").GetProperty("NavId"));
+					NavNode administration = P.Nav.GetNavNodeByFullNavId("System/Administration");
+					administration.PutProperty("Enabled", "false");
+					try
+					{
+						P.Nav.NavigateTo(Favorite("System/Administration").FullNavId);
+					}
+					finally
+					{
+						administration.PutProperty("Enabled", "true");
+					}
+					Assert.Equal("Settings/GeneralSettings", P.Nav.CurrentNode.FullNavId);
+					Assert.Null(Favorite("System/Administration"));
+					Assert.Equal("Favorite1", Favorite("Settings/GeneralSettings").GetProperty("NavId"));
+
+					P.Nav.NavigateTo("Extras/FavoritesAdd");
+					Assert.Null(Favorite("Settings/GeneralSettings"));
+				});
+				P.AssertNoError();
+				P.Home();
+			});
+		}
+
+		static NavNode Favorite(string sTargetFullNavId)
+		{
+			foreach (NavNode node in P.Nav.GetNavNodeByFullNavId("Extras").ChildNodes)
+				if (node.GetProperty("TargetFullNavId") == sTargetFullNavId)
+					return node;
+			return null;
+		}
+	}
+
+	/// <summary>Issue 9: online activation goes to the licence server's client, which refuses here.</summary>
+	[Collection("Program")]
+	public class ProgramActivationTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramActivationTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		/// <summary>The page's button, its question answered Yes: the refusal is shown, nothing is activated.</summary>
+		[Fact]
+		public void OnlineActivation_IsRefusedAndThePageShowsTheRefusal()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				Control page = P.Navigate("System/ProductActivation");
+				P.Ui(() => ((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditOnlineActivationCustomerName")).SetValue(0, "Test Customer"));
+				List<string> boxes = P.Answering(() => P.Click(page, "matrixButtonActivate"), DialogResult.Yes, DialogResult.OK);
+				Assert.Equal(2, boxes.Count);
+				Assert.StartsWith("Dieses System hat noch keine Matrix-Lizenz.", boxes[0]);
+				Assert.StartsWith("Ein Fehler trat bei der Produkt-Aktivierung auf.", boxes[1]);
+				Assert.Contains("Activation refused", boxes[1]);
+				P.Ui(() =>
+				{
+					Assert.Equal("", P.Setup.GetValue("System.ActivationCode", 0));
+					Assert.Equal("", P.Setup.GetValue("System.MatrixLicence", 0));
+					Assert.False(MF.Services.IsLocalMessageAppearance);
+				});
+				P.AssertNoError();
+				P.Home();
+			});
+		}
+	}
+
+	/// <summary>Issue 11: the host's facts through the WMI stand-in.</summary>
+	[Collection("Program")]
+	public class ProgramHostTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramHostTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		static Version Kernel()
+		{
+			string sRelease = File.ReadAllText("/proc/sys/kernel/osrelease");
+			System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(sRelease, @"^(\d+)\.(\d+)(?:\.(\d+))?");
+			return new Version(int.Parse(match.Groups[1].Value), int.Parse(match.Groups[2].Value), match.Groups[3].Success ? int.Parse(match.Groups[3].Value) : 0);
+		}
+
+		/// <summary>This machine's operating system as OsInfo reads it.</summary>
+		[Fact]
+		public void OsInfo_ReadsThisMachine()
+		{
+			Assert.Equal(Kernel(), de.dordato.util.OsInfo.Version);
+			Assert.Contains(de.dordato.util.OsInfo.Caption, File.ReadAllText("/etc/os-release"));
+			Assert.Equal(Environment.Is64BitOperatingSystem ? "64-bit" : "32-bit", de.dordato.util.OsInfo.OsArchitecture);
+			Assert.Equal("", de.dordato.util.OsInfo.ServicePack);
+			Assert.Equal(File.ReadAllText("/etc/machine-id").Trim(), de.dordato.util.OsInfo.SerialNumber);
+		}
+
+		/// <summary>The version checks compare major and minor with each Windows version's.</summary>
+		[Theory]
+		[InlineData("IsGreaterThanWinXp", 5, 1)]
+		[InlineData("IsGreaterThanWinVista", 6, 0)]
+		[InlineData("IsGreaterThanWin7", 6, 1)]
+		[InlineData("IsGreaterThanWin80", 6, 2)]
+		[InlineData("IsGreaterThanWin81", 6, 3)]
+		public void OsInfo_VersionCheck(string sCheck, int nMajor, int nMinor)
+		{
+			Version kernel = Kernel();
+			bool bExpected = kernel.Major > nMajor || kernel.Major == nMajor && kernel.Minor > nMinor;
+			Assert.Equal(bExpected, typeof(de.dordato.util.OsInfo).GetProperty(sCheck).GetValue(null));
+		}
+
+		/// <summary>
+		/// The product code PageAdministration shows comes from the machine's ids: the same at every
+		/// computation, another when the ids taking part are changed, the first again afterwards.
+		/// </summary>
+		[Fact]
+		public void ProductCode_FromTheMachinesIds_IsStable()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				Control page = P.Navigate("System/Administration");
+				string sCode = P.Ui(() => ((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditProductCode")).GetValue(0));
+				P.Home();
+				P.Ui(() =>
+				{
+					Assert.Matches("^[0-9A-F]{15}$", sCode);
+					Assert.Equal(sCode, P.Setup.GetValue("System.ProductCode", 0));
+					string[] saIds, saCaptions;
+					MF.Services.GetHardwareConfig(out saIds, out saCaptions);
+					Assert.NotEmpty(saIds);
+
+					// the activation check computes the codes again
+					Assert.False(MF.Services.IsLocalMessageAppearance);
+					Assert.Equal(sCode, P.Setup.GetValue("System.ProductCode", 0));
+
+					P.Setup.SetValue("System.MacAddrForProductCode", 0, "no such id");
+					Assert.False(MF.Services.IsLocalMessageAppearance);
+					Assert.NotEqual(sCode, P.Setup.GetValue("System.ProductCode", 0));
+					P.Setup.SetValue("System.MacAddrForProductCode", 0, "");
+					Assert.False(MF.Services.IsLocalMessageAppearance);
+					Assert.Equal(sCode, P.Setup.GetValue("System.ProductCode", 0));
+				});
+				P.AssertNoError();
+				P.Home();
+			});
+		}
+	}
+
+	/// <summary>Issue 12: PageUpdate with a manifest in a folder of the test's own.</summary>
+	[Collection("Program")]
+	public class ProgramUpdateTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramUpdateTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		/// <summary>
+		/// An offer of an update for a program: the available and the last compatible version are the
+		/// running one's plus an offset on the last part; the zip brings StartDelayed.exe and a new file.
+		/// </summary>
+		static string Offer(string sName, int nAvailable, int nCompatible)
+		{
+			Version current = new Version(P.Main.ApplicationVersion);
+			string sDir = TestData.NewDir();
+			File.WriteAllText(sDir + "Manifest.xml", "<ServerApplicationInfo><ApplicationName>" + sName + "</ApplicationName>"
+				+ "<AvailableVersion>" + new Version(current.Major, current.Minor, current.Build, current.Revision + nAvailable) + "</AvailableVersion>"
+				+ "<LastCompatibleVersion>" + new Version(current.Major, current.Minor, current.Build, current.Revision + nCompatible) + "</LastCompatibleVersion>"
+				+ "<UpdateHints>Neue Funktionen</UpdateHints><UpdateLocation>sub</UpdateLocation><Files><File Name=\"Update.zip\"/></Files></ServerApplicationInfo>");
+			string sContent = TestData.NewDir();
+			File.Copy(MF.Services.ApplicationDir.FullName + "StartDelayed.exe", sContent + "StartDelayed.exe");
+			File.WriteAllText(sContent + "Update.txt", "new version");
+			Directory.CreateDirectory(sDir + "sub");
+			new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(sDir + Path.Combine("sub", "Update.zip"), sContent, true, null);
+			return sDir;
+		}
+
+		/// <summary>The page's check: the folder typed into its field, saved when it asks (Yes), other boxes OK.</summary>
+		static Control Check(string sDir, List<string> boxes)
+		{
+			Control page = P.Navigate("System/Update");
+			boxes.AddRange(P.Answering(() =>
+			{
+				((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditManifestFileLocation")).SetValue(0, sDir);
+				P.Click(page, "flexButtonLookForNewUpdates");
+			}, DialogResult.Yes, DialogResult.OK));
+			Assert.Equal("Vor dem Updaten speichern?", boxes[0]);
+			return page;
+		}
+
+		[Theory]
+		[InlineData("MatrixMain", 1, 0, true, false)]
+		[InlineData("MatrixMain", 0, 0, false, false)]
+		[InlineData("MatrixMain", 2, 1, true, true)]
+		[InlineData("OtherProgram", 1, 0, false, false)]
+		public void Check_OffersTheInstallOfANewerVersionOfThisProgram(string sName, int nAvailable, int nCompatible, bool bInstall, bool bIncompatible)
+		{
+			p.Run(args =>
+			{
+				P.Home();
+				List<string> boxes = new List<string>();
+				Control page = Check(Offer((string)args[0], (int)args[1], (int)args[2]), boxes);
+				P.Ui(() =>
+				{
+					Assert.Equal((string)args[0] == "MatrixMain" ? 1 : 2, boxes.Count);
+					if (boxes.Count == 2)
+						Assert.Equal("Name der Anwendung ist nicht identisch!", boxes[1]);
+					Assert.Equal((bool)args[3], P.Find(page, "flexButtonLoadAndInstall").Enabled);
+					string sHints = P.Find(page, "textBoxUpdateHints").Text;
+					Assert.Equal((bool)args[4], sHints.StartsWith("Die neue Version ist nicht kompatibel!"));
+					Assert.EndsWith("Neue Funktionen", sHints);
+				});
+				P.AssertNoError();
+				P.Home();
+			}, new object[] { sName, nAvailable, nCompatible, bInstall, bIncompatible });
+		}
+
+		/// <summary>
+		/// The install as the page's button runs it after its OK, up to the hand-over to
+		/// StartDelayed (the button's last step ends this process): the zip unpacked, the program
+		/// folder backed up by xcopy. Then StartDelayed as the program starts it: the new files in
+		/// the program folder, the data kept.
+		/// </summary>
+		[Fact]
+		public void Install_BacksUpTheProgramAndHandsTheNewFilesToStartDelayed()
+		{
+			p.Run(() =>
+			{
+				P.Home();
+				Control page = Check(Offer("MatrixMain", 1, 0), new List<string>());
+				DirectoryInfo program = MF.Services.ApplicationDir;
+				string sBin = Path.Combine(program.Parent.FullName, "Temp", "bin");
+				string sBackup = Path.Combine(program.Parent.FullName, program.Name + "_" + P.Main.ApplicationVersion);
+				string sPath = Environment.GetEnvironmentVariable("PATH");
+				Environment.SetEnvironmentVariable("PATH", Path.Combine((string)AppDomain.CurrentDomain.GetData("Out"), "OnPath") + Path.PathSeparator + sPath);
+				try
+				{
+					P.Ui(() =>
+					{
+						Assert.True(P.Find(page, "flexButtonLoadAndInstall").Enabled);
+						FormProgressMonitor monitor = new FormProgressMonitor();
+						monitor.Text = "Update";
+						monitor.CancelEnabled = false;
+						typeof(PageUpdate).GetField("formProgressMonitor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(page, monitor);
+						System.Reflection.MethodInfo update = typeof(PageUpdate).GetMethod("UpdateSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+						ThreadPool.QueueUserWorkItem(o => update.Invoke(page, new object[] { o }));
+						Assert.Equal(DialogResult.OK, monitor.ShowDialog(page.TopLevelControl));
+					});
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("PATH", sPath);
+				}
+				Assert.True(File.Exists(Path.Combine(sBin, "StartDelayed.exe")) && File.Exists(Path.Combine(sBin, "Update.txt")));
+				Assert.False(File.Exists(Path.Combine(program.Parent.FullName, "Temp", "Update.zip")));
+				Assert.True(File.Exists(Path.Combine(sBackup, "MatrixMain.exe")));
+				Assert.True(File.Exists(Path.Combine(sBackup, "resources", "MatrixMainStartMenuStructure.xml")));
+				Assert.True(Directory.Exists(Path.Combine(sBackup, "FileDB.xml")));
+
+				System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo(Path.Combine(sBin, "StartDelayed.exe"),
+					"\"" + program.FullName + "StartDelayed.exe\" 0 -C=Update -US=\"" + sBin + "\" -UT=\"" + program.FullName.TrimEnd(Path.DirectorySeparatorChar) + "\"");
+				start.UseShellExecute = false;
+				using (System.Diagnostics.Process startDelayed = System.Diagnostics.Process.Start(start))
+				{
+					Assert.True(startDelayed.WaitForExit(60000));
+					Assert.Equal(0, startDelayed.ExitCode);
+				}
+				Assert.Equal("new version", File.ReadAllText(program.FullName + "Update.txt"));
+				Assert.False(File.Exists(Path.Combine(sBackup, "Update.txt")));
+				Assert.True(Directory.Exists(program.FullName + "FileDB.xml"));
+				P.AssertNoError();
+				P.Home();
+			});
+		}
+	}
+}
