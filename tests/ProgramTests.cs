@@ -125,7 +125,6 @@ namespace Tests
 		}
 	}
 
-
 	/// <summary>The user's steps in the running program; the UI parts run on its UI thread.</summary>
 	public static class P
 	{
@@ -247,15 +246,7 @@ namespace Tests
 		public static void AssertNoError()
 		{
 			Thread.Sleep(300);
-			string sDialog = Ui(() =>
-			{
-				if (!Nav.IsNavigationSuspended)
-					return null;
-				foreach (Control control in Nav.NavigatableContainer.Controls)
-					if (control is PageMessageBox)
-						return ((PageMessageBox)control).MessageBoxText;
-				return "a dialog";
-			});
+			string sDialog = Ui(() => !Nav.IsNavigationSuspended ? null : Dialog() != null ? Dialog().MessageBoxText : "a dialog");
 			Assert.Null(sDialog);
 			Assert.Equal(ErrorFiles, Directory.GetFiles(MF.Services.LogDir.FullName, "*_Exception.txt").Length);
 		}

@@ -548,6 +548,8 @@ namespace de.dordato.pm.winforms
 			this.translateService = translateService;
 
 			InvalidateResize();
+			// The repaint translates the label; Mono's OnResize does not repaint by itself.
+			Invalidate();
 			if (PmDataItem != null && !DesignMode)
 			{
 				// Avoid firing the event in InitControl()!
