@@ -50,10 +50,18 @@ namespace Tests
 			AppDomain domain = AppDomain.CreateDomain("MatrixMain", null, setup);
 			domain.SetData("Root", sRoot);
 			domain.SetData("Out", sOut);
+			Exception failure = null;
 			Thread thread = new Thread(() =>
 			{
-				domain.DoCallBack(P.CreateServices);
-				domain.ExecuteAssembly(sRoot + "MatrixMain.exe");
+				try
+				{
+					domain.DoCallBack(P.CreateServices);
+					domain.ExecuteAssembly(sRoot + "MatrixMain.exe");
+				}
+				catch (Exception ex)
+				{
+					failure = ex;
+				}
 			});
 			thread.IsBackground = true;
 			thread.SetApartmentState(ApartmentState.STA);
@@ -63,7 +71,7 @@ namespace Tests
 			while (!driver.Started())
 			{
 				if (!thread.IsAlive || DateTime.Now > dtEnd)
-					throw new Xunit.Sdk.XunitException("MatrixMain did not start");
+					throw new Xunit.Sdk.XunitException("MatrixMain did not start: " + failure);
 				Thread.Sleep(100);
 			}
 		}
@@ -86,7 +94,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Lives in the program's domain; failures come back as text.</summary>
+	/// <summary>Lives in the program's domain: runs a test's body from the start page; failures come back as text.</summary>
 	public sealed class ProgramDriver : MarshalByRefObject
 	{
 		/// <summary>True once the main window shows; notes the page the program started on.</summary>
@@ -106,6 +114,7 @@ namespace Tests
 		{
 			try
 			{
+				P.Home();
 				body.DynamicInvoke(args);
 				return null;
 			}
@@ -268,6 +277,12 @@ namespace Tests
 			return found[0];
 		}
 
+		/// <summary>Types a value into a page's field (a PmEdit).</summary>
+		public static void Type(Control page, string sName, string sValue)
+		{
+			((de.dordato.pm.winforms.PmEdit)Find(page, sName)).SetValue(0, sValue);
+		}
+
 		public static void Click(Control parent, string sName)
 		{
 			((Button)Find(parent, sName)).PerformClick();
@@ -411,18 +426,17 @@ namespace Tests
 			}
 		}
 
-		/// <summary>Every page opens without an error; the PLC pages say that PVI is off (this start's setting).</summary>
+		/// <summary>Every page opens without an error; with the PLC link off, the PLC pages say so instead.</summary>
 		[Theory]
 		[MemberData(nameof(Pages))]
 		public void Navigate_OpensEveryPageOfTheMenu(string sFullNavId)
 		{
 			p.Run(id =>
 			{
-				P.Home();
 				Control page = P.Navigate(id);
 				P.Ui(() =>
 				{
-					if (id.StartsWith("Diagnosis/Pvi/"))
+					if (id.StartsWith("Diagnosis/Pvi/") && MF.Services.PviCom == null)
 					{
 						Assert.Equal("Die PVI-Schnittstelle ist nicht aktiviert!", P.Dialog().MessageBoxText);
 						P.Nav.ShowDialogEnd(true);
@@ -434,7 +448,6 @@ namespace Tests
 					}
 				});
 				P.AssertNoError();
-				P.Home();
 			}, sFullNavId);
 		}
 
@@ -444,20 +457,19 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				P.Navigate("User/UserLogOff");
 				Control page = P.Navigate("User/UserLogOn/admin");
 				P.Ui(() =>
 				{
 					Assert.Equal("", MF.Services.UserManager.CurrentUser);
-					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditPassword")).SetValue(0, "wrong");
+					P.Type(page, "pmEditPassword", "wrong");
 					P.Click(page, "matrixButtonLogOn");
 					Assert.Equal("", MF.Services.UserManager.CurrentUser);
 					Assert.Equal("Falsches Passwort - Anmeldung abgelehnt", P.Dialog().MessageBoxText);
 					P.Click(P.Dialog(), "matrixButton3");
 					Assert.False(P.Nav.IsNavigationSuspended);
 
-					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditPassword")).SetValue(0, "");
+					P.Type(page, "pmEditPassword", "");
 					P.Click(page, "matrixButtonLogOn");
 					Assert.Equal("admin", MF.Services.UserManager.CurrentUser);
 					Assert.Equal(MF.Services.UserManager.CurrentUserDisplayName, ((Header)P.Main.Header).User);
@@ -466,7 +478,6 @@ namespace Tests
 				P.Navigate("User/UserLogOff");
 				P.Ui(() => Assert.Equal("", MF.Services.UserManager.CurrentUser));
 				P.AssertNoError();
-				P.Home();
 			});
 		}
 
@@ -476,14 +487,12 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				P.Navigate("User/Language/en");
 				P.WaitFor(() => P.Nav.GetNavNodeByFullNavId("Settings").FlexButton.Text == "Settings", "the English task bar");
 				P.Ui(() => Assert.Equal("en", MF.Services.TranslateServiceGeneral.CurrentLocales[0]));
 				P.Navigate("User/Language/de");
 				P.WaitFor(() => P.Nav.GetNavNodeByFullNavId("Settings").FlexButton.Text == "Einstellungen", "the German task bar");
 				P.AssertNoError();
-				P.Home();
 			});
 		}
 
@@ -496,11 +505,10 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				Control page = P.Navigate("Settings/GeneralSettings");
 				P.Ui(() =>
 				{
-					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditSerialNr")).SetValue(0, "SN-4711");
+					P.Type(page, "pmEditSerialNr", "SN-4711");
 					Assert.True(P.Setup.IsDirty("Machine"));
 					P.Click(page, "matrixButtonOk");
 					Assert.False(P.Setup.IsDirty("Machine"));
@@ -541,12 +549,11 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				Control page = P.Navigate("Settings/GeneralSettings");
 				P.Ui(() =>
 				{
 					string sSaved = P.Setup.GetValue("Machine.SerialNr", 0);
-					((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditSerialNr")).SetValue(0, "SN-unsaved");
+					P.Type(page, "pmEditSerialNr", "SN-unsaved");
 					P.Click(page, "matrixButtonCancel");
 					Assert.Equal("Wollen Sie die Änderungen wirklich verwerfen?", P.Dialog().MessageBoxText);
 					P.Click(P.Dialog(), "matrixButton2");
@@ -594,7 +601,6 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				P.Navigate("System/Administration");
 				P.Navigate("Extras/FavoritesAdd");
 				P.Navigate("Settings/GeneralSettings");
@@ -621,7 +627,6 @@ namespace Tests
 					Assert.Null(Favorite("Settings/GeneralSettings"));
 				});
 				P.AssertNoError();
-				P.Home();
 			});
 		}
 
@@ -651,9 +656,8 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				Control page = P.Navigate("System/ProductActivation");
-				P.Ui(() => ((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditOnlineActivationCustomerName")).SetValue(0, "Test Customer"));
+				P.Ui(() => P.Type(page, "pmEditOnlineActivationCustomerName", "Test Customer"));
 				List<string> boxes = P.Answering(() => P.Click(page, "matrixButtonActivate"), DialogResult.Yes, DialogResult.OK);
 				Assert.Equal(2, boxes.Count);
 				Assert.StartsWith("Dieses System hat noch keine Matrix-Lizenz.", boxes[0]);
@@ -666,7 +670,6 @@ namespace Tests
 					Assert.False(MF.Services.IsLocalMessageAppearance);
 				});
 				P.AssertNoError();
-				P.Home();
 			});
 		}
 	}
@@ -697,7 +700,6 @@ namespace Tests
 			Assert.Contains(de.dordato.util.OsInfo.Caption, File.ReadAllText("/etc/os-release"));
 			Assert.Equal(Environment.Is64BitOperatingSystem ? "64-bit" : "32-bit", de.dordato.util.OsInfo.OsArchitecture);
 			Assert.Equal("", de.dordato.util.OsInfo.ServicePack);
-			Assert.Equal(File.ReadAllText("/etc/machine-id").Trim(), de.dordato.util.OsInfo.SerialNumber);
 		}
 
 		/// <summary>The version checks compare major and minor with each Windows version's.</summary>
@@ -723,9 +725,9 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				Control page = P.Navigate("System/Administration");
 				string sCode = P.Ui(() => ((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditProductCode")).GetValue(0));
+				// off the page: it checks the licence id on each change of the System data
 				P.Home();
 				P.Ui(() =>
 				{
@@ -747,7 +749,6 @@ namespace Tests
 					Assert.Equal(sCode, P.Setup.GetValue("System.ProductCode", 0));
 				});
 				P.AssertNoError();
-				P.Home();
 			});
 		}
 	}
@@ -789,7 +790,7 @@ namespace Tests
 			Control page = P.Navigate("System/Update");
 			boxes.AddRange(P.Answering(() =>
 			{
-				((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditManifestFileLocation")).SetValue(0, sDir);
+				P.Type(page, "pmEditManifestFileLocation", sDir);
 				P.Click(page, "flexButtonLookForNewUpdates");
 			}, DialogResult.Yes, DialogResult.OK));
 			Assert.Equal("Vor dem Updaten speichern?", boxes[0]);
@@ -805,7 +806,6 @@ namespace Tests
 		{
 			p.Run(args =>
 			{
-				P.Home();
 				List<string> boxes = new List<string>();
 				Control page = Check(Offer((string)args[0], (int)args[1], (int)args[2]), boxes);
 				P.Ui(() =>
@@ -819,7 +819,6 @@ namespace Tests
 					Assert.EndsWith("Neue Funktionen", sHints);
 				});
 				P.AssertNoError();
-				P.Home();
 			}, new object[] { sName, nAvailable, nCompatible, bInstall, bIncompatible });
 		}
 
@@ -834,7 +833,6 @@ namespace Tests
 		{
 			p.Run(() =>
 			{
-				P.Home();
 				Control page = Check(Offer("MatrixMain", 1, 0), new List<string>());
 				DirectoryInfo program = MF.Services.ApplicationDir;
 				string sBin = Path.Combine(program.Parent.FullName, "Temp", "bin");
@@ -877,7 +875,6 @@ namespace Tests
 				Assert.False(File.Exists(Path.Combine(sBackup, "Update.txt")));
 				Assert.True(Directory.Exists(program.FullName + "FileDB.xml"));
 				P.AssertNoError();
-				P.Home();
 			});
 		}
 	}

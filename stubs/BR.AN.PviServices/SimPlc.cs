@@ -210,19 +210,30 @@ namespace BR.AN.PviServices
             }
         }
 
-        /// <summary> One PLC cycle: the variables with a step advance. </summary>
+        /// <summary> One PLC cycle: the variables with a step advance, unless forced. </summary>
         private static void Cycle()
         {
             lock (sync)
             {
                 foreach (PlcVariable plcVariable in variables.Values)
                 {
-                    if (plcVariable.Step == 0)
+                    if (plcVariable.Step == 0 || IsForced(plcVariable))
                         continue;
                     for (int i = 0; i < plcVariable.Items.Length; i++)
                         plcVariable.Items[i] = PlcConvert.Advance(plcVariable.Type, plcVariable.Items[i], plcVariable.Step);
                 }
             }
+        }
+
+        /// <summary>
+        /// A variable is forced while its force flag &lt;name&gt;_BuRForce (a BOOL of the same task) is
+        /// TRUE: the PLC program then leaves it alone and it keeps the value a client writes.
+        /// </summary>
+        private static bool IsForced(PlcVariable plcVariable)
+        {
+            PlcVariable force;
+            return variables.TryGetValue(plcVariable.Task + "|" + plcVariable.Name + "_BuRForce", out force)
+                && PlcConvert.ToBool(force.Items[0]);
         }
 
         /// <summary> Lets every connected variable of every service compare its value with the PLC. </summary>

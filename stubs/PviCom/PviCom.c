@@ -11,7 +11,8 @@
  *   1. the file named by the environment variable SIMPLC_FILE,
  *   2. else SimPlc.txt beside this library (found through dladdr),
  *   3. else SimPlc.txt in the current directory.
- * Variables with a step advance every 100 ms. Clients read and write the values.
+ * Variables with a step advance every 100 ms, except while forced (<name>_BuRForce TRUE).
+ * Clients read and write the values.
  *
  * Like the real driver it works asynchronously: a request (create, read, write) returns at once;
  * the answer is a window message posted to the window the caller gave, with
@@ -334,12 +335,24 @@ static void simLoad(void)
     fclose(f);
 }
 
-/* Advances the variables with a step: one 100 ms cycle of the PLC. */
+static int simFind(const char *task, const char *name);
+
+/* A variable is forced while its force flag <name>_BuRForce (a BOOL of the same task) is TRUE:
+ * the PLC program then leaves it alone and it keeps the value a client writes. */
+static int simIsForced(const SimVar *v)
+{
+    char force[sizeof v->name + 16];
+    snprintf(force, sizeof force, "%s_BuRForce", v->name);
+    int f = simFind(v->task, force);
+    return f >= 0 && simVars[f].type == T_BOOL && simVars[f].num[0] != 0;
+}
+
+/* Advances the variables with a step, unless forced: one 100 ms cycle of the PLC. */
 static void simCycle(void)
 {
     for (int i = 0; i < nSimVars; i++) {
         SimVar *v = &simVars[i];
-        if (!v->hasStep || v->type == T_STRING) continue;
+        if (!v->hasStep || v->type == T_STRING || simIsForced(v)) continue;
         for (int e = 0; e < v->count; e++) {
             if (v->type == T_BOOL) v->num[e] = v->num[e] != 0 ? 0 : 1;
             else v->num[e] = normalize(v->type, v->num[e] + v->step);

@@ -116,6 +116,17 @@ namespace de.dordato.pm.winforms
 			// Create control first.
       this.CreateControl();
 
+      // Mono's X11 driver serves the one display connection from every thread that runs a message
+      // loop, and its keyboard code (input contexts) runs there unguarded: a second loop crashes
+      // libX11 (XFilterEvent) or hangs the UI thread. There the window belongs to the calling (UI)
+      // thread, whose loop dispatches the driver's messages.
+      if (Environment.OSVersion.Platform == PlatformID.Unix)
+      {
+        this.InitializeComponent();
+        this.CreateHandle();
+        return;
+      }
+
       // The form runs in its own message loop on a separate thread at raised priority.
       threadPvi = new System.Threading.Thread( new System.Threading.ThreadStart (RunFormPvi) );
 			threadPvi.Name = "PviHelperForm.RunFormPvi"+nInstanceCount.ToString();
