@@ -38,7 +38,7 @@ namespace BR.AN.PviServices
 
         /// <summary>
         /// One element. Assigning converts to this value's type and, on a variable with
-        /// WriteValueAutomatic, writes the variable.
+        /// WriteValueAutomatic, writes the variable when the element changed.
         /// </summary>
         public Value this[int index]
         {
@@ -54,11 +54,14 @@ namespace BR.AN.PviServices
                 if (value == null)
                     throw new ArgumentNullException("value");
                 object item = value.First();
+                bool bChanged;
                 lock (this)
                 {
-                    items[index] = dataType == DataType.Unknown ? item : PlcConvert.To(dataType, item);
+                    object newItem = dataType == DataType.Unknown ? item : PlcConvert.To(dataType, item);
+                    bChanged = !object.Equals(items[index], newItem);
+                    items[index] = newItem;
                 }
-                if (owner != null)
+                if (owner != null && bChanged)
                     owner.OnLocalChange();
             }
         }

@@ -1,8 +1,8 @@
 // Stand-in for the PVI services library (BR.AN.PviServices): a process variable, local to a Task
 // or global on a Cpu. Connect binds it to the simulated PLC by its Address (a name, a struct
 // member "s.m" or an array element "a[2]"); values are read, written (explicitly or, with
-// WriteValueAutomatic, on every assignment) and refreshed every RefreshTime ms while Active
-// (Polling, or Access.Event), raising the events of the variable's collection.
+// WriteValueAutomatic, on every assignment that changes the value) and refreshed every RefreshTime
+// ms while Active (Polling, or Access.Event), raising the events of the variable's collection.
 using System;
 
 namespace BR.AN.PviServices
@@ -40,7 +40,8 @@ namespace BR.AN.PviServices
 
         /// <summary>
         /// The local value. Assigning converts to the PLC type of a connected variable and, with
-        /// WriteValueAutomatic, writes it to the PLC.
+        /// WriteValueAutomatic, writes it to the PLC when it changed (assigning the value the
+        /// variable already holds, e.g. the one just taken from the PLC, writes nothing).
         /// </summary>
         public Value Value
         {
@@ -51,10 +52,14 @@ namespace BR.AN.PviServices
                     throw new ArgumentNullException("value");
                 if (!object.ReferenceEquals(value, this.value))
                 {
+                    object[] oldItems = this.value.CopyItems();
+                    DataType oldType = this.value.DataType;
                     if (IsConnected && this.value.DataType != DataType.Unknown)
                         this.value.AssignConverted(value);
                     else
                         this.value.Assign(value.DataType, value.CopyItems());
+                    if (oldType == this.value.DataType && SameItems(oldItems, this.value.CopyItems()))
+                        return;
                 }
                 OnLocalChange();
             }

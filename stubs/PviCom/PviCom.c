@@ -23,7 +23,8 @@
  * PviXCreateRequest answers with the create response on (hWndResEventMsg, nResEventMsgNo,
  * nResEventParam); a link's events (data changes, errors) and the answers of PviXReadRequest go to
  * the event message the caller named (hWndEventMsg, nEventMsgNo, nEventParam).
- * Messages are posted from a worker thread through Mono's WinForms: the internal
+ * Messages are posted from a worker thread through Mono's WinForms of the AppDomain that called
+ * PviXInitialize for the instance (a test runner has several): the internal
  * System.Windows.Forms.XplatUI.PostMessage(IntPtr, Msg, IntPtr, IntPtr), reached through Mono's
  * embedding API (mono_* functions found with dlsym).
  *
@@ -183,6 +184,8 @@ typedef struct {
 typedef struct PostJob {
     long long due;
     int hwnd, msg, wparam, lparam;
+    int hPvi;          /* the instance the answer belongs to (0: unknown) */
+    void *domain;      /* its AppDomain */
     struct PostJob *next;
 } PostJob;
 
@@ -205,6 +208,7 @@ static int maxLinkId = 0;
 static Resp resps[MAX_RESP];
 static int nextRespId = 1;
 static int instUsed[MAX_INST];
+static void *instDomain[MAX_INST];   /* AppDomain that called PviXInitialize (a test runner has several) */
 static int nInstances = 0;
 
 static PostJob *jobHead = NULL, *jobTail = NULL;
@@ -609,11 +613,13 @@ typedef void *(*fn_image_loaded)(const char *);
 typedef void *(*fn_class_from_name)(void *, const char *, const char *);
 typedef void *(*fn_get_method)(void *, const char *, int);
 typedef void *(*fn_runtime_invoke)(void *, void *, void **, void **);
+typedef int (*fn_domain_set)(void *, int);
 
 static void *postMethod = NULL;
 static fn_runtime_invoke monoInvoke = NULL;
+static fn_domain_set monoDomainSet = NULL;
 static void *monoThread = NULL;
-static void *callerDomain = NULL;   /* AppDomain of the last PviXInitialize (a test runner has several) */
+static void *callerDomain = NULL;   /* AppDomain of the last PviXInitialize */
 
 /* Attaches the worker thread to Mono and finds XplatUI.PostMessage (once WinForms is loaded). */
 static int monoPrepare(void)
@@ -625,7 +631,8 @@ static int monoPrepare(void)
     fn_class_from_name classFromName = (fn_class_from_name)dlsym(RTLD_DEFAULT, "mono_class_from_name");
     fn_get_method getMethod = (fn_get_method)dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
     monoInvoke = (fn_runtime_invoke)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
-    if (!getRoot || !attach || !imageLoaded || !classFromName || !getMethod || !monoInvoke) return 0;
+    monoDomainSet = (fn_domain_set)dlsym(RTLD_DEFAULT, "mono_domain_set");
+    if (!getRoot || !attach || !imageLoaded || !classFromName || !getMethod || !monoInvoke || !monoDomainSet) return 0;
     void *domain = callerDomain ? callerDomain : getRoot();
     if (!domain) return 0;
     if (!monoThread) monoThread = attach(domain);
@@ -645,13 +652,15 @@ static void monoRelease(void)
     postMethod = NULL;
 }
 
-static void postMessage(int hwnd, int msg, int wparam, int lparam)
+/* Posts in the caller's AppDomain: its WinForms owns the window. */
+static void postMessage(void *domain, int hwnd, int msg, int wparam, int lparam)
 {
     intptr_t h = hwnd, w = wparam, l = lparam;
     int32_t m = msg;
     void *args[4] = { &h, &m, &w, &l };
     void *exc = NULL;
     if (!hwnd || !monoPrepare()) return;
+    if (domain) monoDomainSet(domain, 0);
     monoInvoke(postMethod, NULL, args, &exc);
 }
 
@@ -708,6 +717,13 @@ static void queuePost(int delayMs, int hwnd, int msg, int wparam, int lparam)
     j->msg = msg;
     j->wparam = wparam;
     j->lparam = lparam;
+    {
+        Resp *r = &resps[wparam % MAX_RESP];   /* wparam is the response ID */
+        if (r->used && r->id == wparam && r->hPvi > 0 && r->hPvi < MAX_INST) {
+            j->hPvi = r->hPvi;
+            j->domain = instDomain[r->hPvi];
+        }
+    }
     if (jobTail) jobTail->next = j; else jobHead = j;
     jobTail = j;
 }
@@ -765,6 +781,10 @@ static void *workerMain(void *arg)
                 *pp = j->next;
                 if (jobTail == j) jobTail = prev;
                 j->next = NULL;
+                if (j->hPvi && !instUsed[j->hPvi]) {
+                    free(j);   /* the instance is gone (and maybe its AppDomain) */
+                    continue;
+                }
                 *tail = j;
                 tail = &j->next;
             } else {
@@ -776,7 +796,7 @@ static void *workerMain(void *arg)
         while (ready) {
             PostJob *j = ready;
             ready = j->next;
-            postMessage(j->hwnd, j->msg, j->wparam, j->lparam);
+            postMessage(j->domain, j->hwnd, j->msg, j->wparam, j->lparam);
             free(j);
         }
     }
@@ -1118,7 +1138,7 @@ EXPORT int PviXInitialize(int *hPvi, int nTimeout, int nRetryTime, const char *s
     {
         /* the messages go to the WinForms of the caller's AppDomain */
         void *(*domainGet)(void) = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_domain_get");
-        if (domainGet) callerDomain = domainGet();
+        if (domainGet) callerDomain = instDomain[h] = domainGet();
     }
     if (!workerRunning) {
         workerStop = 0;

@@ -15,7 +15,6 @@ namespace de.dordato.framework.matrix
 	{
         private de.dordato.pm.winforms.PmEdit pmEditPviInterface;
         private de.dordato.pm.winforms.PmEdit pmEditActivateAxis;
-        private de.dordato.pm.winforms.PmEdit pmEditPlcSetPoint;
         private MatrixButton matrixButtonOk;
         private MatrixButton matrixButtonCancel;
         private System.Windows.Forms.Panel panel1;
@@ -72,7 +71,6 @@ namespace de.dordato.framework.matrix
             this.components = new System.ComponentModel.Container();
             this.pmEditPviInterface = new de.dordato.pm.winforms.PmEdit();
             this.pmEditActivateAxis = new de.dordato.pm.winforms.PmEdit();
-            this.pmEditPlcSetPoint = new de.dordato.pm.winforms.PmEdit();
             this.matrixButtonOk = new de.dordato.framework.matrix.MatrixButton();
             this.matrixButtonCancel = new de.dordato.framework.matrix.MatrixButton();
             this.pmDataGroupPviVariables = new de.dordato.pm.winforms.PmDataGroup(this.components);
@@ -89,7 +87,6 @@ namespace de.dordato.framework.matrix
             ((System.ComponentModel.ISupportInitialize)(this.pmMiniTouchKeyboardController)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditPviInterface)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditActivateAxis)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.pmEditPlcSetPoint)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmDataGroupPviVariables)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditPviSourceStationNumber)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditPviTargetStationNumber)).BeginInit();
@@ -139,23 +136,6 @@ namespace de.dordato.framework.matrix
             this.pmEditActivateAxis.Size = new System.Drawing.Size(624, 24);
             this.pmEditActivateAxis.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
             this.pmEditActivateAxis.TabIndex = 13;
-            // 
-            // pmEditPlcSetPoint
-            // 
-            this.pmEditPlcSetPoint.Alignment = de.dordato.pm.winforms.CompositeAlignment.Horizontal_Middle_Center;
-            this.pmEditPlcSetPoint.Location = new System.Drawing.Point(7, 296);
-            this.pmEditPlcSetPoint.Name = "pmEditPlcSetPoint";
-            this.pmEditPlcSetPoint.NavGroupId = "";
-            this.pmEditPlcSetPoint.NavOperator = null;
-            this.pmEditPlcSetPoint.PmAttributes = "";
-            this.pmEditPlcSetPoint.PmDataViewName = "OperationView";
-            this.pmEditPlcSetPoint.PmId = "Machine.PlcSetPoint";
-            this.pmEditPlcSetPoint.PmMiniTouchKeyboardActive = false;
-            this.pmEditPlcSetPoint.PmRowsOffset = 0;
-            this.pmEditPlcSetPoint.ReadOnly = false;
-            this.pmEditPlcSetPoint.Size = new System.Drawing.Size(312, 24);
-            this.pmEditPlcSetPoint.SpecialEditor = de.dordato.pm.winforms.SpecialEditor.none;
-            this.pmEditPlcSetPoint.TabIndex = 13;
             // 
             // matrixButtonOk
             // 
@@ -337,7 +317,6 @@ namespace de.dordato.framework.matrix
             this.Controls.Add(this.matrixButtonOk);
             this.Controls.Add(this.pmEditPviInterface);
             this.Controls.Add(this.pmEditActivateAxis);
-            this.Controls.Add(this.pmEditPlcSetPoint);
             this.Controls.Add(this.matrixButtonCancel);
             this.Controls.Add(this.panel1);
             this.Controls.Add(this.pmEditPviSourceStationNumber);
@@ -353,7 +332,6 @@ namespace de.dordato.framework.matrix
             ((System.ComponentModel.ISupportInitialize)(this.pmMiniTouchKeyboardController)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditPviInterface)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditActivateAxis)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.pmEditPlcSetPoint)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmDataGroupPviVariables)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditPviSourceStationNumber)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pmEditPviTargetStationNumber)).EndInit();

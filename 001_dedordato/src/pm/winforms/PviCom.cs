@@ -230,7 +230,8 @@ namespace de.dordato.pm.winforms
                 PviHelperForm = new PviHelperForm();
                 PviHelperForm.WndProcDelegate = new WndProcDelegate(PviWndProc);
                 PviHelperForm.Init();
-                // The answers are posted to the helper form's window, which its thread creates.
+                // The answers are posted to the helper form's window, which its thread creates (under
+                // Mono's X11 driver the calling thread, see PviHelperForm.Init).
                 int nStart = Environment.TickCount;
                 while (!PviHelperForm.IsHandleCreated && Environment.TickCount - nStart < 5000)
                 {
