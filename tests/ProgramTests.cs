@@ -451,6 +451,41 @@ namespace Tests
 			}, sFullNavId);
 		}
 
+		/// <summary>
+		/// The PLC link as shipped (the driver's stand-in and its simulated PLC): Watch > Hinzufügen, the
+		/// PLC's counter checked on the select page, OK; the watch list shows its value and follows the PLC.
+		/// </summary>
+		[Fact]
+		public void Watch_AddsAPlcVariableAndFollowsItsValue()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Diagnosis/Pvi/Watch");
+				P.Ui(() => P.Click(page, "matrixButtonAddParam"));
+				Control select = P.Ui(() => P.Nav.CurrentNode.Navigatable as Control);
+				ListView variables = P.Ui(() => (ListView)P.Find(select, "pmListView"));
+				Func<ListView, ListViewItem> counter = list =>
+				{
+					foreach (ListViewItem item in list.Items)
+						foreach (ListViewItem.ListViewSubItem subItem in item.SubItems)
+							if (subItem.Text == "gCounter")
+								return item;
+					return null;
+				};
+				P.WaitFor(() => counter(variables) != null, "the PLC's variables");
+				P.Ui(() =>
+				{
+					counter(variables).Checked = true;
+					P.Click(select, "matrixButtonOK");
+				});
+				ListView watch = P.Ui(() => (ListView)P.Find(page, "listViewIoList"));
+				P.WaitFor(() => watch.Items.Count == 1 && counter(watch) != null && counter(watch).SubItems[5].Text != "", "gCounter's value");
+				long nFirst = long.Parse(P.Ui(() => counter(watch).SubItems[5].Text));
+				P.WaitFor(() => long.Parse(counter(watch).SubItems[5].Text) > nFirst, "the PLC's next count");
+				P.AssertNoError();
+			});
+		}
+
 		/// <summary>As PageUserLogOnDialog does: a wrong password is refused, admin's is taken; then log off.</summary>
 		[Fact]
 		public void LogOn_AdminThroughTheLogOnPage_ThenLogOff()
