@@ -207,11 +207,6 @@ namespace de.dordato.tl
                 this.Rows.Add(row);
             }
 
-            public void RemoveTlProjectRow(TlProjectRow row)
-            {
-                this.Rows.Remove(row);
-            }
-
             public override DataTable Clone()
             {
                 TlProjectDataTable cln = (TlProjectDataTable) base.Clone();
@@ -602,11 +597,6 @@ namespace de.dordato.tl
                 this.Rows.Add(row);
             }
 
-            public void RemoveClassifiedTextsRow(ClassifiedTextsRow row)
-            {
-                this.Rows.Remove(row);
-            }
-
             public override DataTable Clone()
             {
                 ClassifiedTextsDataTable cln = (ClassifiedTextsDataTable) base.Clone();
@@ -737,11 +727,6 @@ namespace de.dordato.tl
             public void AddUnclassifiedTextsRow(UnclassifiedTextsRow row)
             {
                 this.Rows.Add(row);
-            }
-
-            public void RemoveUnclassifiedTextsRow(UnclassifiedTextsRow row)
-            {
-                this.Rows.Remove(row);
             }
 
             public override DataTable Clone()
