@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using de.dordato.interfaces;
 using de.dordato.tl;
 using de.dordato.util;
+using de.dordato.util.Win32;
 using Xunit;
 
 namespace Tests
@@ -341,6 +344,87 @@ namespace Tests
             StopWatches.Instance.Clear(sId);
             Assert.Equal(0, lap.Count);
             Assert.Equal(0, total.Count);
+        }
+    }
+
+    /// <summary>
+    /// The library's parts over Windows functions (serial port, network drive, recycle bin), here over
+    /// their stand-in stubs/Win32: COMn is the device the environment variable COMn names, the trash is
+    /// under XDG_DATA_HOME.
+    /// </summary>
+    public class FoundationWin32Tests
+    {
+        [DllImport("libc")] static extern int posix_openpt(int nFlags);
+        [DllImport("libc")] static extern int grantpt(int fd);
+        [DllImport("libc")] static extern int unlockpt(int fd);
+        [DllImport("libc")] static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] static extern IntPtr read(int fd, byte[] buffer, IntPtr nCount);
+        [DllImport("libc")] static extern IntPtr write(int fd, byte[] buffer, IntPtr nCount);
+        [DllImport("libc")] static extern int close(int fd);
+
+        [Fact]
+        public void CommPort_SendsAndReceivesALineInEventAsciiMode()
+        {
+            int fdMaster = posix_openpt(2 | 0x100);     // O_RDWR | O_NOCTTY
+            Assert.True(fdMaster >= 0 && grantpt(fdMaster) == 0 && unlockpt(fdMaster) == 0);
+            Environment.SetEnvironmentVariable("COM7", Marshal.PtrToStringAnsi(ptsname(fdMaster)));
+            CommPort port = new CommPort();
+            port.PortNum = 7; port.BaudRate = 9600; port.ByteSize = 8; port.ReadTimeout = 20;
+            port.ReceiveMode = CommPortReceiveMode.EventAscii;
+            ManualResetEvent received = new ManualResetEvent(false);
+            port.AsciiStringReceived += (sender, e) => received.Set();
+            try
+            {
+                port.Open();
+                port.WriteAscii("PING\r\n");
+                byte[] buffer = new byte[64];
+                int nRead = (int)read(fdMaster, buffer, (IntPtr)buffer.Length);
+                Assert.Equal("PING\r\n", Encoding.ASCII.GetString(buffer, 0, nRead));
+
+                byte[] answer = Encoding.ASCII.GetBytes("PONG 42\r\n");
+                write(fdMaster, answer, (IntPtr)answer.Length);
+                Assert.True(received.WaitOne(5000));
+                Assert.Equal("PONG 42", port.ReadAsciiString());
+            }
+            finally
+            {
+                port.Close();
+                close(fdMaster);
+                Environment.SetEnvironmentVariable("COM7", null);
+            }
+        }
+
+        [Fact]
+        public void NetworkDrive_MapsRefusesASecondMapOfTheSameNameAndUnmaps()
+        {
+            Assert.Equal("", NetworkDrive.MapDrive(null, @"\\server\share", "W:", "", "", false, false, false));
+            Assert.Equal(ApiCalls.GetSystemErrorMessage(85), NetworkDrive.MapDrive(null, @"\\server\other", "W:", "", "", false, false, false));  // ERROR_ALREADY_ASSIGNED
+            Assert.Equal("", NetworkDrive.UnMapDrive("W:", false, false));
+            // unmapped: the name is free again
+            Assert.Equal("", NetworkDrive.MapDrive(null, @"\\server\other", "W:", "", "", false, false, false));
+            Assert.Equal("", NetworkDrive.UnMapDrive("W:", false, false));
+        }
+
+        [Fact]
+        public void DeleteFileToRecycleBin_RemovesTheFileFromItsFolder()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "Win32Tests." + Guid.NewGuid().ToString("N"));
+            string sFile = Path.Combine(sDir, "a file.txt");
+            string sXdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Directory.CreateDirectory(sDir);
+            File.WriteAllText(sFile, "content");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", sDir);
+            try
+            {
+                IO.DeleteFileToRecycleBin(sFile);
+                Assert.False(File.Exists(sFile));
+                Assert.Equal("content", File.ReadAllText(Path.Combine(sDir, "Trash/files/a file.txt")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", sXdg);
+                Directory.Delete(sDir, true);
+            }
         }
     }
 }
