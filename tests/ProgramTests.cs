@@ -604,6 +604,34 @@ namespace Tests
 				P.AssertNoError();
 			});
 		}
+
+		/// <summary>
+		/// Issue 18: discarding on Administration with no licence id reloads the values, and the reload's
+		/// licence check shows its message; once that is answered the page is left with no dialog open.
+		/// </summary>
+		[Fact]
+		public void Cancel_OnAdministrationWithNoLicenceId_DiscardsAfterTheLicenceMessage()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("System/Administration");
+				P.Ui(() =>
+				{
+					Assert.Equal("", P.Setup.GetValue("System.LicenceId", 0));
+					P.Type(page, "pmEditDebugVerbosityLevel", "3");
+					P.Click(page, "matrixButtonCancel");
+					P.Click(P.Dialog(), "matrixButton3");
+					Assert.Equal("Der Lizenz-ID muss mindestens 6-stellig sein.", P.Dialog().MessageBoxText);
+					P.Click(P.Dialog(), "matrixButton3");
+					Assert.Null(P.Dialog());
+					Assert.False(P.Nav.IsNavigationSuspended);
+					Assert.True(MF.Services.MatrixTaskBar.Enabled);
+					Assert.Equal("Start", P.Nav.CurrentNode.FullNavId);
+					Assert.False(P.Setup.IsDirty("System"));
+				});
+				P.AssertNoError();
+			});
+		}
 	}
 
 	/// <summary>Slips on the start path: the task bar's hot keys and favourites.</summary>

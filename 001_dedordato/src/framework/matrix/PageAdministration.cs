@@ -43,6 +43,7 @@ namespace de.dordato.framework.matrix
         private PmDataGroup pmDataGroupSystem;
         private MatrixButton matrixButtonCalibrateTouch;
         private int nPmDataGroupSystem_EntranceCount		= 0;
+        private bool bDiscardChanges = false;
         private de.dordato.pm.winforms.PmEdit pmEditDebugVerbosityLevel;
         private de.dordato.pm.winforms.PmEdit pmEditAutoUserLogOnName;
         private de.dordato.pm.winforms.PmEdit pmEditPostFinishCommandPath;
@@ -139,6 +140,7 @@ namespace de.dordato.framework.matrix
             this.navigationHelper.KeyPressed += new System.Windows.Forms.KeyEventHandler(this.navigationHelper_KeyPressed);
             this.navigationHelper.Connected += new System.EventHandler(this.navigationHelper_Connected);
             this.navigationHelper.Activated += new System.EventHandler(this.navigationHelper_Activated);
+            this.navigationHelper.DeActivating += new System.ComponentModel.CancelEventHandler(this.navigationHelper_DeActivating);
             // 
             // pmEditDbType
             // 
@@ -780,20 +782,31 @@ namespace de.dordato.framework.matrix
         {
             if (dialogResult.Equals(DialogResult.OK))
             {
-                // undo changes
-                string[] pm_ids = WinFormPmUtils.GetAllPmIdsOfPmControls(this);
-                // OK in the dialog means "discard": the values are reloaded from storage before
-                // leaving the page, so unsaved edits do not persist in the shared setup view.
-                MF.Services.PmDataViewForSetup.ReLoad(pm_ids);
-
-                // close dialog and handle "go back" after changes
+                // close dialog and handle "go back" after changes; the values are reloaded while
+                // leaving (navigationHelper_DeActivating)
                 MF.Services.NavigationController.ShowDialogEnd(false);
+                bDiscardChanges = true;
                 MF.Services.MatrixTaskBar.NavigationController.NavigateToParent();
             }
             else
             {
                 // close dialog only
                 MF.Services.NavigationController.ShowDialogEnd(true);
+            }
+        }
+
+        private void navigationHelper_DeActivating(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            if (bDiscardChanges)
+            {
+                bDiscardChanges = false;
+                // undo changes
+                string[] pm_ids = WinFormPmUtils.GetAllPmIdsOfPmControls(this);
+                // OK in the dialog means "discard": the values are reloaded from storage while
+                // leaving the page (still active, so the reload runs the licence check, and a
+                // message box it opens holds the move back until it is closed), so unsaved edits
+                // do not persist in the shared setup view.
+                MF.Services.PmDataViewForSetup.ReLoad(pm_ids);
             }
         }
 
