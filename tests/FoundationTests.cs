@@ -173,14 +173,16 @@ namespace Tests
             string sStored = Parsing.EncodeAttributeValues(saValues);
             Assert.StartsWith("\"a;b\";", sStored);
             Assert.Equal(saValues, Parsing.DecodeAttributeValues(sStored));
-            Assert.Equal(new string[0], Parsing.DecodeAttributeValues(Parsing.EncodeAttributeValues(new string[0])));
+            // a single value stays plain (LogFilter's selector value of a filter name)
+            Assert.Equal("", Parsing.EncodeAttributeValues(new[] { "" }));
+            Assert.Equal(new[] { "" }, Parsing.DecodeAttributeValues(""));
+            Assert.Equal("New Filter", Parsing.EncodeAttributeValues(new[] { "New Filter" }));
 
             // presets line D:Axis[2].Pos="7.25";"0"; and plain values of older files
             Assert.Equal(new[] { "7.25", "0" }, Parsing.DecodeAttributeValues("\"7.25\";\"0\";", 0));
             Assert.Equal(new[] { "1", "2", "3" }, Parsing.DecodeAttributeValues("1;2;3"));
             Assert.Equal(new[] { "250", "", "" }, Parsing.DecodeAttributeValues("250", 3));
             Assert.Equal(new[] { "1" }, Parsing.DecodeAttributeValues("1;2;3", 1));
-            Assert.Equal(new string[0], Parsing.DecodeAttributeValues(" "));
         }
 
         [Fact]

@@ -280,6 +280,8 @@ namespace Tests
             WinFormsTest.Run(form =>
             {
                 LogFilter logFilter = new LogFilter();
+                // the display verbosity as the data model gives it (Normal)
+                ((de.dordato.pm.winforms.PmEdit)logFilter.Controls.Find("pmEditVerbosity", true)[0]).SetValue(0, "40");
                 logFilter.FilterCriteria = StoredCriteria();
                 LogEntry entry = new LogEntry(DateTime.Now, "Debug", verbosity, FunctionList.FromString(sContent));
                 Assert.Equal(bShown, logFilter.CheckLogEntry(entry));

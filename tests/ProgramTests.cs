@@ -34,9 +34,12 @@ namespace Tests
 			// The program folder lies one level down, so the backup and Temp folders PageUpdate puts
 			// beside it stay in this test's folder.
 			string sRoot = TestData.NewDir() + "MatrixMain" + Path.DirectorySeparatorChar;
-			Directory.CreateDirectory(sRoot + "resources");
-			foreach (string sFile in Directory.GetFiles(Path.Combine(sOut, "resources")))
-				File.Copy(sFile, sRoot + "resources" + Path.DirectorySeparatorChar + Path.GetFileName(sFile));
+			foreach (string sDir in new[] { "resources", "templates" })
+			{
+				Directory.CreateDirectory(sRoot + sDir);
+				foreach (string sFile in Directory.GetFiles(Path.Combine(sOut, sDir)))
+					File.Copy(sFile, sRoot + sDir + Path.DirectorySeparatorChar + Path.GetFileName(sFile));
+			}
 			// The program's build output (with the test assemblies the lambdas need); the menu loads
 			// its pages from <root>/Matrix.Dll: a copy of the loaded assembly resolves to it.
 			foreach (string sFile in Directory.GetFiles(sOut))
@@ -909,6 +912,123 @@ namespace Tests
 				Assert.Equal("new version", File.ReadAllText(program.FullName + "Update.txt"));
 				Assert.False(File.Exists(Path.Combine(sBackup, "Update.txt")));
 				Assert.True(Directory.Exists(program.FullName + "FileDB.xml"));
+				P.AssertNoError();
+			});
+		}
+	}
+
+	/// <summary>Issue 19: the timing log, the log browser's filter and its headers.</summary>
+	[Collection("Program")]
+	public class ProgramLogTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramLogTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		/// <summary>The program started without LogFiles/ (the fixture's new folder): the timing log writes its file.</summary>
+		[Fact]
+		public void TimingLog_OnAFirstStart_WritesItsFile()
+		{
+			p.Run(() =>
+			{
+				P.Navigate("Diagnosis/Timing");
+				string sFile = Path.Combine(MF.Services.LogDir.FullName, DateTime.Now.ToString("yyyy-MM-dd") + "_Timing_Log.txt");
+				P.WaitFor(() => File.Exists(sFile) && File.ReadAllText(sFile).Contains("gestartet"), "the timing log's file");
+			});
+		}
+
+		/// <summary>
+		/// A filter line added without a name is kept as "New Filter", its verbosity 30 hides the (Normal)
+		/// entry; the clear button and "Filter löschen" leave no filter and show every entry again.
+		/// </summary>
+		[Fact]
+		public void LogBrowser_ClearingAnUnnamedFilter_ShowsEveryEntry()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Diagnosis/LogBrowser");
+				ListView list = P.Ui(() => (ListView)P.Find(page, "pmListViewLog"));
+				Control panel = P.Ui(() => P.Find(page, "flowLayoutPanelFilter"));
+				Func<MenuItem> lifeCycle = () =>
+				{
+					foreach (MenuItem function in panel.ContextMenu.MenuItems[0].MenuItems)
+						foreach (MenuItem value in function.MenuItems)
+							if (function.Text == "Event" && value.Text == "LifeCycle")
+								return value;
+					return null;
+				};
+				int nAll = 0;
+				P.WaitFor(() => (nAll = list.Items.Count) > 0 && lifeCycle() != null, "the entries and their analysis");
+				P.Ui(() =>
+				{
+					Assert.Equal(de.dordato.logging.LogVerbosity.Normal, MF.Services.LogService["Debug"].WriteVerbosity);
+					lifeCycle().PerformClick();
+					Assert.Equal("New Filter", ((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditFilterName")).GetValue(0));
+				});
+				P.Ui(() => P.Type(page, "pmEditVerbosity", "30"));
+				P.WaitFor(() => list.Items.Count == 0, "no entry above verbosity 30");
+				P.Ui(() => P.Click(page, "flexButtonClearFilter"));
+				P.WaitFor(() => list.Items.Count == nAll && panel.Controls.Count == 0, "every entry");
+
+				P.Ui(() => lifeCycle().PerformClick());
+				P.WaitFor(() => list.Items.Count == 0, "the filter again");
+				P.Ui(() => P.Click(page, "flexButtonDeleteFilterName"));
+				P.WaitFor(() => list.Items.Count == nAll && panel.Controls.Count == 0, "every entry");
+				P.Ui(() => Assert.DoesNotContain("New Filter", P.Setup.GetSelectorValues("System.Logging[All].Filter")));
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>The log browser's column headers follow the language.</summary>
+		[Fact]
+		public void LogBrowser_HeadersFollowTheLanguage()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Diagnosis/LogBrowser");
+				ListView list = P.Ui(() => (ListView)P.Find(page, "pmListViewLog"));
+				P.Navigate("User/Language/en");
+				P.WaitFor(() => list.Columns[0].Text == "Time" && list.Columns[1].Text == "Contents", "the English headers");
+				P.Navigate("User/Language/de");
+				P.WaitFor(() => list.Columns[0].Text == "Zeit" && list.Columns[1].Text == "Inhalt", "the German headers");
+			});
+		}
+	}
+
+	/// <summary>Issue 20: Diagnose > Leistungsmonitor with the shipped configuration.</summary>
+	[Collection("Program")]
+	public class ProgramPerformanceMonitorTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramPerformanceMonitorTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		/// <summary>The shipped instance is listed; Diagnose > Start measures, Stop writes its CSV.</summary>
+		[Fact]
+		public void ShippedInstance_MeasuresAndWritesItsCsv()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Diagnosis/PerformanceMonitor");
+				P.Ui(() => Assert.Equal("MatrixMain", ((ListView)P.Find(page, "listView_Instances")).Items[0].Text));
+				P.Ui(() => ((FlexTabControl)P.Find(page, "flexTabControlSubGuis")).SelectedTabPageId = "Diagnostic");
+				ListView diag = P.Ui(() => (ListView)P.Find(page, "listView_Diag"));
+				P.WaitFor(() => diag.Items.Count == 3, "the instance and its two counters");
+				P.Ui(() => P.Click(page, "flexButton_Start"));
+				P.WaitFor(() => diag.Items[0].SubItems[5].Text == "Running" && int.Parse(diag.Items[0].SubItems[7].Text) >= 3, "three records");
+				P.Ui(() => P.Click(page, "flexButton_Stop"));
+				string[] saCsv = Directory.GetFiles(Path.Combine(MF.Services.PerformanceMonitorDir.FullName, "MatrixMain"), "*_PerformanceData.csv");
+				string[] saLines = File.ReadAllLines(Assert.Single(saCsv));
+				int nHeader = Array.IndexOf(saLines, "Timespan;Cpu;MemoryMB;CodeMarker;Comment");
+				Assert.True(nHeader > 0 && saLines.Length >= nHeader + 4, string.Join("\n", saLines));
+				// a record: time, processor time, free memory in MB (more than 0), code marker, comment
+				Assert.True(double.Parse(saLines[nHeader + 3].Split(';')[2]) > 0, saLines[nHeader + 3]);
 				P.AssertNoError();
 			});
 		}

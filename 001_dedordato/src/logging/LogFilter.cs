@@ -497,10 +497,8 @@ namespace de.dordato.logging
             if (de.dordato.framework.matrix.MF.Services != null)
             {
                 // The write verbosity is read from the setup data for this selector and applied to
-                // every channel, including channels added later via LogChannelsChanged. An empty
-                // setting means Normal.
-                string sWriteVerbosity = de.dordato.framework.matrix.MF.Services.PmDataViewForSetup.GetValue("System.Logging[" + this.SelectorValue + "].WriteVerbosity", 0);
-                LogVerbosity verbosity = (sWriteVerbosity == null || sWriteVerbosity.Trim().Length < 1) ? LogVerbosity.Normal : (LogVerbosity)de.dordato.pm.core.PmConversion.ToInt(sWriteVerbosity);
+                // every channel, including channels added later via LogChannelsChanged.
+                LogVerbosity verbosity = (LogVerbosity)de.dordato.framework.matrix.MF.Services.PmDataViewForSetup.GetIntValue("System.Logging[" + this.SelectorValue + "].WriteVerbosity", 0);
                 foreach (string logChannelName in de.dordato.framework.matrix.MF.Services.LogService.LogChannelNames)
                 {
                     de.dordato.framework.matrix.MF.Services.LogService[logChannelName].WriteVerbosity = verbosity;
@@ -1424,9 +1422,7 @@ namespace de.dordato.logging
 
         private void pmEditVerbosity_PmValueChange(object sender, de.dordato.pm.core.PmDataEventArgs e)
         {
-            // An empty setting means Normal, as for the write verbosity.
-            string sVerbosity = e.PmDataItems[0].GetValue(0);
-            this.LogVerbosity = (sVerbosity == null || sVerbosity.Trim().Length < 1) ? LogVerbosity.Normal : (LogVerbosity)e.PmDataItems[0].GetValueInt(0);
+            this.LogVerbosity = (LogVerbosity)e.PmDataItems[0].GetValueInt(0);
         }
 
         LogVerbosity _LogVerbosity = LogVerbosity.Normal;

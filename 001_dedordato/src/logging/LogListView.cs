@@ -393,7 +393,7 @@ namespace de.dordato.logging
             // 
             // winFormTranslator
             // 
-            this.winFormTranslator.ParentForm = null;
+            this.winFormTranslator.ParentForm = this;
             this.winFormTranslator.TranslateServiceName = "MatrixGeneral";
             // 
             // labelStatusLineInfo

@@ -207,10 +207,15 @@ namespace de.dordato.util
 
         /// <summary>
         /// The stored form of a value array: every value quoted and followed by ';', e.g.
-        /// <c>"250";"0";</c>.
+        /// <c>"250";"0";</c>; a single value that reads back unchanged stays plain, e.g. a
+        /// selector value <c>New Filter</c> or <c></c>.
         /// </summary>
         public static string EncodeAttributeValues(string[] saValues)
         {
+            if (saValues.Length == 1 && getStringsFromTokenString(saValues[0], ';')[0] == saValues[0])
+            {
+                return saValues[0];
+            }
             StringBuilder sb = new StringBuilder();
             foreach (string sValue in saValues)
             {
@@ -221,8 +226,8 @@ namespace de.dordato.util
         }
 
         /// <summary>
-        /// Reads a stored value array (quoted or, from older files, plain: <c>250</c> or
-        /// <c>1;2;3</c>). An empty text gives no values.
+        /// Reads a stored value array (quoted or plain: <c>250</c> or <c>1;2;3</c>). An empty text
+        /// gives one empty value.
         /// </summary>
         public static string[] DecodeAttributeValues(string sValues)
         {
@@ -235,15 +240,7 @@ namespace de.dordato.util
         /// </summary>
         public static string[] DecodeAttributeValues(string sValues, int nArraySize)
         {
-            string[] saValues;
-            if (sValues == null || sValues.Trim().Length == 0)
-            {
-                saValues = new string[0];
-            }
-            else
-            {
-                saValues = getStringsFromTokenString(sValues, ';');
-            }
+            string[] saValues = getStringsFromTokenString(sValues, ';');
             if (nArraySize > 0 && saValues.Length != nArraySize)
             {
                 string[] saSized = new string[nArraySize];

@@ -3974,6 +3974,7 @@ namespace de.dordato.framework.matrix
                 if (!LogDir.Exists)
                 {
                     LogDir.Create();
+                    LogDir.Refresh();
                 }
             }
             catch
