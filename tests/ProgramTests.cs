@@ -913,4 +913,78 @@ namespace Tests
 			});
 		}
 	}
+
+	/// <summary>Issue 23: Windows calls Mono answers with nothing (user32's messages, Windows' auto log-on key).</summary>
+	[Collection("Program")]
+	public class ProgramWindowsTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramWindowsTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		/// <summary>A double-click on a field sends it Return: editing starts, with touch input on the keyboard.</summary>
+		[Fact]
+		public void DoubleClickOnField_StartsEditing_WithTouchInputTheKeyboard()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Settings/GeneralSettings");
+				de.dordato.pm.winforms.PmEdit edit = (de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditMachineType");
+				// a double-click's first press gives the field the focus
+				Action doubleClick = () =>
+				{
+					edit.NavEditField(0).Focus();
+					typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+						.Invoke(edit.NavEditField(0), new object[] { EventArgs.Empty });
+				};
+				Assert.True(P.Ui(() =>
+				{
+					doubleClick();
+					bool bEditing = edit.NavIsEditing();
+					edit.NavEscape();
+					return bEditing;
+				}));
+				Assert.True(P.Ui(() =>
+				{
+					P.Setup.SetIntValue("System.UseTouchInput", 0, 1);
+					doubleClick();
+					bool bKeyboard = edit.NavIsEditing() && P.Nav.IsTouchInputActive();
+					P.Nav.TouchInput.ProcessKeyPress(new KeyPressEventArgs((char)27));
+					P.Setup.SetIntValue("System.UseTouchInput", 0, 0);
+					return bKeyboard && !P.Nav.IsTouchInputActive();
+				}));
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>Automatisch anmelden = Ja writes Windows' auto log-on values, Nein resets it.</summary>
+		[Fact]
+		public void AutoLogin_WritesTheWinlogonKey()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Settings/AutoLogin");
+				P.Ui(() =>
+				{
+					P.Type(page, "pmEditUserName", "operator");
+					P.Type(page, "pmEditPassword", "pw1");
+					P.Type(page, "pmEditDomainName", "PLANT");
+				});
+				P.Answering(() => P.Type(page, "pmEditEnabled", "1"), DialogResult.OK);
+				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon");
+				Assert.Equal("1", key.GetValue("AutoAdminLogon"));
+				Assert.Equal("operator", key.GetValue("DefaultUserName"));
+				Assert.Equal("pw1", key.GetValue("DefaultPassword"));
+				Assert.Equal("PLANT", key.GetValue("DefaultDomainName"));
+				// Nein resets AutoAdminLogon, so Ja asks again; Cancel leaves it off
+				P.Ui(() => P.Type(page, "pmEditEnabled", "0"));
+				Assert.Single(P.Answering(() => P.Type(page, "pmEditEnabled", "1"), DialogResult.Cancel));
+				Assert.Equal("0", key.GetValue("AutoAdminLogon"));
+				P.AssertNoError();
+			});
+		}
+	}
 }
