@@ -14,7 +14,9 @@
  * SetWindowsHookEx and UnhookWindowsHookEx (ApiCalls.DisableAltKey/EnableAltKey): X11 has no
  * low-level keyboard hook through which a program swallows the desktop's Alt+Tab, Alt+Esc,
  * Alt+F4 and Ctrl+Esc. This library gives a hook handle so the code runs on, but installs no hook:
- * the hook procedure is never called and the keys are not swallowed.
+ * the hook procedure is never called and the keys are not swallowed. The kernel32 function
+ * GetModuleHandle, whose handle DisableAltKey hands to SetWindowsHookEx, is answered here too
+ * (mapped function by function in Matrix.dll.config): the handle of the program itself.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -73,4 +75,10 @@ EXPORT intptr_t SetWindowsHookEx(int idHook, void *lpfn, intptr_t hMod, unsigned
 EXPORT int UnhookWindowsHookEx(intptr_t hhk)
 {
     return hhk > 0 && hhk <= hooks;
+}
+
+EXPORT void *GetModuleHandle(const char *lpModuleName)
+{
+    (void)lpModuleName;
+    return dlopen(NULL, RTLD_LAZY);
 }
