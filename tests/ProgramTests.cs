@@ -283,6 +283,21 @@ namespace Tests
 			((de.dordato.pm.winforms.PmEdit)Find(page, sName)).SetValue(0, sValue);
 		}
 
+		/// <summary>Keys as the program gets them from the keyboard: posted to the focused window, its message loop takes them.</summary>
+		public static void Press(Control focused, params Keys[] keys)
+		{
+			Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			System.Reflection.MethodInfo post = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage",
+				System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public,
+				null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
+			Ui(() =>
+			{
+				foreach (Keys key in keys)
+					foreach (int nMsg in new[] { 0x100, 0x101 })
+						post.Invoke(null, new object[] { focused.Handle, Enum.ToObject(msg, nMsg), (IntPtr)(int)key, IntPtr.Zero });
+			});
+		}
+
 		public static void Click(Control parent, string sName)
 		{
 			((Button)Find(parent, sName)).PerformClick();
@@ -513,6 +528,56 @@ namespace Tests
 				P.Navigate("User/UserLogOff");
 				P.Ui(() => Assert.Equal("", MF.Services.UserManager.CurrentUser));
 				P.AssertNoError();
+			});
+		}
+
+		/// <summary>
+		/// Issue 17: a password typed into the log-on page's field and ended with Return (or Tab) logs
+		/// on once with that text: a wrong one is refused once, the right one is taken; no jump to
+		/// Herunterfahren, and the task bar is enabled again after the box.
+		/// </summary>
+		[Fact]
+		public void LogOn_TypedPassword_RunsOnceWithTheTypedText()
+		{
+			p.Run(() =>
+			{
+				string sOld = P.Ui(() => P.Setup.GetValue("User[admin].Password", 0));
+				P.Ui(() => P.Setup.SetValue("User[admin].Password", 0, P.Setup.PmConversion.Encrypt("pw")));
+				try
+				{
+					P.Navigate("User/UserLogOff");
+					Control page = P.Navigate("User/UserLogOn/admin");
+					Control field = P.Ui(() => ((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditPassword")).EditFields[0]);
+					int nLogOns = 0;
+					P.Ui(() => ((Button)P.Find(page, "matrixButtonLogOn")).Click += (s, e) => nLogOns++);
+					foreach (Keys end in new[] { Keys.Return, Keys.Tab })
+					{
+						P.Press(field, Keys.W, Keys.R, Keys.O, Keys.N, Keys.G);
+						P.WaitFor(() => field.Text == "wrong", "the typed password");
+						P.Press(field, end);
+						P.WaitFor(() => P.Dialog() != null, "the refusal");
+						Thread.Sleep(300);
+						P.Ui(() =>
+						{
+							Assert.Equal(1, nLogOns);
+							Assert.Equal("Falsches Passwort - Anmeldung abgelehnt", P.Dialog().MessageBoxText);
+							P.Click(P.Dialog(), "matrixButton3");
+							Assert.True(MF.Services.MatrixTaskBar.Enabled);
+							nLogOns = 0;
+						});
+					}
+					P.Press(field, Keys.P, Keys.W);
+					P.WaitFor(() => field.Text == "pw", "the typed password");
+					P.Press(field, Keys.Return);
+					P.WaitFor(() => MF.Services.UserManager.CurrentUser == "admin", "the log-on");
+					P.AssertNoError();
+					P.Ui(() => Assert.Equal(1, nLogOns));
+					P.Ui(() => Assert.NotSame(P.Nav.GetNavNodeByNavId("ShutDown"), P.Nav.CurrentNode));
+				}
+				finally
+				{
+					P.Ui(() => P.Setup.SetValue("User[admin].Password", 0, sOld));
+				}
 			});
 		}
 

@@ -1016,13 +1016,9 @@ namespace de.dordato.pm.winforms
 											}
 											else
 											{
-												// Without a data view, only NavEnter writes the
-												// value. A plain focus loss restores it only when
-												// conversion fails.
-												if (bNavEnterCallsLostFocus)
-												{
-													SetValue(PmRowsOffset + i, sVal2);
-												}
+												SetValue(PmRowsOffset + i, sVal2);
+												// An edit cancelled later restores the value written here.
+												sValBeforeEdit = editFields[i].Text;
 
 												if (!bNavEnterCallsLostFocus)
 												{
@@ -1733,6 +1729,9 @@ namespace de.dordato.pm.winforms
 						else
 						{
 							editFields[nIdxNavigation].BackColor = NavigationController.BackColorEditSelected;
+							// Set before Select(): under Mono it takes the focus from the box, and
+							// the LostFocus it raises then commits as NavEnter's own call below.
+							bNavEnterCallsLostFocus = true;
 							editFields[nIdxNavigation].Select();
 							Select();
 							editFields[nIdxNavigation].SelectionStart = 0;
@@ -1759,7 +1758,6 @@ namespace de.dordato.pm.winforms
 							// Committing through LostFocus with this flag set writes the value. It
 							// also bypasses the touch keyboard guard and suppresses a second round
 							// of validation events.
-							bNavEnterCallsLostFocus = true;
 							EditFields_LostFocus(editFields[nIdxNavigation], EventArgs.Empty);
 							bNavEnterCallsLostFocus = false;
 
