@@ -289,15 +289,11 @@ namespace Tests
 		/// <summary>Keys as the program gets them from the keyboard: posted to the focused window, its message loop takes them.</summary>
 		public static void Press(Control focused, params Keys[] keys)
 		{
-			Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
-			System.Reflection.MethodInfo post = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage",
-				System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public,
-				null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
 			Ui(() =>
 			{
 				foreach (Keys key in keys)
-					foreach (int nMsg in new[] { 0x100, 0x101 })
-						post.Invoke(null, new object[] { focused.Handle, Enum.ToObject(msg, nMsg), (IntPtr)(int)key, IntPtr.Zero });
+					foreach (de.dordato.util.Win32.ApiCalls.WM msg in new[] { de.dordato.util.Win32.ApiCalls.WM.KEYDOWN, de.dordato.util.Win32.ApiCalls.WM.KEYUP })
+						de.dordato.util.Win32.ApiCalls.PostMessage(focused.Handle, (int)msg, (IntPtr)(int)key, IntPtr.Zero);
 			});
 		}
 
