@@ -206,5 +206,29 @@ namespace Tests
                 }
             });
         }
+
+        [Fact]
+        public void OkInToolBoxKeepsTheDrawing()
+        {
+            WinFormsTest.Run(form =>
+            {
+                Panel panel = new Panel();
+                panel.Bounds = new Rectangle(0, 0, 400, 200);
+                form.ClientSize = new Size(900, 600);
+                form.Controls.Add(panel);
+                Editor2D editor = new Editor2D();
+                editor.BeginInit();
+                editor.AssociatedControl = panel;
+                editor.EndInit();
+                editor.Active = true;
+                Func<string, Button> button = name => (Button)form.Controls.Find(name, true)[0];
+                button("btnCircleFigure").PerformClick();
+                button("btnLineFigure").PerformClick();
+                button("btnOK").PerformClick();
+                Assert.False(editor.Active);
+                Assert.Equal("Circle(100,50,40,40);Lines(100,50,233.3333,116.6667);", editor.GraphicsPathString);
+                editor.Dispose();
+            });
+        }
     }
 }

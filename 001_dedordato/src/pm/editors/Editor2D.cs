@@ -439,9 +439,8 @@ namespace de.dordato.pm.editors
 				}
 				case Editor2DCommand.enGenerateGraphicsPathString:
 				{
-                    // The result is discarded here; the text is read through the
-                    // GraphicsPathString getter.
-                    generateGraphicsPathString();
+                    // Stored here, so the getter still returns it after the exit command.
+                    _GraphicsPathString = generateGraphicsPathString();
 					break;
 				}
 			}
