@@ -268,6 +268,36 @@ namespace Tests
         }
 
         [Fact]
+        public void Import_ALocaleTheTargetLacksStaysUnticked()
+        {
+            string sFile = TlxEditHarness.CopyOfPackage("Texte.tlx");
+            TlxEditHarness.Run(formMain =>
+            {
+                TlxEditHarness.Call(formMain, "OpenTlxPackage", sFile);
+                bool bTicked = true;
+                using (TlxEditHarness.AnswerDialogs(
+                    form => form.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        ListView listView = ((FormImportFilter)form).listView_Languages;
+                        listView.Items[0].Checked = true; // de: the target holds en;fr
+                        bTicked = !WinFormsTest.WaitFor(() => !listView.Items[0].Checked, 2000);
+                        listView.Items[1].Checked = true; // en
+                        ((Button)form.AcceptButton).PerformClick();
+                    })),
+                    form => form.Close(), // "Die Sprache ist im Zielprojekt nicht enthalten!"
+                    form => form.Close())) // "3 Texte importiert (en)."
+                {
+                    TlxEditHarness.Call(formMain, "ImportTlxPackage", TestData.Path("logmsg/Messages.tlx"));
+                }
+
+                Assert.False(bTicked);
+                TlxPackage.TlSemsRow achse = LocalServices.Instance.GetTlSemsRowFromUID("Texte.Achse");
+                Assert.Equal("axis", TlxPackageHelper.GetTlText(achse, "en").Text);
+                Assert.Null(TlxPackageHelper.GetTlText(achse, "de"));
+            });
+        }
+
+        [Fact]
         public void Sort_NachSpalteBeforeAnyColumnClick_ThenUnsortiertShowsPackageOrder()
         {
             string sFile = TlxEditHarness.CopyOfPackage("Texte.tlx");

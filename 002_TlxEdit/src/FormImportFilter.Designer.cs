@@ -236,10 +236,12 @@ namespace TlxEdit
         private void listView_Languages_ItemCheck( object sender, ItemCheckEventArgs e )
         {
             string localShort = this.listView_Languages.Items[ e.Index ].Text;
-            if ( ! Utils.StringArrayContains( this.saAvailableLocalesAtTarget, localShort ) )
+            if ( e.NewValue == CheckState.Checked && ! Utils.StringArrayContains( this.saAvailableLocalesAtTarget, localShort ) )
             {
                 MessageBox.Show( this, "Die Sprache ist im Zielprojekt nicht enthalten!", "Achtung", MessageBoxButtons.OK, MessageBoxIcon.Exclamation );
                 e.NewValue = e.CurrentValue;
+                // Mono's ListView ignores NewValue: the tick is taken back after the change.
+                this.BeginInvoke( new MethodInvoker( () => this.listView_Languages.Items[ e.Index ].Checked = false ) );
             }
         }
     }
