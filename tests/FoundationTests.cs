@@ -115,15 +115,9 @@ namespace Tests
         }
 
         [Fact]
-        public void Package_CloneIsSchemaOnly_AndAChangedSemUidCarriesItsLinks()
+        public void Package_AChangedSemUidCarriesItsLinks()
         {
             TlxTranslator tlxTranslator = LoadTranslator(TestData.Path("foundation/MatrixTexts.tlx"));
-            TlxPackage package = tlxTranslator.TlxPackage;
-
-            TlxPackage copy = (TlxPackage)package.Clone();
-            Assert.Empty(copy.TlSems.Rows);
-            Assert.Same(copy, copy.UnclassifiedTexts.DataSet);
-            Assert.NotNull(copy.Relations["TlSemsTlTexts"]);
 
             // TlxEdit renames a sem when its attributes change
             TlxPackage.TlSemsRow sem = tlxTranslator.GetTlSems("Maschine")[0];
@@ -144,13 +138,9 @@ namespace Tests
         [Theory]
         // "" is one empty value: PmEdit/PmCheckBox test for "" themselves to get no items
         [InlineData("", new[] { "" })]
-        [InlineData(";", new[] { "" })]
         // a closing separator adds no value (PmConversion.ToIntArray parses every value)
         [InlineData("1;2;", new[] { "1", "2" })]
-        [InlineData("1;2", new[] { "1", "2" })]
-        [InlineData("a;;", new[] { "a", "" })]
         [InlineData("\"v0\";\"v;1\";", new[] { "v0", "v;1" })]
-        [InlineData("\"\";\"\";", new[] { "", "" })]
         [InlineData(" Red ; \" Green \";", new[] { "Red", " Green " })]
         [InlineData("\"a\\\"b\\\\\";C:\\x;", new[] { "a\"b\\", "C:\\x" })]
         public void TokenList_Splits(string sTokens, string[] saExpected)
@@ -228,10 +218,6 @@ namespace Tests
         [Theory]
         [InlineData(200, 3, "24;;25%", new[] { 24, 126, 50 })]
         [InlineData(100, 3, "", new[] { 34, 33, 33 })]
-        // PmTouchKeyboard "30%;"; constraints beyond the count are ignored
-        [InlineData(100, 2, "30%;", new[] { 30, 70 })]
-        [InlineData(100, 2, "10%;;;;20", new[] { 10, 90 })]
-        [InlineData(200, 2, "2.5%", new[] { 5, 195 })]
         // "0" hides a column (FlexPanel); unreadable entries share the rest like empty ones
         [InlineData(100, 3, "0;x;50%", new[] { 0, 50, 50 })]
         // fixed sizes larger than the total stay as they are

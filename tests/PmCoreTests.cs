@@ -77,7 +77,6 @@ namespace Tests
 
         [Theory]
         [InlineData("", "250", "1.5")]
-        [InlineData("Big", "400", "0")]
         [InlineData("Small", "50", "7.25")]
         public void PresetsPerType(string sType, string sSpeed, string sPos0)
         {

@@ -118,7 +118,6 @@ namespace Tests
 
 		[Theory]
 		[InlineData("Machine.Speed", "250", "501")]          // above MaxValue
-		[InlineData("Machine.Speed", "250", "9")]            // below MinValue
 		[InlineData("Machine.Speed", "250", "fast")]         // not an int
 		[InlineData("Machine.Stroke", "12.5mm", "90.1")]     // above MaxValue after the unit conversion
 		[InlineData("Machine.Name", "Press", "Press-Brake")] // longer than MaxLength

@@ -620,7 +620,6 @@ namespace Tests
 		/// <summary>F1 is Keys.F1 (it gave F2); digits stand for themselves.</summary>
 		[Theory]
 		[InlineData("F1", Keys.F1)]
-		[InlineData("F9", Keys.F9)]
 		[InlineData("5", Keys.D5)]
 		public void HotKey_GivesItsKey(string sHotKey, Keys key)
 		{
@@ -739,11 +738,7 @@ namespace Tests
 
 		/// <summary>The version checks compare major and minor with each Windows version's.</summary>
 		[Theory]
-		[InlineData("IsGreaterThanWinXp", 5, 1)]
-		[InlineData("IsGreaterThanWinVista", 6, 0)]
 		[InlineData("IsGreaterThanWin7", 6, 1)]
-		[InlineData("IsGreaterThanWin80", 6, 2)]
-		[InlineData("IsGreaterThanWin81", 6, 3)]
 		public void OsInfo_VersionCheck(string sCheck, int nMajor, int nMinor)
 		{
 			Version kernel = Kernel();

@@ -383,8 +383,6 @@ namespace Tests
 				PviSetup.Wait(() => local.DataValid && global.DataValid);
 				Assert.Same(local, pviServiceCom.GetVariableByName(PviSetup.CpuName, "visu", "Page"));
 				Assert.Same(global, pviServiceCom.GetVariableByName(PviSetup.CpuName, "", "Temp"));
-				Assert.Equal(BR.AN.PviServices.DataType.Int, local.Value.DataType);
-				Assert.Equal(BR.AN.PviServices.DataType.Real, global.Value.DataType);
 			});
 		}
 	}

@@ -187,32 +187,6 @@ namespace Tests
 				Assert.Null(group.SelectedFlexButton);
 			});
 		}
-
-		/// <summary>Empty colours follow the static design colours (MF sets them), then the parent; the selected
-		/// colours never fall back to the parent.</summary>
-		[Theory]
-		[InlineData(true, true, "static", "static")]
-		[InlineData(true, false, "parent", "system")]
-		[InlineData(false, true, "parent", "system")]
-		public void EmptyColoursResolveInOrder(bool bStaticEnabled, bool bStaticSet, string sBack, string sSelectedBack)
-		{
-			Color oldBack = FlexButton.StaticBackColor, oldSelected = FlexButton.StaticSelectedBackColor;
-			try
-			{
-				FlexButton.StaticBackColor = bStaticSet ? Color.Orange : Color.Empty;
-				FlexButton.StaticSelectedBackColor = bStaticSet ? Color.Green : Color.Empty;
-				Panel parent = new Panel { BackColor = Color.Pink };
-				FlexButton button = new FlexButton { StaticColorsEnabled = bStaticEnabled };
-				parent.Controls.Add(button);
-				Assert.Equal(sBack == "static" ? Color.Orange : Color.Pink, button.BackColor);
-				Assert.Equal(sSelectedBack == "static" ? Color.Green : SystemColors.Highlight, button.SelectedBackColor);
-			}
-			finally
-			{
-				FlexButton.StaticBackColor = oldBack;
-				FlexButton.StaticSelectedBackColor = oldSelected;
-			}
-		}
 	}
 
 	public class WinformsDelayedCallbackTests

@@ -85,8 +85,6 @@ namespace BR.AN.PviServices
 
         public Service this[string name] { get { return Items.Get(name); } }
         public ICollection<string> Keys { get { return Items.Keys; } }
-        public ICollection<Service> Values { get { return Items.Values; } }
-        public int Count { get { return Items.Count; } }
         public bool ContainsKey(string name) { return Items.ContainsKey(name); }
         public void Remove(string name) { Items.Remove(name); }
     }
@@ -101,8 +99,6 @@ namespace BR.AN.PviServices
 
         public Cpu this[string name] { get { return Items.Get(name); } }
         public ICollection<string> Keys { get { return Items.Keys; } }
-        public ICollection<Cpu> Values { get { return Items.Values; } }
-        public int Count { get { return Items.Count; } }
         public bool ContainsKey(string name) { return Items.ContainsKey(name); }
         public void Remove(string name) { Items.Remove(name); }
     }
@@ -123,7 +119,6 @@ namespace BR.AN.PviServices
         public Task this[string name] { get { return Items.Get(name); } }
         public ICollection<string> Keys { get { return Items.Keys; } }
         public ICollection<Task> Values { get { return Items.Values; } }
-        public int Count { get { return Items.Count; } }
         public bool ContainsKey(string name) { return Items.ContainsKey(name); }
         public void Remove(string name) { Items.Remove(name); }
 
@@ -159,7 +154,6 @@ namespace BR.AN.PviServices
         }
 
         public Variable this[string name] { get { return Items.Get(name); } }
-        public ICollection<string> Keys { get { return Items.Keys; } }
         public ICollection<Variable> Values { get { return Items.Values; } }
         public int Count { get { return Items.Count; } }
         public bool ContainsKey(string name) { return Items.ContainsKey(name); }

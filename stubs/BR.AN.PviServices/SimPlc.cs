@@ -239,10 +239,10 @@ namespace BR.AN.PviServices
         /// <summary> Lets every connected variable of every service compare its value with the PLC. </summary>
         private static void Refresh(long nNow)
         {
-            foreach (Service service in ServiceCollection.Services.Values)
+            foreach (Service service in ServiceCollection.Services.Items.Values)
             {
                 Refresh(service.Variables, nNow);
-                foreach (Cpu cpu in service.Cpus.Values)
+                foreach (Cpu cpu in service.Cpus.Items.Values)
                 {
                     Refresh(cpu.Variables, nNow);
                     foreach (Task task in cpu.Tasks.Values)

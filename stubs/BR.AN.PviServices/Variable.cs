@@ -135,16 +135,9 @@ namespace BR.AN.PviServices
                     return;
                 }
 
-                object[] items = SimPlc.Read(plcBinding);
-                lastPlcItems = items;
                 binding = plcBinding;
-                Deliver(() =>
+                Take(plcBinding, SimPlc.Read(plcBinding), () =>
                 {
-                    if (binding != plcBinding)
-                        return;
-                    value.Assign(plcBinding.Variable.Type, (object[])items.Clone());
-                    pendingWrite = false;
-                    dataValid = true;
                     SetConnected();
                     if (InCollection)
                         collection.OnDataValidated(this, new PviEventArgs(PviAction.DataValidated));
@@ -177,15 +170,8 @@ namespace BR.AN.PviServices
             }
             SimPlc.Request(() =>
             {
-                object[] items = SimPlc.Read(plcBinding);
-                lastPlcItems = items;
-                Deliver(() =>
+                Take(plcBinding, SimPlc.Read(plcBinding), () =>
                 {
-                    if (binding != plcBinding)
-                        return;
-                    value.Assign(plcBinding.Variable.Type, (object[])items.Clone());
-                    pendingWrite = false;
-                    dataValid = true;
                     if (InCollection)
                         collection.OnValueRead(this, new PviEventArgs(PviAction.ReadValue));
                 });
@@ -242,6 +228,19 @@ namespace BR.AN.PviServices
             object[] items = SimPlc.Read(plcBinding);
             if (SameItems(items, lastPlcItems))
                 return;
+            Take(plcBinding, items, () =>
+            {
+                if (InCollection)
+                    collection.OnValueChanged(this, new VariableEventArgs(PviAction.ValueChanged));
+            });
+        }
+
+        /// <summary>
+        /// PLC thread: items were read from the PLC. On the client's side, while still bound to
+        /// plcBinding, they become the value, which is then valid; then follows.
+        /// </summary>
+        private void Take(PlcBinding plcBinding, object[] items, Action then)
+        {
             lastPlcItems = items;
             Deliver(() =>
             {
@@ -250,8 +249,7 @@ namespace BR.AN.PviServices
                 value.Assign(plcBinding.Variable.Type, (object[])items.Clone());
                 pendingWrite = false;
                 dataValid = true;
-                if (InCollection)
-                    collection.OnValueChanged(this, new VariableEventArgs(PviAction.ValueChanged));
+                then();
             });
         }
 

@@ -2,7 +2,7 @@
  * Stand-in for the native PVI communication driver (PVICom.dll, the driver the PviXComDll class
  * of src/pm/winforms/Matrix.cs calls) and for the PLC behind it.
  *
- * It exports the functions PviXComDll declares, with the same names, the C calling convention and
+ * It exports the functions of PviXComDll that the tree calls, with the same names, the C calling convention and
  * the parameter layouts the C# side marshals (handles and link IDs as int, buffers as pointers).
  * Mono maps the DllImport names PVICom.dll and PVICOM.DLL to this library through the <dllmap>
  * entries in Matrix.dll.config (beside this file).
@@ -42,8 +42,8 @@
  * LicenceInfo 6 (on link 0, the driver itself).
  * Lists are entries separated by TAB. Tasks: "<name>"; variables: "<name> VT=<t> VL=<bytes>
  * VN=<count> SC=<g|l>" (a struct lists its members as "<struct>.<member> ...").
- * Response info (PviCom.T_RESPONSE_INFO): LinkID, nMode (1 event, 2 read, 3 write, 4 create,
- * 5 link), nType (access type; for events 1 data, 200 + n global event n), ErrCode, Status.
+ * Response info (PviCom.T_RESPONSE_INFO): LinkID, nMode (1 event, 2 read, 3 write, 4 create),
+ * nType (access type; for events 1 data), ErrCode, Status.
  *
  * Error codes of this stand-in:
  *   4808  response timeout (no PLC at the address)
@@ -110,9 +110,7 @@
 #define MODE_READ   2
 #define MODE_WRITE  3
 #define MODE_CREATE 4
-#define MODE_LINK   5
 #define EVENT_DATA  1
-#define GLOBEV_BASE 200
 
 /* ---- simulated PLC ---- */
 enum { T_BOOL, T_SINT, T_USINT, T_INT, T_UINT, T_DINT, T_UDINT, T_REAL, T_STRING };
@@ -1171,56 +1169,6 @@ EXPORT int PviXDeinitialize(int hPvi)
     return 0;
 }
 
-EXPORT void PviGetVersion(char *sbVersion, int nVersionBfLen)
-{
-    if (sbVersion && nVersionBfLen > 0)
-        snprintf(sbVersion, nVersionBfLen, "PVICOM stand-in 1.0 (simulated PLC)");
-}
-
-static struct { int used, hPvi, ev, hwnd, msg, param; } globEvents[64];
-
-EXPORT int PviXSetGlobEventMsg(int hPvi, int nGlobEvent, int hWndEventMsg, int nEventMsgNo, int nEventParam)
-{
-    int i;
-    pthread_mutex_lock(&mtx);
-    if (!validInstance(hPvi)) { pthread_mutex_unlock(&mtx); return ERR_HANDLE; }
-    for (i = 0; i < 64; i++)
-        if (globEvents[i].used && globEvents[i].hPvi == hPvi && globEvents[i].ev == nGlobEvent) break;
-    if (i == 64) for (i = 0; i < 64 && globEvents[i].used; i++) ;
-    if (i == 64) { pthread_mutex_unlock(&mtx); return ERR_PARAM; }
-    globEvents[i].used = 1;
-    globEvents[i].hPvi = hPvi;
-    globEvents[i].ev = nGlobEvent;
-    globEvents[i].hwnd = hWndEventMsg;
-    globEvents[i].msg = nEventMsgNo;
-    globEvents[i].param = nEventParam;
-    /* global events: 0 connected to the PVI manager, 2 objects arranged; the in-process manager
-       is connected and arranged at once, so these are reported right away */
-    if (nGlobEvent == 0 || nGlobEvent == 2) {
-        int id = newResponse(hPvi, 0, MODE_EVENT, GLOBEV_BASE + nGlobEvent, 0, nEventParam, NULL, 0);
-        queuePost(0, hWndEventMsg, nEventMsgNo, id, nEventParam);
-    }
-    pthread_mutex_unlock(&mtx);
-    return 0;
-}
-
-EXPORT int PviXCreate(int hPvi, int *pLinkID, const char *sObjectName, int nObjectType, const char *sObjectDescriptor,
-                      int hWndEventMsg, int nEventMsgNo, int nEventParam, const char *sLinkDescriptor)
-{
-    int obj, link;
-    pthread_mutex_lock(&mtx);
-    if (!validInstance(hPvi)) { pthread_mutex_unlock(&mtx); return ERR_HANDLE; }
-    obj = createObj(hPvi, sObjectName, nObjectType, sObjectDescriptor);
-    if (obj < 0) { pthread_mutex_unlock(&mtx); return -obj; }
-    if (objs[obj].err) { int e = objs[obj].err; pthread_mutex_unlock(&mtx); return e; }
-    link = createLink(hPvi, obj, sObjectDescriptor, sLinkDescriptor, hWndEventMsg, nEventMsgNo, nEventParam);
-    if (link < 0) { pthread_mutex_unlock(&mtx); return -link; }
-    if (pLinkID) pLinkID[0] = link;
-    if (strchr(links[link].ev, 'd')) sendDataEvent(link, 1);
-    pthread_mutex_unlock(&mtx);
-    return 0;
-}
-
 EXPORT int PviXCreateRequest(int hPvi, const char *sObjectName, int nObjectType, const char *sObjectDescriptor,
                              int hWndEventMsg, int nEventMsgNo, int nEventParam, const char *sLinkDescriptor,
                              int hWndResEventMsg, int nResEventMsgNo, int nResEventParam)
@@ -1254,24 +1202,6 @@ EXPORT int PviXCreateResponse(int hPvi, int wParam, int *pLinkID)
     freeResponse(r);
     pthread_mutex_unlock(&mtx);
     return err;
-}
-
-EXPORT int PviXLink(int hPvi, int *pLinkID, const char *sObjectName, int hWndEventMsg, int nEventMsgNo,
-                    int nEventParam, const char *sLinkDescriptor)
-{
-    int obj, link;
-    pthread_mutex_lock(&mtx);
-    if (!validInstance(hPvi)) { pthread_mutex_unlock(&mtx); return ERR_HANDLE; }
-    if (!sObjectName) { pthread_mutex_unlock(&mtx); return ERR_PARAM; }
-    obj = findObj(hPvi, sObjectName);
-    if (obj < 0) { pthread_mutex_unlock(&mtx); return ERR_NOT_FOUND; }
-    if (objs[obj].err) { int e = objs[obj].err; pthread_mutex_unlock(&mtx); return e; }
-    link = createLink(hPvi, obj, NULL, sLinkDescriptor, hWndEventMsg, nEventMsgNo, nEventParam);
-    if (link < 0) { pthread_mutex_unlock(&mtx); return -link; }
-    if (pLinkID) pLinkID[0] = link;
-    if (strchr(links[link].ev, 'd')) sendDataEvent(link, 1);
-    pthread_mutex_unlock(&mtx);
-    return 0;
 }
 
 EXPORT int PviXUnlink(int hPvi, int nLinkID)
@@ -1371,23 +1301,6 @@ EXPORT int PviXWriteResponse(int hPvi, int wParam)
     if (!r) { pthread_mutex_unlock(&mtx); return ERR_RESPONSE; }
     err = r->err;
     freeResponse(r);
-    pthread_mutex_unlock(&mtx);
-    return err;
-}
-
-EXPORT int PviXWriteResultResponse(int hPvi, int wParam, void *pRstData, int nRstDataLen)
-{
-    (void)pRstData; (void)nRstDataLen;   /* writes of this PLC give no result data */
-    return PviXWriteResponse(hPvi, wParam);
-}
-
-EXPORT int PviXWrite(int hPvi, int nLinkID, int nAccess, const void *pData, int nDataLen, void *pRstData, int nRstDataLen)
-{
-    int err;
-    (void)pRstData; (void)nRstDataLen;
-    pthread_mutex_lock(&mtx);
-    if (!validInstance(hPvi)) { pthread_mutex_unlock(&mtx); return ERR_HANDLE; }
-    err = doWrite(hPvi, nLinkID, nAccess, pData, nDataLen);
     pthread_mutex_unlock(&mtx);
     return err;
 }

@@ -1,6 +1,6 @@
 // Stand-in for WMI (System.Management), which Mono does not implement: the WMI classes the
 // callers query, built at each query from this machine's own facts (/etc/os-release, the kernel,
-// /etc/machine-id, /proc, /sys/class/dmi, /sys/class/net, /sys/block, /proc/mounts, DriveInfo,
+// /etc/machine-id, /proc, /sys/class/dmi, /sys/class/net, /sys/block, /proc/mounts,
 // the Samba configuration for shares).
 using System.Collections.Generic;
 using System.Globalization;
@@ -86,17 +86,12 @@ namespace System.Management
 
         private static WmiInstance ComputerSystem()
         {
-            ulong nMemTotalKb, nMemFreeKb;
-            ReadMemory(out nMemTotalKb, out nMemFreeKb);
             string sModel = ReadText("/sys/class/dmi/id/product_name") ?? ReadText("/sys/firmware/devicetree/base/model") ?? "";
 
             return new WmiInstance("Win32_ComputerSystem")
                 .Key("Name", Environment.MachineName)
                 .Set("Manufacturer", ReadText("/sys/class/dmi/id/sys_vendor") ?? "")
-                .Set("Model", sModel)
-                .Set("NumberOfLogicalProcessors", (uint)Environment.ProcessorCount)
-                .Set("TotalPhysicalMemory", nMemTotalKb * 1024)
-                .Set("UserName", Environment.MachineName + "\\" + Environment.UserName);
+                .Set("Model", sModel);
         }
 
         private static WmiInstance Bios()
@@ -104,8 +99,6 @@ namespace System.Management
             string sVersion = ReadText("/sys/class/dmi/id/bios_version") ?? "";
             return new WmiInstance("Win32_BIOS")
                 .Key("Version", sVersion)
-                .Set("SMBIOSBIOSVersion", sVersion)
-                .Set("Manufacturer", ReadText("/sys/class/dmi/id/bios_vendor") ?? "")
                 .Set("SerialNumber", ReadText("/sys/class/dmi/id/product_serial") ?? "");
         }
 
@@ -240,10 +233,8 @@ namespace System.Management
                 instances.Add(new WmiInstance("Win32_NetworkAdapterConfiguration")
                     .Key("Index", nIndex)
                     .Set("Caption", "[" + nIndex.ToString("00000000", CultureInfo.InvariantCulture) + "] " + sName)
-                    .Set("Description", sName)
                     .Set("MACAddress", sMac)
-                    .Set("IPEnabled", bUp && addresses.Count > 0)
-                    .Set("IPAddress", addresses.Count > 0 ? addresses.ToArray() : null));
+                    .Set("IPEnabled", bUp && addresses.Count > 0));
             }
             return instances;
         }
@@ -324,14 +315,9 @@ namespace System.Management
                 string sDeviceId = @"\\.\PHYSICALDRIVE" + nDisk.ToString(CultureInfo.InvariantCulture);
                 WmiInstance disk = new WmiInstance("Win32_DiskDrive")
                     .Key("DeviceID", sDeviceId)
-                    .Set("Name", sDeviceId)
-                    .Set("Index", (uint)nDisk)
                     .Set("Caption", sCaption)
-                    .Set("Model", sCaption)
                     .Set("InterfaceType", sInterface)
                     .Set("MediaType", sMedia)
-                    .Set("Partitions", (uint)partitionBlocks.Count)
-                    .Set("Size", SectorsToBytes(ReadText(sDir + "/size")))
                     .Set("SerialNumber", DiskSerialNumber(sDisk))
                     .Set("Signature", MbrSignature(sDisk))
                     .Set("Status", "OK");
@@ -342,13 +328,8 @@ namespace System.Management
                 {
                     string sBlock = partitionBlocks[nPart];
                     string sPartitionId = "Disk #" + nDisk.ToString(CultureInfo.InvariantCulture) + ", Partition #" + nPart.ToString(CultureInfo.InvariantCulture);
-                    string sSizeFile = sBlock == sDisk ? sDir + "/size" : sDir + "/" + sBlock + "/size";
                     WmiInstance partition = new WmiInstance("Win32_DiskPartition")
-                        .Key("DeviceID", sPartitionId)
-                        .Set("Name", sPartitionId)
-                        .Set("DiskIndex", (uint)nDisk)
-                        .Set("Index", (uint)nPart)
-                        .Set("Size", SectorsToBytes(ReadText(sSizeFile)));
+                        .Key("DeviceID", sPartitionId);
                     facts.DiskPartitions.Add(partition);
                     partitionsByBlock[sBlock] = partition;
                     diskByBlock[sBlock] = sDisk;
@@ -372,7 +353,6 @@ namespace System.Management
                 mountsByTarget[mount.Target] = mount;   // the last mount on a target is the one seen
             }
 
-            Dictionary<string, string> labels = VolumeLabels();
             foreach (string sTarget in targets)
             {
                 Mount mount = mountsByTarget[sTarget];
@@ -390,28 +370,9 @@ namespace System.Management
                 else
                     nDriveType = 3;
 
-                ulong? nSize = null, nFree = null;
-                try
-                {
-                    DriveInfo driveInfo = new DriveInfo(sTarget);
-                    nSize = (ulong)driveInfo.TotalSize;
-                    nFree = (ulong)driveInfo.TotalFreeSpace;
-                }
-                catch (Exception)
-                {
-                }
-                string sLabel;
-                labels.TryGetValue(mount.Source, out sLabel);
-
                 WmiInstance logicalDisk = new WmiInstance("Win32_LogicalDisk")
                     .Key("DeviceID", sTarget)
-                    .Set("Caption", sTarget)
-                    .Set("Name", sTarget)
                     .Set("DriveType", nDriveType)
-                    .Set("FileSystem", mount.FileSystem)
-                    .Set("Size", nSize)
-                    .Set("FreeSpace", nFree)
-                    .Set("VolumeName", sLabel ?? "")
                     .Set("ProviderName", bNetwork ? mount.Source : null);
                 facts.LogicalDisks.Add(logicalDisk);
 
@@ -459,32 +420,6 @@ namespace System.Management
                 }
             }
             return text.ToString();
-        }
-
-        /// <summary> /dev/... device -> volume label, from /dev/disk/by-label. </summary>
-        private static Dictionary<string, string> VolumeLabels()
-        {
-            Dictionary<string, string> labels = new Dictionary<string, string>();
-            const string sLabelDir = "/dev/disk/by-label";
-            if (!Directory.Exists(sLabelDir))
-                return labels;
-            foreach (string sLink in Directory.GetFiles(sLabelDir))
-            {
-                string sTarget = ReadLink(sLink);
-                if (sTarget == null)
-                    continue;
-                string sDevice = "/dev/" + Path.GetFileName(sTarget);
-                labels[sDevice] = Path.GetFileName(sLink).Replace("\\x20", " ");
-            }
-            return labels;
-        }
-
-        private static ulong? SectorsToBytes(string sSectors)
-        {
-            ulong nSectors;
-            if (sSectors != null && ulong.TryParse(sSectors, out nSectors))
-                return nSectors * 512;
-            return null;
         }
 
         private static string DiskSerialNumber(string sDisk)
