@@ -908,4 +908,316 @@ namespace Tests
 			});
 		}
 	}
+
+
+	/// <summary>Issue 25: the jobs of the program that had no test yet.</summary>
+	[Collection("Program")]
+	public class ProgramJobTests
+	{
+		readonly ProgramFixture p;
+
+		public ProgramJobTests(ProgramFixture p)
+		{
+			this.p = p;
+		}
+
+		static Control Current()
+		{
+			return P.Ui(() => P.Nav.CurrentNode.Navigatable as Control);
+		}
+
+		/// <summary>
+		/// Benutzerverwaltung: F9 opens the page for a new user, a name that exists is refused (the box's
+		/// OK keeps that page), a new name is created and selected; its full name is edited and saved
+		/// with F12; F10 deletes it, and F12 saves the deletion.
+		/// </summary>
+		[Fact]
+		public void UserMgmt_CreatesEditsAndDeletesAUser_ANameThatExistsIsRefused()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("User/UserMgmt");
+				P.Ui(() => P.Nav.SendKey(Keys.F9));
+				Control create = Current();
+				P.Ui(() =>
+				{
+					Assert.Equal("User/UserMgmt/CreateNewUser", P.Nav.CurrentNode.FullNavId);
+					P.Type(create, "pmEditUser", "admin");
+					P.Nav.SendKey(Keys.F12);
+					Assert.Equal("Der Benutzer existiert bereits", P.Dialog().MessageBoxText);
+					P.Click(P.Dialog(), "matrixButton3");
+				});
+				Thread.Sleep(500);
+				// With issue 17 part 3 open, the box's OK sends the main form a close request: System/ShutDown.
+				P.Ui(() => Assert.Equal("User/UserMgmt/CreateNewUser", P.Nav.CurrentNode.FullNavId));
+				P.Ui(() =>
+				{
+					P.Type(create, "pmEditUser", "op1");
+					P.Nav.SendKey(Keys.F12);
+					Assert.Equal("User/UserMgmt", P.Nav.CurrentNode.FullNavId);
+					Assert.Contains("op1", MF.Services.UserManager.AllUser);
+					Assert.Equal("op1", ((de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditSelectedUser")).GetValue(0));
+					P.Type(page, "pmEditFullName", "Operator One");
+					P.Nav.SendKey(Keys.F12);
+					Assert.False(P.Setup.IsDirty("User"));
+					Assert.Equal("Operator One", P.Setup.GetValue("User[op1].FullName", 0));
+				});
+				P.Navigate("User/UserMgmt");
+				P.Ui(() =>
+				{
+					P.Type(page, "pmEditSelectedUser", "op1");
+					P.Nav.SendKey(Keys.F10);
+					Assert.Equal("User/UserMgmt/UserDeleteQuestion", P.Nav.CurrentNode.FullNavId);
+					P.Nav.SendKey(Keys.F12);
+					Assert.Equal("User/UserMgmt", P.Nav.CurrentNode.FullNavId);
+					P.Nav.SendKey(Keys.F12);
+					Assert.DoesNotContain("op1", MF.Services.UserManager.AllUser);
+					Assert.False(P.Setup.IsDirty("User"));
+				});
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>A user whose log-off time has passed since the log-on is logged off by the second timer.</summary>
+		[Fact]
+		public void AutoLogOff_AfterTheUsersTime()
+		{
+			p.Run(() =>
+			{
+				P.Ui(() =>
+				{
+					P.Setup.SetIntValue("User[admin].AutoLogOffTime", 0, 1);
+					typeof(UserManager).GetField("dateTimeLogOn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+						.SetValue(MF.Services.UserManager, DateTime.Now.AddMinutes(-1));
+				});
+				P.WaitFor(() => MF.Services.UserManager.CurrentUser == "", "the auto log-off");
+				P.Ui(() => P.Setup.SetIntValue("User[admin].AutoLogOffTime", 0, 0));
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>
+		/// Diagnose > Zeitmessung logs the program's start and each log-on, and the entries the program
+		/// adds below the page's verbosity, in its list and in the day's Timing_Log.txt.
+		/// </summary>
+		[Fact]
+		public void TimingLog_LogsTheStartLogOnsAndEntriesBelowItsVerbosity()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Diagnosis/Timing");
+				string sLog = Path.Combine(MF.Services.LogDir.FullName, DateTime.Now.ToString("yyyy-MM-dd") + "_Timing_Log.txt");
+				P.Ui(() =>
+				{
+					MF.Services.UserManager.UserLogOff();
+					MF.Services.UserManager.UserLogOn("admin", "");
+					Assert.True(MF.Services.TimingLogAddEntry(2, "Test", "kept"));
+					P.Type(page, "pmEditVerbosity", "2");
+					Assert.False(MF.Services.TimingLogAddEntry(2, "Test", "dropped"));
+					P.Type(page, "pmEditVerbosity", "3");
+				});
+				P.WaitFor(() => File.Exists(sLog) && File.ReadAllText(sLog).Contains("Test - kept"), "the timing log's entry");
+				string sText = File.ReadAllText(sLog);
+				Assert.Contains("System - MatrixMain V" + P.Main.ApplicationVersion + " gestartet", sText);
+				Assert.Contains("CurrentUser - admin logged on", sText);
+				Assert.DoesNotContain("dropped", sText);
+				ListView list = P.Ui(() => (ListView)P.Find(page, "pmListViewLog"));
+				P.Ui(() => Assert.Equal("kept", list.Items[list.Items.Count - 1].SubItems[2].Text));
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>System > Hilfe takes the help file of the user's language, else the second one, else German.</summary>
+		[Fact]
+		public void Help_TakesTheHelpFileInTheUsersLanguageOrder()
+		{
+			p.Run(() =>
+			{
+				string sHelp = Path.Combine(MF.Services.ResourceDir.FullName, "MatrixMainHelp");
+				File.WriteAllText(sHelp + "_de.chm", "");
+				File.WriteAllText(sHelp + "_en.chm", "");
+				try
+				{
+					foreach (string[] locales in new[] { new[] { "en", "de" }, new[] { "fr", "en" }, new[] { "fr", "it" } })
+					{
+						P.Ui(() => P.Setup.SetValues("User[admin].PreferredLocale", locales));
+						P.Navigate("System/Help/TOC");
+						string sExpected = sHelp + (locales[0] == "en" || locales[1] == "en" ? "_en" : "_de") + ".chm";
+						P.Ui(() => Assert.Equal(sExpected, P.Main.HelpProvider.HelpNamespace));
+					}
+				}
+				finally
+				{
+					File.Delete(sHelp + "_de.chm");
+					File.Delete(sHelp + "_en.chm");
+				}
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>A double click on a PVI setting's field opens the mini touch keyboard; its keys type, Enter takes the value.</summary>
+		[Fact]
+		public void MiniTouchKeyboard_TypesIntoThePviSettingsField()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Settings/PviSettings");
+				P.Ui(() =>
+				{
+					de.dordato.pm.winforms.PmEdit edit = (de.dordato.pm.winforms.PmEdit)P.Find(page, "pmEditPviTargetStationNumber");
+					// the user's double click: a click selects the field, the second one asks for the keyboard
+					foreach (string sClick in new[] { "OnClick", "OnDoubleClick" })
+						typeof(Control).GetMethod(sClick, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+							.Invoke(edit.EditFields[0], new object[] { EventArgs.Empty });
+					de.dordato.pm.winforms.PmMiniTouchKeyboard keypad = de.dordato.pm.winforms.PmMiniTouchKeyboardController.PmMiniTouchKeyboard;
+					Assert.True(keypad.Active && keypad.Parent == P.Main && edit.PmMiniTouchKeyboardActive);
+					P.Click(keypad, "buttonD4");
+					P.Click(keypad, "buttonD2");
+					P.Click(keypad, "buttonEnter");
+					Assert.Null(keypad.Parent);
+					Assert.Equal("42", P.Setup.GetValue("System.PviTargetStationNumber", 0));
+					// F11 and the question's OK discard the change (leaving with it asks for a restart)
+					P.Nav.SendKey(Keys.F11);
+					P.Click(P.Dialog(), "matrixButton3");
+					Assert.Equal("2", P.Setup.GetValue("System.PviTargetStationNumber", 0));
+				});
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>
+		/// Meldungsversand: with the protocol email and the server setting on this machine, a system
+		/// message raised is mailed once its delay has passed (to port 25: a listener of the test), and
+		/// again when it is reset.
+		/// </summary>
+		[Fact]
+		public void AlarmMail_ASystemMessageIsMailedToTheServer()
+		{
+			p.Run(() =>
+			{
+				System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 25);
+				listener.Start();
+				try
+				{
+					Control page = P.Navigate("Settings/ArmSettings");
+					P.Ui(() =>
+					{
+						P.Type(page, "pmEditSmtpServer", "127.0.0.1");
+						P.Type(page, "pmEditSendAddr", "hmi@example.com");
+						P.Type(page, "pmEditDefaultRecvAddr", "service@example.com");
+						P.Type(page, "pmEditDefaultDelay", "0");
+						P.Type(page, "pmEditProtocol", "email");
+						P.Type(page, "pmEditBody", "{0}");
+						MF.Services.SystemMessagingService.CreateActiveMessage("S0002", 5, "{0}=\"Test error\";");
+					});
+					string sMail = ServeOneMail(listener);
+					Assert.Contains("RCPT TO:<service@example.com>", sMail);
+					Assert.Contains("S0002 Activated", sMail);
+					Assert.Contains("Test error", sMail);
+					P.Ui(() => MF.Services.SystemMessagingService.ResetMessage("S0002"));
+					Assert.Contains("S0002 Deactivated", ServeOneMail(listener));
+				}
+				finally
+				{
+					listener.Stop();
+				}
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>Answers one SMTP session as a mail server does; gives what the client sent.</summary>
+		static string ServeOneMail(System.Net.Sockets.TcpListener listener)
+		{
+			System.Threading.Tasks.Task<System.Net.Sockets.TcpClient> accept = listener.AcceptTcpClientAsync();
+			Assert.True(accept.Wait(30000), "no mail came");
+			using (System.Net.Sockets.TcpClient client = accept.Result)
+			{
+				client.ReceiveTimeout = 20000;
+				StreamReader reader = new StreamReader(client.GetStream());
+				StreamWriter writer = new StreamWriter(client.GetStream());
+				writer.AutoFlush = true;
+				writer.NewLine = "\r\n";
+				writer.WriteLine("220 localhost");
+				System.Text.StringBuilder session = new System.Text.StringBuilder();
+				bool bData = false;
+				for (string sLine = reader.ReadLine(); sLine != null; sLine = reader.ReadLine())
+				{
+					session.AppendLine(sLine);
+					if (bData)
+					{
+						bData = sLine != ".";
+						if (!bData)
+							writer.WriteLine("250 queued");
+					}
+					else if (sLine == "DATA")
+					{
+						bData = true;
+						writer.WriteLine("354 go on");
+					}
+					else
+					{
+						writer.WriteLine(sLine == "QUIT" ? "221 bye" : "250 ok");
+						if (sLine == "QUIT")
+							break;
+					}
+				}
+				return session.ToString();
+			}
+		}
+
+		/// <summary>Lokalisierung: OK saves the category of the page's fields (it saved "System" for each).</summary>
+		[Fact]
+		public void Localization_OkSavesThePagesCategory()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("Settings/Localization");
+				P.Ui(() =>
+				{
+					P.Type(page, "pmEdit_SystemLocalizationImeMode_def", "Off");
+					P.Nav.SendKey(Keys.F12);
+					Assert.False(P.Setup.IsDirty("System"));
+				});
+				Assert.Contains("PmId=\"System.Localization.ImeMode_def\" Values=\"&quot;Off&quot;;\"",
+					File.ReadAllText(Path.Combine(MF.Services.FileDbSystemDir.FullName, "PmSystem", "T.dat")));
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>
+		/// Einheitensystem: at its first showing a format of the model not yet listed takes the first
+		/// free row; the rows after a gap stay (it wrote the row after the count of filled rows).
+		/// </summary>
+		[Fact]
+		public void CustomUnitSystem_ANewFormatTakesTheFirstFreeRow()
+		{
+			p.Run(() =>
+			{
+				PmNode node = P.Ui(() => P.Setup.GetPmNode("Machine.SerialNr"));
+				P.Ui(() =>
+				{
+					node.PutProperty("Format", "inch.2");
+					P.Setup.SetValue("Machine.CustomUnitSystem.SIUnitID", 0, "mm");
+					P.Setup.SetValue("Machine.CustomUnitSystem.SIUnitID", 2, "bar");
+					typeof(PageCustomUnitSystem).GetField("bFirstTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+						.SetValue(P.Nav.GetNavNodeByFullNavId("Settings/CustomUnitSystem").Navigatable, true);
+				});
+				try
+				{
+					P.Navigate("Settings/CustomUnitSystem");
+					P.Ui(() =>
+					{
+						Assert.Equal(new[] { "mm", "inch", "bar", "" }, new[] { P.Setup.GetValue("Machine.CustomUnitSystem.SIUnitID", 0), P.Setup.GetValue("Machine.CustomUnitSystem.SIUnitID", 1),
+							P.Setup.GetValue("Machine.CustomUnitSystem.SIUnitID", 2), P.Setup.GetValue("Machine.CustomUnitSystem.SIUnitID", 3) });
+						Assert.Equal("inch", P.Setup.GetValue("Machine.CustomUnitSystem.UnitID", 1));
+					});
+				}
+				finally
+				{
+					P.Ui(() => node.PutProperty("Format", ""));
+				}
+				P.AssertNoError();
+			});
+		}
+	}
 }

@@ -3974,6 +3974,8 @@ namespace de.dordato.framework.matrix
                 if (!LogDir.Exists)
                 {
                     LogDir.Create();
+                    // Exists keeps the state read before Create; the logs that test it (UctlLogListView) need the new one.
+                    LogDir.Refresh();
                 }
             }
             catch
