@@ -105,7 +105,10 @@ namespace Tests
 			return P.Ui(() =>
 			{
 				if (P.PageAtStart == null && P.Main.Visible)
+				{
 					P.PageAtStart = P.Nav.CurrentNode.FullNavId;
+					P.UserAtStart = MF.Services.UserManager.CurrentUser;
+				}
 				return P.Main.Visible;
 			});
 		}
@@ -138,6 +141,7 @@ namespace Tests
 	public static class P
 	{
 		public static string PageAtStart;
+		public static string UserAtStart;
 
 		public static FormMain Main
 		{
@@ -155,8 +159,9 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The data the program finds at its start: the FileDB holds a file it can't read, the
-		/// backup folder an older and a newer backup of the machine's data.
+		/// The data the program finds at its start: the FileDB holds a file it can't read and the
+		/// system data with the user to log on at the start, the backup folder an older and a newer
+		/// backup of the machine's data.
 		/// </summary>
 		public static void SeedFileDb(string sRoot)
 		{
@@ -173,6 +178,9 @@ namespace Tests
 			}
 			Directory.CreateDirectory(sRoot + Path.Combine("FileDB.xml", "PmMachine"));
 			File.WriteAllText(sRoot + Path.Combine("FileDB.xml", "PmMachine", "T.dat"), "<broken");
+			Directory.CreateDirectory(sRoot + Path.Combine("FileDB.xml", "PmSystem"));
+			File.WriteAllText(sRoot + Path.Combine("FileDB.xml", "PmSystem", "T.dat"),
+				"H: Category(\"System\")\r\nH: Type(\"\")\r\nD:System.AutoUserLogOnName=\"admin\";\r\n");
 		}
 
 		/// <summary>
@@ -978,6 +986,17 @@ namespace Tests
 			});
 		}
 
+		/// <summary>The start logs on the user of System.AutoUserLogOnName (admin in the FileDB it starts with).</summary>
+		[Fact]
+		public void AutoLogOn_AtTheStart()
+		{
+			p.Run(() => P.Ui(() =>
+			{
+				Assert.Equal("admin", P.Setup.GetValue("System.AutoUserLogOnName", 0));
+				Assert.Equal("admin", P.UserAtStart);
+			}));
+		}
+
 		/// <summary>A user whose log-off time has passed since the log-on is logged off by the second timer.</summary>
 		[Fact]
 		public void AutoLogOff_AfterTheUsersTime()
@@ -1163,6 +1182,85 @@ namespace Tests
 				}
 				return session.ToString();
 			}
+		}
+
+		/// <summary>
+		/// Herunterfahren: Beenden (F10), Beenden und Neustart (F9) and Herunterfahren (F12) each close the
+		/// program as it means to (the main form's close, which the test turns down, and MF's timer that
+		/// ends the process, which it stops). The restart hands the program to StartDelayed (which the
+		/// test ends before its delay is up), the shut-down goes to ShutDown.exe, which records it.
+		/// </summary>
+		[Fact]
+		public void ShutDownPage_FinishRestartAndShutDownCloseTheProgram()
+		{
+			p.Run(() =>
+			{
+				string sDir = MF.Services.ApplicationDir.FullName;
+				Close(Keys.F10);
+
+				Close(Keys.F9);
+				string sStartDelayed = null;
+				// its arguments: the program to start again (in this test domain the test host) and the delay in ms
+				P.WaitFor(() => (sStartDelayed = StartedFrom(sDir + "StartDelayed.exe")) != null, "StartDelayed");
+				Assert.EndsWith("\0" + Application.ExecutablePath + "\010000", sStartDelayed);
+
+				Close(Keys.F12);
+				P.WaitFor(() => File.Exists(sDir + "ShutDown.log") && File.ReadAllText(sDir + "ShutDown.log").Contains(" ShutDown /L /Y /T:5"), "ShutDown.exe's record");
+				P.AssertNoError();
+			});
+		}
+
+		/// <summary>Presses a key of the shut-down page; the close it asks for is turned down, MF's end timer stopped.</summary>
+		static void Close(Keys key)
+		{
+			P.Navigate("System/ShutDown");
+			P.Ui(() =>
+			{
+				bool bClosing = false;
+				System.ComponentModel.CancelEventHandler refuse = (s, e) =>
+				{
+					bClosing = MF.Services.IsClosingRegularly;
+					e.Cancel = true;
+				};
+				P.Main.Closing += refuse;
+				try
+				{
+					P.Nav.SendKey(key);
+				}
+				finally
+				{
+					P.Main.Closing -= refuse;
+				}
+				System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				System.Timers.Timer timerClosing = (System.Timers.Timer)typeof(MF).GetField("timerClosing", flags).GetValue(MF.Services);
+				Assert.True(bClosing && timerClosing.Enabled, key + " closes the program");
+				timerClosing.Enabled = false;
+				typeof(MF).GetField("_IsClosingRegularly", flags).SetValue(MF.Services, false);
+			});
+		}
+
+		/// <summary>The command line (arguments split by \0) of a process started from the file; the process is ended.</summary>
+		static string StartedFrom(string sFile)
+		{
+			foreach (string sProc in Directory.GetDirectories("/proc"))
+			{
+				int nPid = 0;
+				string sCmdLine = null;
+				try
+				{
+					if (int.TryParse(Path.GetFileName(sProc), out nPid))
+						sCmdLine = File.ReadAllText(sProc + "/cmdline").TrimEnd('\0');
+				}
+				catch (IOException)
+				{
+				}
+				if (sCmdLine != null && sCmdLine.Contains(sFile + "\0"))
+				{
+					System.Diagnostics.Process.GetProcessById(nPid).Kill();
+					return sCmdLine;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>Lokalisierung: OK saves the category of the page's fields (it saved "System" for each).</summary>

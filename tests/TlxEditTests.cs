@@ -361,4 +361,73 @@ namespace Tests
             });
         }
     }
+
+    /// <summary>Issue 25: deleting a text and the search in TlxEdit's list.</summary>
+    public class TlxEditDeleteAndSearchTests
+    {
+        /// <summary>Clicks the button of a message box (Mono labels them with the answer).</summary>
+        static void Click(Form form, DialogResult answer)
+        {
+            foreach (Control control in form.Controls)
+            {
+                if (control is Button && control.Text == answer.ToString())
+                {
+                    ((Button)control).PerformClick();
+                    return;
+                }
+            }
+            throw new ArgumentException("no button " + answer);
+        }
+
+        /// <summary>Löschen on a selected text, answered Yes: the text, its sem and translations go, also from the saved file.</summary>
+        [Fact]
+        public void Delete_RemovesTheTextFromListAndPackage()
+        {
+            string sFile = TlxEditHarness.CopyOfPackage("Texte.tlx");
+            TlxEditHarness.Run(formMain =>
+            {
+                TlxEditHarness.Call(formMain, "OpenTlxPackage", sFile);
+                ListView listView = TlxEditHarness.Find<ListView>(formMain, "listViewClassifiedTexts");
+                listView.Items[1].Selected = true;
+                using (TlxEditHarness.AnswerDialogs(form => Click(form, DialogResult.Yes)))
+                {
+                    listView.ContextMenu.MenuItems[0].PerformClick();
+                }
+                Assert.Equal(new[] { "Zylinder", "Motor" }, TlxEditHarness.Column(listView, 0));
+                TlxPackage package = LocalServices.Instance.TlxTranslator.TlxPackage;
+                Assert.Null(LocalServices.Instance.GetTlSemsRowFromUID("Texte.Achse"));
+                Assert.Equal(2, package.ClassifiedTexts.Rows.Count);
+                Assert.Empty(package.TlTexts.Select("TlSem_UID = 'Texte.Achse'"));
+                Assert.True(LocalServices.Instance.IsTlxPackageDirty());
+
+                TlxEditHarness.Menu(formMain, 0, "&Speichern").PerformClick();
+                TlxEditHarness.Call(formMain, "OpenTlxPackage", sFile);
+                Assert.Equal(new[] { "Zylinder", "Motor" }, TlxEditHarness.Column(listView, 0));
+            });
+        }
+
+        /// <summary>The search selects the next text holding the search text (any case), else says it found none.</summary>
+        [Fact]
+        public void Search_SelectsTheTextThatHoldsIt_OrSaysNoneDoes()
+        {
+            string sFile = TlxEditHarness.CopyOfPackage("Texte.tlx");
+            TlxEditHarness.Run(formMain =>
+            {
+                TlxEditHarness.Call(formMain, "OpenTlxPackage", sFile);
+                ListView listView = TlxEditHarness.Find<ListView>(formMain, "listViewClassifiedTexts");
+                TextBox textBoxSearch = TlxEditHarness.Find<TextBox>(formMain, "textBoxSearch");
+                Button buttonSearch = TlxEditHarness.Find<Button>(formMain, "buttonSearch");
+                textBoxSearch.Text = "OTOR";
+                buttonSearch.PerformClick();
+                Assert.Equal("Motor", listView.SelectedItems.Count == 1 ? listView.SelectedItems[0].Text : null);
+
+                textBoxSearch.Text = "Pumpe";
+                using (TlxEditHarness.AnswerDialogs(form => Click(form, DialogResult.OK)))
+                {
+                    buttonSearch.PerformClick();
+                }
+                Assert.Equal("Motor", listView.SelectedItems.Count == 1 ? listView.SelectedItems[0].Text : null);
+            });
+        }
+    }
 }
