@@ -917,7 +917,6 @@ namespace Tests
 		}
 	}
 
-
 	/// <summary>Issue 25: the jobs of the program that had no test yet.</summary>
 	[Collection("Program")]
 	public class ProgramJobTests
@@ -927,11 +926,6 @@ namespace Tests
 		public ProgramJobTests(ProgramFixture p)
 		{
 			this.p = p;
-		}
-
-		static Control Current()
-		{
-			return P.Ui(() => P.Nav.CurrentNode.Navigatable as Control);
 		}
 
 		/// <summary>
@@ -946,7 +940,7 @@ namespace Tests
 			{
 				Control page = P.Navigate("User/UserMgmt");
 				P.Ui(() => P.Nav.SendKey(Keys.F9));
-				Control create = Current();
+				Control create = P.Ui(() => P.Nav.CurrentNode.Navigatable as Control);
 				P.Ui(() =>
 				{
 					Assert.Equal("User/UserMgmt/CreateNewUser", P.Nav.CurrentNode.FullNavId);
@@ -956,7 +950,7 @@ namespace Tests
 					P.Click(P.Dialog(), "matrixButton3");
 				});
 				Thread.Sleep(500);
-				// With issue 17 part 3 open, the box's OK sends the main form a close request: System/ShutDown.
+				// issue 17 part 3: after a log-on with Return the box's OK made a close request (to System/ShutDown)
 				P.Ui(() => Assert.Equal("User/UserMgmt/CreateNewUser", P.Nav.CurrentNode.FullNavId));
 				P.Ui(() =>
 				{
