@@ -1187,8 +1187,6 @@ namespace Tests
 			});
 		}
 	}
-		}
-	}
 
 	/// <summary>Issue 25: the jobs of the program that had no test yet.</summary>
 	[Collection("Program")]
