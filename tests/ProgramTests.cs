@@ -1542,7 +1542,7 @@ namespace Tests
 					P.Nav.SendKey(Keys.F12);
 					Assert.False(P.Setup.IsDirty("System"));
 				});
-				Assert.Contains("PmId=\"System.Localization.ImeMode_def\" Values=\"&quot;Off&quot;;\"",
+				Assert.Contains("PmId=\"System.Localization.ImeMode_def\" Values=\"Off\"",
 					File.ReadAllText(Path.Combine(MF.Services.FileDbSystemDir.FullName, "PmSystem", "T.dat")));
 				P.AssertNoError();
 			});
