@@ -174,38 +174,7 @@ namespace Tests
 
     public class PmCoreEditor2DTests
     {
-        [Fact]
-        public void GraphicsPathStringFromFiguresAndBack()
-        {
-            WinFormsTest.Run(form =>
-            {
-                Panel panel = new Panel();
-                panel.Bounds = new Rectangle(0, 0, 400, 200);
-                form.Controls.Add(panel);
-                Editor2D editor = new Editor2D();
-                editor.BeginInit();
-                editor.AssociatedControl = panel;
-                editor.EndInit();
-                editor.Active = true;
-                try
-                {
-                    editor.ProcessCommand(Editor2DCommand.enAddLine);
-                    editor.ProcessCommand(Editor2DCommand.enAddCircle);
-                    string sBuilt = editor.GraphicsPathString;
-                    Assert.Equal("Lines(100,50,233.3333,116.6667);Circle(100,50,40,40);", editor.GraphicsPathString);
-
-                    string sPath = "Polygon(10,20,30,40,50,20);Close();Ellipse(5,6,70,80);";
-                    editor.GraphicsPathString = sPath;
-                    Assert.Equal(sPath, editor.GraphicsPathString);
-                }
-                finally
-                {
-                    editor.Active = false;
-                    editor.Dispose();
-                }
-            });
-        }
-
+        /// <summary>A stored text reads back; figures drawn after it with the toolbox's buttons are kept after its OK.</summary>
         [Fact]
         public void OkInToolBoxKeepsTheDrawing()
         {
@@ -220,12 +189,15 @@ namespace Tests
                 editor.AssociatedControl = panel;
                 editor.EndInit();
                 editor.Active = true;
+                string sPath = "Polygon(10,20,30,40,50,20);Close();Ellipse(5,6,70,80);";
+                editor.GraphicsPathString = sPath;
+                Assert.Equal(sPath, editor.GraphicsPathString);
                 Func<string, Button> button = name => (Button)form.Controls.Find(name, true)[0];
                 button("btnCircleFigure").PerformClick();
                 button("btnLineFigure").PerformClick();
                 button("btnOK").PerformClick();
                 Assert.False(editor.Active);
-                Assert.Equal("Circle(100,50,40,40);Lines(100,50,233.3333,116.6667);", editor.GraphicsPathString);
+                Assert.Equal(sPath + "Circle(100,50,40,40);Lines(100,50,233.3333,116.6667);", editor.GraphicsPathString);
                 editor.Dispose();
             });
         }
