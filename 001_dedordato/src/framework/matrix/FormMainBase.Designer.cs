@@ -418,10 +418,12 @@ namespace de.dordato.framework.matrix {
 								connected = false;
 							}
 						}
-						string backupDir = MF.Services.FileDbBackupDir.FullName;
+						string backupDir = (MF.Services.FileDbBackupDir != null) ? MF.Services.FileDbBackupDir.FullName : null;
 						if (connected) {//still connected
 							try {
-								pmDbDataView.BackupDatabase(backupDir);
+								if (backupDir != null) {
+									pmDbDataView.BackupDatabase(backupDir);
+								}
 								StopWatches.Instance.LogLapTimeSpan("PmDbDataView Init", "BackupDatabase");
 							} catch (Exception ex) {
 								DialogResult dr = System.Windows.Forms.MessageBox.Show(
@@ -434,7 +436,7 @@ namespace de.dordato.framework.matrix {
 								);
 							}
 						} else {
-							if (pmDbDataView.GetBackupsExist(backupDir)) {
+							if ((backupDir != null) && pmDbDataView.GetBackupsExist(backupDir)) {
 								DialogResult dr = System.Windows.Forms.MessageBox.Show(
 									 (IWin32Window)null//IWin32Window owner
 									, "Parameter database is corrupt. This is a serious error. Please inform your system administrator!\r\n\r\nRestore last good backup?"
