@@ -276,7 +276,7 @@ namespace de.dordato.framework.matrix
 			}
 			set 
 			{
-				if (value != _MessageBoxIcon)
+				if (value != _MessageBoxIcon || pictureBoxIcon.Image == null)
 				{
 					_MessageBoxIcon = value;
 
