@@ -109,7 +109,7 @@ namespace de.dordato.framework.matrix
 			base.OnKeyDown (e);
 
 			// Keys the form left unhandled go on to the task bar.
-			if (e.Handled == false)
+			if (e.Handled == false && MF.Services != null)
 			{
 				MF.Services.MatrixTaskBar.PerformKeyDown(e);
 			}		
@@ -119,7 +119,7 @@ namespace de.dordato.framework.matrix
 		{
 			base.OnKeyUp (e);
 				
-			if (e.Handled == false)
+			if (e.Handled == false && MF.Services != null)
 			{
 				MF.Services.MatrixTaskBar.PerformKeyUp(e);
 			}		
@@ -128,9 +128,9 @@ namespace de.dordato.framework.matrix
 		
 		protected override void OnLoad (System.EventArgs e)
 		{
-			// Loads normally only when opened through ShowDialogUsingTaskBar; any other Show or
+			// Loads normally when opened through ShowDialogUsingTaskBar or standalone; any other Show or
 			// ShowDialog throws while panel services exist.
-			if (bIsShowDialogUsingTaskBarCalled == true)
+			if (bIsShowDialogUsingTaskBarCalled == true || MF.Services == null)
 			{
 				base.OnLoad(e);
 
