@@ -253,7 +253,7 @@ namespace de.dordato.framework.matrix
 			// 
 			// timer
 			// 
-			this.timer.Interval = 50;
+			this.timer.Interval = 100;
 			this.timer.Tick += new System.EventHandler(this.timer_Tick);
 			// 
 			// flexBox
@@ -460,7 +460,7 @@ namespace de.dordato.framework.matrix
 			{
 				nScreenCleanTime += 1;
 
-				// Each tick is 50 ms, so 300 ticks run 15 seconds; the bar climbs from -30 by one
+				// Each tick is 100 ms, so 300 ticks run 30 seconds; the bar climbs from -30 by one
 				// per 10 ticks and reaches 0 at tick 300 (e.g. tick 150 gives -15). The bar range
 				// is -30..0, so values outside it must not be produced.
 				flexProgressBar.Value = -30 + (int)(nScreenCleanTime / 10.0f);
@@ -494,9 +494,11 @@ namespace de.dordato.framework.matrix
 		}
 		private void Stop()
 		{
-			// Stop assumes Start has created the hook; it is reached only while the timer runs,
-			// which happens only after Start.
-			actHook.Stop();
+			// Leaving the page during a run has already released the hook.
+			if (actHook != null)
+			{
+				actHook.Stop();
+			}
 
 			flexProgressBar.Value = -30;
 			flexBox.Height = nFlexBoxHeight;
