@@ -558,7 +558,7 @@ namespace de.dordato.framework.matrix
             {
                 IWin32Window owner = null;
                 if (formSplash != null) owner = formSplash;
-                else if ((formMain.Visible) && (formMain.Created)) owner = formMain;
+                else if ((formMain != null) && (formMain.Visible) && (formMain.Created)) owner = formMain;
 
                 HandleExceptionSynced(ex, owner);
             }
@@ -579,7 +579,7 @@ namespace de.dordato.framework.matrix
             // The name pattern yyyy-MM-dd_HHmmss_Exception.txt is the one
             // RemoveExpiredExceptionMessageFiles selects and parses. Both must change together.
             // Two exceptions in the same second share one file name.
-            string sExceptionFilePath = Path.Combine(Services.LogDir.FullName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss") + "_Exception.txt");
+            string sExceptionFilePath = Path.Combine(LogDir.FullName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss") + "_Exception.txt");
 
             List<string> lsExceptionLog = new List<string>();
    
@@ -635,7 +635,7 @@ namespace de.dordato.framework.matrix
                     // The in-application dialog is used only when the owner is the main form and
                     // initialization is complete. If opening it throws, a plain message box owned
                     // by the same window takes its place.
-                    if ((Services.MessageBoxOutput == "MatrixMessageBox") && (Services.MatrixInitialized) && (owner == (IWin32Window)formMain))
+                    if ((MessageBoxOutput == "MatrixMessageBox") && (MatrixInitialized) && (owner == (IWin32Window)formMain))
                     {
                         PageMessageBox messageBox = new PageMessageBox();
                         messageBox.MessageBoxButtons = MessageBoxButtons.YesNo;
@@ -4033,7 +4033,7 @@ namespace de.dordato.framework.matrix
                 }
                 catch (Exception ex)
                 {
-					MF.Services.HandleException(ex);
+					this.HandleException(ex);
                 }
             }
 
