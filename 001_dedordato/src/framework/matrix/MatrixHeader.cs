@@ -213,6 +213,8 @@ namespace de.dordato.framework.matrix
         {
           _AppControlMiddle = value;
           AppControl_Add(panelAppControlMiddle, value, ref nAppControlMiddleWidth);
+          flexPanelHeaderMiddle.HorizontalConstraints = (100 - nAppControlMiddleWidth).ToString() + "%;";
+          flexPanelHeaderMiddle.Invalidate();
         }
         else
         {
@@ -307,8 +309,8 @@ namespace de.dordato.framework.matrix
       if (nWidth == 0)
       {
         nWidth = 20;
-        SetAppControlWidth(panel, nWidth);
       }
+      SetAppControlWidth(panel, nWidth);
 
       // remove the old panel
       if (panel.Controls.Count > 0)
@@ -326,7 +328,7 @@ namespace de.dordato.framework.matrix
     private void AppControl_Remove(Panel panel)
     {
       // Resets the pixel width only; the stored percentage keeps its value, so the next
-      // AppControl_Add with a nonzero width does not reapply it.
+      // AppControl_Add reapplies it.
       SetAppControlWidth(panel, 0);
       // remove the old panel
       if (panel.Controls.Count > 0)
