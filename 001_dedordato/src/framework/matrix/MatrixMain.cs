@@ -22,6 +22,8 @@ namespace de.dordato.framework.matrix
 
         private static FormSplash formSplash;
 
+        private static ManualResetEvent formSplashReady = new ManualResetEvent(false);
+
         private static void Run()
         {
             // The splash gets its own message loop on a second thread, so it stays responsive
@@ -88,6 +90,7 @@ namespace de.dordato.framework.matrix
 
             // 020_ Iconzuordnung vornehmen
             // =====================================================================
+            formSplashReady.WaitOne();
             formMain.Icon = formSplash.Icon;
 
             // 199_ CreateSplashScreen anhalten - SplashFenster beenden
@@ -211,6 +214,8 @@ namespace de.dordato.framework.matrix
         {
             formSplash = new FormSplash();
             MF.Services.FormSplash = formSplash;
+            IntPtr splashHandle = formSplash.Handle;
+            formSplashReady.Set();
             Application.Run(formSplash);
         }
 
