@@ -585,8 +585,7 @@ namespace de.dordato.framework.matrix {
         private bool _Modal = false;
         /// <summary>
         /// Modal disables every entry whose DisabledIfModal property is not "false", which is the
-        /// default. Leaving Modal brings back only the Enabled property, not the access check from
-        /// Show.
+        /// default. Leaving Modal brings back the Enabled property and the access check from Show.
         /// </summary>
         public bool Modal {
             [DebuggerStepThrough]
@@ -599,7 +598,7 @@ namespace de.dordato.framework.matrix {
                         if (fb != null) {
                             NavNode node = (fb.Tag as NavNode);
                             if (node != null) {
-                                bool enabled = (node.Properties.GetProperty("Enabled", "true") != "false");
+                                bool enabled = this.isAllowed(node);
                                 bool disabledIfModal = (node.Properties.GetProperty("DisabledIfModal", "true") != "false");
                                 fb.Enabled = enabled && !(_Modal && disabledIfModal);
                             }
@@ -722,7 +721,7 @@ namespace de.dordato.framework.matrix {
             else {
                 int key = m.WParam.ToInt32();
                 foreach (FlexButton fb in this.flexPanel.Controls) {
-                    if (key == MatrixTaskBar.GetKeyDataFromHotKey(fb.HotKey)) {
+                    if (fb.Enabled && key == MatrixTaskBar.GetKeyDataFromHotKey(fb.HotKey)) {
                         this.SelectedIndex = fb.TabIndex;
                         if (keyUp) {
                             performButtonClick(fb);
@@ -734,6 +733,7 @@ namespace de.dordato.framework.matrix {
                     // Up and Down move to the previous or next button, wrap around at the ends,
                     // and skip disabled buttons.
                     if (key == 38) {	// nach oben
+                        int tries = this.flexPanel.Controls.Count;
                         do {
                             if (this.SelectedIndex <= 0) {
                                 this.SelectedIndex = this.flexPanel.Controls.Count - 1;
@@ -744,13 +744,14 @@ namespace de.dordato.framework.matrix {
                             FlexButton fb = ((FlexButton)this.flexPanel.Controls[SelectedIndex]);
                             if (fb.Enabled)
                                 break;
-                        } while (true);
+                        } while (--tries > 0);
                         try {
                             this.flexPanel.Controls[SelectedIndex].Focus();
                         } catch {
                         }
                     }
                     else if (key == 40) {	// nach unten
+                        int tries = this.flexPanel.Controls.Count;
                         do {
                             if (this.SelectedIndex >= this.flexPanel.Controls.Count - 1) {
                                 this.SelectedIndex = 0;
@@ -761,7 +762,7 @@ namespace de.dordato.framework.matrix {
                             FlexButton fb = ((FlexButton)this.flexPanel.Controls[SelectedIndex]);
                             if (fb.Enabled)
                                 break;
-                        } while (true);
+                        } while (--tries > 0);
                         try {
                             this.flexPanel.Controls[SelectedIndex].Focus();
                         } catch {
