@@ -475,8 +475,9 @@ namespace de.dordato.framework.matrix
 		/// </summary>
 		private void PrepareFlexButtonsForDispose()
 		{
-			foreach (Control control in flexPanelMain.Controls)
+			for (int i = flexPanelMain.Controls.Count - 1; i >= 0; i--)
 			{
+				Control control = flexPanelMain.Controls[i];
 				FlexButton button=control as FlexButton;
 				if(button!=null)
 				{
@@ -517,7 +518,7 @@ namespace de.dordato.framework.matrix
 							if(tag != null)
 							{
 								bool enabled = 
-									(tag.Properties.GetProperty("Enabled", "true") != "false");
+									(tag.Properties.GetProperty("Enabled", "true") != "false") && isAllowed(tag);
 								bool disabledWhileModal = 
 									(tag.Properties.GetProperty("DisabledIfModal", "true") != "false");
 								// DisabledIfModal defaults to true, so an entry without it is
