@@ -624,6 +624,7 @@ namespace de.dordato.framework.matrix
             TranslateItem[] the_translate_items = CombinedTranslateServiceGeneral.GetTranslateItems();
 
             // Attributes zu den Texte-Dateien (geladene Media) hinzufügen
+            int written_count = 0;
             foreach (TlxTranslator translator in CombinedTranslateServiceGeneral.Translators)
             {
                 bool xml_file_needs_update = false;
@@ -725,7 +726,8 @@ namespace de.dordato.framework.matrix
                 // Speichern
                 if (translator.Dirty | xml_file_needs_update)
                 {
-                    string filename = "NewTexts.tlx";
+                    string filename = (written_count == 0) ? "NewTexts.tlx" : "NewTexts" + written_count.ToString() + ".tlx";
+                    written_count++;
                     tlx_package.WriteXml(filename);
                 }
             }
