@@ -312,6 +312,7 @@ namespace de.dordato.framework.matrix
                             {
                                 rk = Registry.LocalMachine.CreateSubKey( @"Software\Microsoft\Windows NT\CurrentVersion\Winlogon" );
                                 rk.SetValue( "AutoAdminLogon", "0" );
+                                rk.DeleteValue( "DefaultPassword", false );
                             }
                         }
                     }
