@@ -337,6 +337,7 @@ namespace de.dordato.framework.matrix
 				bFits = true;
 				textBoxMessageText.Font = MF.Services.BiggestTextFont;
 			}
+			g.Dispose();
 			string sDummyText = "";
 			if (bFits)
 			{
@@ -767,6 +768,7 @@ namespace de.dordato.framework.matrix
 		public void ShowDialog (de.dordato.winforms.DialogResultHandler dialogResultHandler)
 		{
 			this.dialogResultHandler = dialogResultHandler;
+			EndDialogCalled = false;
 			// Under Mono the keyboard focus stays on a control of the page that was taken off the
 			// form for this dialog, so the form's key preview (the F keys) gets no key: the
 			// dialog takes the focus itself.
