@@ -240,12 +240,20 @@ namespace de.dordato.framework.matrix
       ArrayList filteredAndSortedIds = new ArrayList();
       
       string filter = pmEditStatId.GetValue(0);
-      foreach (string id in MF.Services.StatisticalValues.Keys)
+      try
       {
-        if (id != null && System.Text.RegularExpressions.Regex.IsMatch(id, filter))
+        foreach (string id in MF.Services.StatisticalValues.Keys)
         {
-          filteredAndSortedIds.Add(id);
+          if (id != null && System.Text.RegularExpressions.Regex.IsMatch(id, filter))
+          {
+            filteredAndSortedIds.Add(id);
+          }
         }
+      }
+      catch (ArgumentException)
+      {
+        // An incomplete or invalid filter matches no id.
+        filteredAndSortedIds.Clear();
       }
       string[] res = new string[filteredAndSortedIds.Count];
       filteredAndSortedIds.CopyTo(res);
@@ -388,9 +396,15 @@ namespace de.dordato.framework.matrix
       StatisticalValues statistics = MF.Services.StatisticalValues;
 
       string[] statIds = GetFilteredAndSortedStatIds();
-      // A different count means ids were added, cleared or filtered out. The list is rebuilt, and
-      // this tick writes no values, so they appear one second later.
-      if (statIds.Length != pmListView.Items.Count)
+      // A different count or a different id at any position means ids were added, cleared or
+      // filtered out. The list is rebuilt, and this tick writes no values, so they appear one
+      // second later.
+      bool idsChanged = statIds.Length != pmListView.Items.Count;
+      for (int i = 0; !idsChanged && i < statIds.Length; i++)
+      {
+        idsChanged = statIds[i] != pmListView.Items[i].Text;
+      }
+      if (idsChanged)
       {
         this.RefreshList();
         return;
