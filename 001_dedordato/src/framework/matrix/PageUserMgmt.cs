@@ -649,9 +649,9 @@ namespace de.dordato.framework.matrix {
       string sUser = this.pmEditSelectedUser.GetValue(0);
       int iAccLevelUser = MF.Services.UserManager.GetAccessLevel(sUser);
       
-      // If Userlevel is < 8 (only admin)- the user himself and users with same accesslevel or lower
+      // If Userlevel is < 8 (only admin)- the user himself and users with lower accesslevel
       // can be deleted (Only levels with less access level)
-      if (iAccLevel >= 8 || !(iAccLevelUser > iAccLevel)) {
+      if (iAccLevel >= 8 || iAccLevelUser < iAccLevel || sUser == MF.Services.UserManager.CurrentUser) {
         string sNodeNextPage = NavNode.CombineNavIds(this.navigationHelper.NavNode.FullNavId, "UserDeleteQuestion");
         MF.Services.NavigationController.NavigateTo(sNodeNextPage, false);
       } else {
