@@ -456,6 +456,10 @@ namespace de.dordato.framework.matrix
                 if (nRequestCounter > 0)
                 {
                     bAllPviObjectsRequested = true;
+                    if (alCreatingVarNames.Count == 0)
+                    {
+                        WriteListView();
+                    }
                 }
                 else
                 {
@@ -489,10 +493,13 @@ namespace de.dordato.framework.matrix
                     ListViewItem listViewItem = new ListViewItem();
                     listViewItem.UseItemStyleForSubItems = false;
                     PviWatchObject pviWatchObject = new PviWatchObject();
-                    // Assumes each selected name has a connected object; an entry missing from the
-                    // table gives null here and the exception goes to ErrorHandling, ending the
-                    // build for the rest of the list.
+                    // An entry missing from the table (object not created or not answered) gives
+                    // null here and is skipped.
                     PviObject pviObj = (PviObject)htPviObjectsByTaskVarName[selectedTaskVarName];
+                    if (pviObj == null)
+                    {
+                        continue;
+                    }
 
                     listViewItem.Tag = pviWatchObject;
 
@@ -921,7 +928,7 @@ namespace de.dordato.framework.matrix
             {
                 // Checks the operator's access level for the force page before anything is passed
                 // to it.
-                if (MF.Services.PmDataViewForSetup.RequestAccess(navNodeWatchForce.GetAccessLevel()))
+                if (navNodeWatchForce != null && MF.Services.PmDataViewForSetup.RequestAccess(navNodeWatchForce.GetAccessLevel()))
                 {
                     if (pageWatchForce != null)
                     {
