@@ -445,7 +445,7 @@ namespace de.dordato.framework.matrix
                 sVarName = pviVariable.VarName;
                 lblCurrentPlcValue.Text=pviVariable.GetValString();
 
-                if (((PviBool)pviForceVariable).getVal()==false)
+                if ((pviForceVariable == null) || (((PviBool)pviForceVariable).getVal()==false))
                 {
                     bPVarForce=false;
                 }
@@ -519,7 +519,7 @@ namespace de.dordato.framework.matrix
 
             timerWriteDialogBox.Enabled=true;
 
-            tbNewVarValue.Text=pviVariable.GetValString();
+            tbNewVarValue.Text=(pviVariable != null) ? pviVariable.GetValString() : "";
 
             tbNewVarValue.Focus();
             tbNewVarValue.SelectAll();
