@@ -704,6 +704,10 @@ namespace de.dordato.framework.matrix
 				if (nStartIdx >= 0)
 				{
 					string sPviStructTaskVarName = sPviTaskVarName.Substring(0, nStartIdx);
+					if (sPviStructTaskVarName.IndexOf("[") >= 0)
+					{
+						sPviStructTaskVarName = sPviStructTaskVarName.Substring(0, sPviStructTaskVarName.IndexOf("["));
+					}
 					htPviStructObjectsByTaskVarName[sPviStructTaskVarName] = null;
 				}
 			}
@@ -941,6 +945,7 @@ namespace de.dordato.framework.matrix
 		private void matrixButtonAllOff_Click(object sender, EventArgs e)
 		{
 			alSelectedPviTaskVarNames.Clear();
+			htSelectedPlcVarPropertiesByTaskVarNames.Clear();
 			BuildListView();
 		}
 
@@ -1004,15 +1009,20 @@ namespace de.dordato.framework.matrix
 					}
 					else // Struktur
 					{
-						// Collapsing a structure assumes its elements sit directly below it, in
-						// the same order and number as the element list, as InsertStructElements
-						// puts them. Removing at the same index each time deletes the next row
+						// Collapsing a structure removes the element rows directly below it, as
+						// InsertStructElements puts them, and stops at the first row that is not
+						// one of its elements. Removing at the same index each time deletes the next row
 						// while the rows after it move up.
 						int nIdx = e.Index;
-						int nCount = ((ArrayList)htPviStructElementObjectNameListByTaskVarName[sTaskVarName]).Count;
+						ArrayList alElementNames = (ArrayList)htPviStructElementObjectNameListByTaskVarName[sTaskVarName];
+						int nCount = alElementNames.Count;
 						nIdx++;
 						for (int i = 0; i < nCount; i++)
 						{						
+							if (nIdx >= pmListView.Items.Count || !alElementNames.Contains(((PlcVarProperties)pmListView.Items[nIdx].Tag).TaskVarName))
+							{
+								break;
+							}
 							pmListView.Items.RemoveAt(nIdx);
 						}
 						if (alSelectedPviStructTaskVarNames.Contains(sTaskVarName))
