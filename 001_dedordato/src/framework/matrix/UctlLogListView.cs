@@ -683,6 +683,7 @@ namespace de.dordato.framework.matrix {
               sBodyFilter = Regex.Escape(saFilterTokens[2]);
             }
           }
+          bool bLastEntryShown = false;
           DateTime dtNow = System.DateTime.Now;
           DateTime dtDay = dtNow.Subtract(TimeSpan.FromDays(nDaysToLoad));
           for (int nDayCounter = 0; nDayCounter <= nDaysToLoad; nDayCounter++) {
@@ -732,6 +733,7 @@ namespace de.dordato.framework.matrix {
                       if (bInvertFilter) {
                         bFilterMatch = !bFilterMatch;
                       }
+                      bLastEntryShown = bFilterMatch;
                       if (bFilterMatch) {
                         this.pmListViewLog.Items.Add(new ListViewItem(
                                                             new string[] {
@@ -740,7 +742,7 @@ namespace de.dordato.framework.matrix {
                                                               sBody, ""}));
                       }
                     }
-                    else if (this.pmListViewLog.Items.Count > 0) {
+                    else if (bLastEntryShown && this.pmListViewLog.Items.Count > 0) {
                       // Continuation lines are collected in the hidden fourth column of the
                       // preceding row, each followed by a line break. The popup shows this text.
                       ListViewItem.ListViewSubItem lvisi = 
