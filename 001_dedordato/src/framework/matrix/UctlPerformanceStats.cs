@@ -215,13 +215,19 @@ namespace de.dordato.framework.matrix {
     /// </summary>
     string[] GetFilteredAndSortedStatIds() {
       string regEx = this.pmEditStatId.GetValue(0);
+      Regex filter;
+      try {
+        filter = new Regex(regEx);
+      } catch (ArgumentException) {
+        return new string[0];
+      }
 
       // get names before list access
       ArrayList nameList = new ArrayList();
       foreach (string name in MF.Services.StatisticalValues.Keys) {
         // Null keys are skipped before matching.
         if (name == null) continue;
-        if (Regex.IsMatch(name, regEx)) {
+        if (filter.IsMatch(name)) {
           nameList.Add(name);
         }
       }
@@ -288,9 +294,13 @@ namespace de.dordato.framework.matrix {
       StatisticalValues svs = MF.Services.StatisticalValues;
 
       string[] names = this.GetFilteredAndSortedStatIds();
-      // The only change check is the row count; with equal counts the existing rows are updated in
-      // place.
-      if (names.Length != this.pmListView.Items.Count) {
+      // The change check compares the row count and the names; if both are equal the existing rows
+      // are updated in place.
+      bool changed = names.Length != this.pmListView.Items.Count;
+      for (int i = 0; !changed && i < names.Length; ++i) {
+        changed = names[i] != this.pmListView.Items[i].Text;
+      }
+      if (changed) {
         // reload list
         this.RefreshList();
         return;
