@@ -232,10 +232,10 @@ namespace de.dordato.framework.matrix
 							// die auf _<Version>.* enden,
 							// sortiert sich nach Versionsnummer
 							DirectoryInfo[] diOldVersions = diWorking.GetDirectories(MF.Services.ApplicationDir.Name+"_?.?.????.*");
-							string[] sEndings = new string[diOldVersions.Length];
+							long[] sEndings = new long[diOldVersions.Length];
 							for(int i=0;i<sEndings.Length;i++)
 							{
-								sEndings[i] = diOldVersions[i].Name;
+								sEndings[i] = GetVersionFromString(diOldVersions[i].Name.Substring(MF.Services.ApplicationDir.Name.Length + 1));
 							}
 							Array.Sort(sEndings, diOldVersions);
 
@@ -385,10 +385,10 @@ namespace de.dordato.framework.matrix
 				// die auf _<Version>.* enden,
 				// sortiert sich nach Versionsnummer
 				DirectoryInfo[] diOldVersions = diWorking.GetDirectories(MF.Services.ApplicationDir.Name+"_?.?.????.*");
-				string[] sEndings = new string[diOldVersions.Length];
+				long[] sEndings = new long[diOldVersions.Length];
 				for(int i=0;i<sEndings.Length;i++)
 				{
-					sEndings[i] = diOldVersions[i].Name;
+					sEndings[i] = GetVersionFromString(diOldVersions[i].Name.Substring(MF.Services.ApplicationDir.Name.Length + 1));
 				}
 				Array.Sort(sEndings, diOldVersions);
 
