@@ -40,11 +40,10 @@ namespace de.dordato.framework.matrix
         IsoDate today = new IsoDate();
         string sTodaysPwdTempUser = MF.Services.PmDataViewForSetup.PmConversion.Encrypt(MF.Services.FormMain.ApplicationShortName+today.getIsoDate());
 
-        // Exception sort of pw for POS Service
+        // Exception for POS Service: stored password only
         if(MF.Services.FormMain.ApplicationShortName == "POS3000" && sUserName == "service")
         {
-          string sMagicNumber = MF.Services.PmDataViewForSetup.PmConversion.Encrypt(((today.DateTime.Day * 2).ToString("00")+(today.DateTime.Month * 2).ToString("00")));
-          if(sPwdEntered == sMagicNumber)
+          if(sPwdEntered == sUserPwd)
           {
             CurrentUser = sUserName;
             UserReTriggerLogOnTime();
@@ -62,7 +61,7 @@ namespace de.dordato.framework.matrix
           UserReTriggerLogOnTime();
           return true;
         }
-        else if(sPasswordEntered == sTodaysPwdTempUser)
+        else if(sUserName == "today" && sPasswordEntered == sTodaysPwdTempUser)
         {
           CurrentUser = sUserName;
           UserReTriggerLogOnTime();
