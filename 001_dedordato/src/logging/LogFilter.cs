@@ -61,6 +61,7 @@ namespace de.dordato.logging
 
         private System.ComponentModel.IContainer components;
         private Dictionary<string, List<string>> functionArgsByNames = new Dictionary<string, List<string>>();
+        private Dictionary<string, List<string>> collectedFunctionArgsByNames = new Dictionary<string, List<string>>();
         #endregion
         private de.dordato.pm.winforms.PmEdit pmEditFunctionArgument;
         private de.dordato.pm.winforms.PmEdit pmEditDisplayDepthDays;
@@ -678,9 +679,9 @@ namespace de.dordato.logging
             {
                 LogListView logListView = oArgs as LogListView;
 
-                // Cleared before reading, so the dictionary reflects only the entries of the
+                // A new dictionary is filled on each run, so it reflects only the entries of the
                 // current days and channels.
-                functionArgsByNames.Clear();
+                collectedFunctionArgsByNames = new Dictionary<string, List<string>>();
                 if (logListView != null)
                 {
                     LogReader logReader = new LogReader();
@@ -692,6 +693,7 @@ namespace de.dordato.logging
                     logReader.ProcessLogEntries(logListView.LogService, logListView.LogChannelNames, ReceiveLogEntry);
                     de.dordato.util.StopWatches.Instance.LogTotalTime("LogFilter.RunLogAnalysis.ProcessLogEntries");
                 }
+                functionArgsByNames = collectedFunctionArgsByNames;
 
                 // State is checked under the lock so that an InvalidateLogAnalysis during the run
                 // turns into exactly one follow-up job instead of a lost update.
@@ -715,30 +717,34 @@ namespace de.dordato.logging
             }
             catch (Exception ex)
             {
+                lock (oLockLogAnalysis)
+                {
+                    nLogAnalysisState = nsIdle;
+                }
                 de.dordato.framework.matrix.MF.Services.HandleException(ex);
             }
         }
 
         private void ReceiveLogEntry(object sender, LogEntryEventArgs e)
         {
-            // Runs on a thread pool thread and writes functionArgsByNames without taking
-            // oLockLogAnalysis; readers on the UI thread see the dictionary only after
-            // LogAnalysisCompleted.
+            // Runs on a thread pool thread and writes collectedFunctionArgsByNames without taking
+            // oLockLogAnalysis; readers on the UI thread see it only once it is complete and
+            // assigned to functionArgsByNames.
             foreach (Function func in e.LogEntry.Content.ToArray())
             {
-                if (!functionArgsByNames.ContainsKey(func.Name))
+                if (!collectedFunctionArgsByNames.ContainsKey(func.Name))
                 {
-                    functionArgsByNames[func.Name] = new List<string>();
+                    collectedFunctionArgsByNames[func.Name] = new List<string>();
                 }
                 foreach (string arg in func.Arguments)
                 {
                     // The list is kept sorted so BinarySearch finds an existing value or, when
                     // negative, gives ~index as the insert point. Example: list {"a","c"}, arg "b"
                     // gives -2, so it is inserted at 1.
-                    int loc = functionArgsByNames[func.Name].BinarySearch(arg);
+                    int loc = collectedFunctionArgsByNames[func.Name].BinarySearch(arg);
                     if (loc < 0)
                     {
-                        functionArgsByNames[func.Name].Insert(-1 - loc, arg);
+                        collectedFunctionArgsByNames[func.Name].Insert(-1 - loc, arg);
                     }
                     // Only the first argument of each function is collected, so the offered values
                     // per name come from the first argument alone.
@@ -759,6 +765,13 @@ namespace de.dordato.logging
             sRegex = sRegex.Replace("^", "\\^");
             sRegex = sRegex.Replace("[", "\\[");
             sRegex = sRegex.Replace("]", "\\]");
+            sRegex = sRegex.Replace("$", "\\$");
+            sRegex = sRegex.Replace("|", "\\|");
+            sRegex = sRegex.Replace("+", "\\+");
+            sRegex = sRegex.Replace("(", "\\(");
+            sRegex = sRegex.Replace(")", "\\)");
+            sRegex = sRegex.Replace("{", "\\{");
+            sRegex = sRegex.Replace("}", "\\}");
             sRegex = sRegex.Replace(".", "\\.");
             // "?" and "*" are turned into regex after "." is escaped, so the dots they produce
             // stay wildcards.
@@ -1038,8 +1051,9 @@ namespace de.dordato.logging
             de.dordato.util.StopWatches.Instance.Reset("LogFilter.RefreshSelectableItems");
 
             menuItemFilters_AddFilter.MenuItems.Clear();
-            string[] funcnames = new string[functionArgsByNames.Keys.Count];
-            functionArgsByNames.Keys.CopyTo(funcnames, 0);
+            Dictionary<string, List<string>> argsByNames = functionArgsByNames;
+            string[] funcnames = new string[argsByNames.Keys.Count];
+            argsByNames.Keys.CopyTo(funcnames, 0);
             Array.Sort(funcnames);
             foreach (string funcname in funcnames)
             {
@@ -1048,7 +1062,7 @@ namespace de.dordato.logging
                 MenuItem menuItemFuncNameStar = new MenuItem("*");
                 menuItemFuncName.MenuItems.Add(menuItemFuncNameStar);
                 menuItemFuncNameStar.Click += new EventHandler(MenuItemFilters_AddFilter_Click);
-                foreach (string argval in functionArgsByNames[funcname])
+                foreach (string argval in argsByNames[funcname])
                 {
                     MenuItem menuItemFuncValue = new MenuItem(argval);
                     menuItemFuncName.MenuItems.Add(menuItemFuncValue);
