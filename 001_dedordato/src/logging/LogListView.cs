@@ -334,6 +334,11 @@ namespace de.dordato.logging
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
+			if(disposing && this.LogReader != null)
+			{
+				this.LogReader.StopProcessLogEntries();
+				this.LogReader = null;
+			}
 			if (disposing && (components != null))
 			{
 				components.Dispose();
