@@ -174,15 +174,16 @@ public class LogReader
                   );
             }
             bufferedLogEntries.Clear();
-            // If the end time has already passed, no live handler is kept and new entries are only
-            // buffered.
+            LogService = logService;
+            ChannelNames = saChannelNames;
+            // If the end time has already passed, no live handler is kept and the listeners are
+            // released below.
             if(EndDateTime > DateTime.Now)
             {
-               LogService = logService;
-               ChannelNames = saChannelNames;
                LogEntryEventHandler = logEntryEventHandler;
             }
          }
+         if (LogEntryEventHandler == null) StopProcessLogEntries();
          #endregion
       }
    }
