@@ -78,10 +78,13 @@ namespace de.dordato.logging
          get
          {
             LogChannel logChannel;
-            if(logChannels.TryGetValue(sLogChannelName, out logChannel))
-               return logChannel;
-            else
-               return null;
+            lock(logChannels)
+            {
+               if(logChannels.TryGetValue(sLogChannelName, out logChannel))
+                  return logChannel;
+               else
+                  return null;
+            }
          }
       }
       #endregion
