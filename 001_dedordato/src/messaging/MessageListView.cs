@@ -64,6 +64,10 @@ namespace de.dordato.messaging
 		{
 			if( disposing )
 			{
+				if(messagingService != null)
+				{
+					messagingService.MessageChange -= localMessageChangeEventHandler;
+				}
 				if(components != null)
 				{
 					components.Dispose();
@@ -425,7 +429,9 @@ namespace de.dordato.messaging
 					System.Windows.Forms.ListViewItem newItem;
 					for (int i = 0; i < messages.Length; i++)
 					{
-						string messageText = messagingService.GetTranslatedText (messages [i], displayMessageId, useFullId, DisplayServicePath);
+						string messageText = (messagingService != null)
+							? messagingService.GetTranslatedText (messages [i], displayMessageId, useFullId, DisplayServicePath)
+							: messages [i].FullMessageId;
                         string actMsg = messageText;
                         messageText = "";
                         // Keeps at most NrOfLinesDisplayed CRLF-separated lines and joins them
