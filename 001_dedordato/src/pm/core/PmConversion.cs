@@ -480,7 +480,7 @@ namespace de.dordato.pm.core
 						catch {}
 						// This mask starts at the highest requested bit and moves right by one bit
 						// on each pass.
-						int dx = 1 << (iBinaryLength - 1);
+						uint dx = 1u << (iBinaryLength - 1);
 						string sResult = "";
 						for (int i = 0; i < iBinaryLength; i++)
 						{
@@ -796,7 +796,7 @@ namespace de.dordato.pm.core
 			string sDataType = properties.GetProperty("DataType", "String"); // default as in PmNodeDataItem
 			if (sDataType == "String")
 			{
-				string sLength = properties.GetProperty("MaxLength",null);
+				string sLength = Parsing.getValFromTokenString(properties.GetProperty("MaxLength", ""), nIdx);
 				if (sLength != null && sLength != "")
 				{
 					int nL = PmConversion.ToInt(sLength);
