@@ -191,9 +191,10 @@ namespace de.dordato.pm.core
 			{
 				// get model replacements for the file
 				NameValueList modelReplacements;
-				// Replacement sets are looked up by file name only, so two model files with the
-				// same name in different folders share one set.
-				htDataModelReplacementValues.TryGetValue( Path.GetFileName( sModelXmlFile ), out modelReplacements );
+				// Replacement sets are looked up by the path as added, then by file name, so two
+				// model files with the same name in different folders may share one set.
+				if( !htDataModelReplacementValues.TryGetValue( sModelXmlFile, out modelReplacements ) )
+					htDataModelReplacementValues.TryGetValue( Path.GetFileName( sModelXmlFile ), out modelReplacements );
 
 				// Load model from resource
 				Stream stream = null;
@@ -1109,6 +1110,11 @@ namespace de.dordato.pm.core
 					AddDbParameter(cmd, sCategory);
 					AddDbParameter(cmd, sType);
 					cmd.ExecuteNonQuery();
+
+					Hashtable htOdbcTypes = (Hashtable)htTypeNames[sCategory];
+					if (htOdbcTypes != null)
+						htOdbcTypes.Remove(sType);
+					htTypeNamesFromPresetFiles.Remove(sCategory);
 
 					DisConnectFromDbProxy();
 					return;
