@@ -55,6 +55,9 @@ namespace de.dordato.pm.core
 		}
 
 		public void Dispose() {
+			if (sPmDataViewName != null && GetPmDataViewByName(sPmDataViewName) == this) {
+				htPmDataViewByName.Remove(sPmDataViewName);
+			}
 			DeInit();
 		}
 
@@ -799,6 +802,9 @@ namespace de.dordato.pm.core
             PmNode pmNode = RootPmNode.GetChildNode(sPmId);
 			string sDbTable = pmNode.GetDbTable();
 			if (sDbTable != null && sDbTable != "") {
+				lock (this) {
+					htTransactionsByPmId.Remove(sPmId);
+				}
 				pmDataViewport.CancelDbTransaction(sDbTable);
 			} else {
                 Transaction transaction = null;
@@ -1082,10 +1088,13 @@ namespace de.dordato.pm.core
 		public virtual void SetValues(string sQualifiedPmId, string[] sValues) {
 			QualifiedPmId qualifiedPmId = new QualifiedPmId(sQualifiedPmId);
 			BeginTransaction(qualifiedPmId.PmId);
-			for (int i = 0; i < sValues.Length; i ++ ) {
-				SetValue(sQualifiedPmId, i, sValues[i]);
+			try {
+				for (int i = 0; i < sValues.Length; i ++ ) {
+					SetValue(sQualifiedPmId, i, sValues[i]);
+				}
+			} finally {
+				CommitTransaction(qualifiedPmId.PmId);
 			}
-			CommitTransaction(qualifiedPmId.PmId);
 		}
 		public StringCollection ExcludedCategories {
 			get{return scExcludedCategories;}
