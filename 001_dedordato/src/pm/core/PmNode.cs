@@ -1018,10 +1018,10 @@ namespace de.dordato.pm.core
 					{
 						if (((PmNodeConstraint)pmNodeArr[i]).GetFulfilled(nIdx, sValue)) return true;
 					}
+					return false;
 				}				
 			}
-			// An empty And, an Or with children but no match, and unknown operators with children
-			// all fall through to true.
+			// An empty And and unknown operators with children fall through to true.
 			return true;
 		}
 
