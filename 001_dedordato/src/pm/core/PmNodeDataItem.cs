@@ -79,7 +79,7 @@ namespace de.dordato.pm.core
 			try
 			{
 				// A non-numeric ArraySize falls back to 1 instead of failing construction.
-				this.nArraySize = Convert.ToInt32( properties.GetProperty( "ArraySize", "1" ) );
+				this.nArraySize = Convert.ToInt32( this.properties.GetProperty( "ArraySize", "1" ) );
 			}
 			catch(Exception exc)
 			{
@@ -87,7 +87,7 @@ namespace de.dordato.pm.core
 			}
 
 			// DataType
-			this.sDataType = properties.GetProperty("DataType", "String");
+			this.sDataType = this.properties.GetProperty("DataType", "String");
 			// Only these four type names are accepted, and the comparison is case-sensitive.
 			if (this.sDataType != "String" &&
 				this.sDataType != "int" &&
