@@ -79,12 +79,12 @@ namespace de.dordato.pm.core
 					if (arrSelectorValues == null)
 					{
 						PmNode selectorNode = this.GetChildNode( sSelectorName );
-						// Selectors backed by a database table are not tracked. The break skips
-						// the remaining selectors of this id as well.
+						// Selectors backed by a database table are not tracked. Only this selector
+						// is skipped; the remaining selectors of this id are still recorded.
 						if(selectorNode.GetDbTable() != "")
 						{
 							// do NOT use DB values
-							break;
+							continue;
 						}
 						else
 						{
