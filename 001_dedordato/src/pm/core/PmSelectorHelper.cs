@@ -535,6 +535,7 @@ namespace de.dordato.pm.core
 												PmDataView.CreateSelectorValue(
 													SelectorName.ToString(),
 													sReturn2);
+												anIntTmp[nIntCounter2] = -1;
 											}
 											else
 											{
