@@ -468,7 +468,7 @@ namespace de.dordato.pm.editors
 		{
 			GraphicElementController gpc = new GraphicElementController(AssociatedControl, this, toolBox);
 			gpc.GotFocus += new GrabberEventHandler(graphicElementController_GotFocus);
-			gpc.GotFocus += new GrabberEventHandler(graphicElementController_LostFocus);
+			gpc.LostFocus += new GrabberEventHandler(graphicElementController_LostFocus);
 			alGraphicElementController.Add(gpc);
 			// Wenn der GraphicElementController dem Objekt hinzugefügt ist, dann Focus auf diesen lenken.
 			gpc.Focus = true;
@@ -490,7 +490,7 @@ namespace de.dordato.pm.editors
 					}
 				}
 				gpc.GotFocus -= new GrabberEventHandler(graphicElementController_GotFocus);
-				gpc.GotFocus -= new GrabberEventHandler(graphicElementController_LostFocus);
+				gpc.LostFocus -= new GrabberEventHandler(graphicElementController_LostFocus);
 				// The controller is removed from the list before it is disposed, so no later paint
 				// pass reaches a disposed controller.
 				alGraphicElementController.Remove(gpc);
@@ -504,7 +504,7 @@ namespace de.dordato.pm.editors
 			foreach( GraphicElementController gpc in alGraphicElementController )
 			{
 				gpc.GotFocus -= new GrabberEventHandler(graphicElementController_GotFocus);
-				gpc.GotFocus -= new GrabberEventHandler(graphicElementController_LostFocus);
+				gpc.LostFocus -= new GrabberEventHandler(graphicElementController_LostFocus);
 				gpc.Dispose();
 			}
 			// The list is cleared after the loop, because changing an ArrayList inside a foreach
@@ -581,6 +581,8 @@ namespace de.dordato.pm.editors
 			}
 			GraphicElementController gpc = SelectedGraphicElementController;
 
+			try
+			{
 			while( index < strings.Count )
 			{
 				string sKommand		= (string)strings[index++];
@@ -709,6 +711,19 @@ namespace de.dordato.pm.editors
 						break;
 					}
 				}
+			}
+			}
+			catch (FormatException)
+			{
+				return false;
+			}
+			catch (IndexOutOfRangeException)
+			{
+				return false;
+			}
+			catch (OverflowException)
+			{
+				return false;
 			}
 			return true;
 		}
