@@ -423,10 +423,10 @@ namespace de.dordato.pm.editors
 
         private PointF evaluateMoveValue(float fX, float fY)
         {
-            float maxX = 0f;
-            float maxY = 0f;
-            float minX = 0f;
-            float minY = 0f;
+            float maxX = this.PaintAreaSizeF.Width - this.SizeF.Width;
+            float maxY = this.PaintAreaSizeF.Height - this.SizeF.Height;
+            float minX = 1f;
+            float minY = 1f;
             float x = fX;
             float y = fY;
             float aspectRatio = this.BoundsF.Width / this.BoundsF.Height;
@@ -465,17 +465,17 @@ namespace de.dordato.pm.editors
                             break;
 
                         case GrabberPositioning.enTopRight:
-                            minX = 0f;
-                            maxX = 0f;
-                            minY = 0f;
-                            maxY = 0f;
+                            minX = 1f;
+                            maxX = this.PaintAreaSizeF.Width - this.SizeF.Width;
+                            minY = 1f;
+                            maxY = this.PaintAreaSizeF.Height - this.SizeF.Height;
                             break;
 
                         case GrabberPositioning.enMiddleLeft:
-                            minX = 0f;
-                            maxX = 0f;
-                            minY = 0f;
-                            maxY = 0f;
+                            minX = 1f;
+                            maxX = this.PaintAreaSizeF.Width - this.SizeF.Width;
+                            minY = 1f;
+                            maxY = this.PaintAreaSizeF.Height - this.SizeF.Height;
                             break;
 
                         case GrabberPositioning.enMiddleCenter:
