@@ -47,8 +47,8 @@ namespace de.dordato.pm.editors
         private GraphicProcessingMode   _Mode                   = GraphicProcessingMode.enNone;
 
         /// <summary>
-        /// Only the focus handlers below change this, besides the public setter. The setter has no
-        /// effect on any grabber.
+        /// Only the focus handlers below and RemoveAllGrabber change this, besides the public setter.
+        /// The setter has no effect on any grabber.
         /// </summary>
         private bool                _ActiveSwitcher             = true;
 
@@ -312,6 +312,10 @@ namespace de.dordato.pm.editors
 
             // Destroy local grabber collection.
             this.alGrabber.Clear();
+
+            // No grabber remains focused, so the switcher becomes active again.
+            this.alFocusedGrabber.Clear();
+            this.ActiveSwitcher     = true;
         }
 
         /// <summary>
@@ -538,6 +542,8 @@ namespace de.dordato.pm.editors
                 // Check if has to be focused.
                 if(alFocusedGrabber.Count > 0)
                 {
+                    bFocus      = true;
+
                     foreach(Grabber grabber in alFocusedGrabber)
                     {
                         RectangleF rc1  = new RectangleF(grabber.LocationF, grabber.SizeF);
@@ -546,7 +552,11 @@ namespace de.dordato.pm.editors
                         // Overlapping rectangles deny focus. RectangleF.IntersectsWith treats
                         // touching edges as no overlap: (0,0,10,10) and (10,0,10,10) do not
                         // intersect.
-                        bFocus          = (rc1.IntersectsWith(rc2) ? false : true);
+                        if(rc1.IntersectsWith(rc2))
+                        {
+                            bFocus      = false;
+                            break;
+                        }
                     }
                 }
                 else
