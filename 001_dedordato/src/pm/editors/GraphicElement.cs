@@ -613,8 +613,8 @@ namespace de.dordato.pm.editors
 
                 float   fDist   = pointElement.GetPointDistanceTo(movedPointElement.LocationF);
 
-                // Scanning stops at the first connected point, whatever its distance, and points
-                // after it keep their ShowConnector state. At or beyond the large distance that
+                // A connected point is skipped, whatever its distance, and scanning goes on with
+                // the next point. At or beyond the large distance that
                 // point is disconnected.
                 if(pointElement.IsConnected)
                 {
@@ -623,7 +623,7 @@ namespace de.dordato.pm.editors
                         pointElement.IsConnected    = false;
                     }
 
-                    break;
+                    continue;
                 }
 
                 if(fDist <= fSmallDistance)
