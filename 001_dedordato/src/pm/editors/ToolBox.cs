@@ -861,9 +861,11 @@ namespace de.dordato.pm.editors
 		private void txtBoxGraphicElement1_EvaluateInput(string sText)
 		{
 			// Empty text is ignored so that clearing the box does not change the element.
-			// Non-numeric text makes Convert.ToSingle throw FormatException. Parsing uses the
+			// Non-numeric text is ignored. Parsing uses the
 			// invariant culture, so the decimal separator is '.', for example "12.5".
-			if (this.focusedGraphicElement == null || sText.Length == 0)
+			float fValue;
+			if (this.focusedGraphicElement == null || sText.Length == 0 ||
+				!float.TryParse(sText, NumberStyles.Float, CultureInfo.InvariantCulture, out fValue))
 				return;
 			else
 			{
@@ -872,15 +874,15 @@ namespace de.dordato.pm.editors
 				// here.
 				if (graphicElement is GraphicElementArc)
 				{
-					((GraphicElementArc)graphicElement).WidthF = Convert.ToSingle(sText, CultureInfo.InvariantCulture);
+					((GraphicElementArc)graphicElement).WidthF = fValue;
 				}
 				else if (focusedGraphicElement is GraphicElementCircle)
 				{
-					((GraphicElementCircle)graphicElement).RadiusF = Convert.ToSingle(sText, CultureInfo.InvariantCulture);
+					((GraphicElementCircle)graphicElement).RadiusF = fValue;
 				}
 				else if (focusedGraphicElement is GraphicElementEllipse)
 				{
-					((GraphicElementEllipse)graphicElement).WidthF = Convert.ToSingle(sText, CultureInfo.InvariantCulture);
+					((GraphicElementEllipse)graphicElement).WidthF = fValue;
 				}
 			}
 		}
@@ -890,18 +892,20 @@ namespace de.dordato.pm.editors
 		/// </summary>
 		private void txtBoxGraphicElement2_EvaluateInput(string sText)
 		{
-			if (this.focusedGraphicElement == null || sText.Length == 0)
+			float fValue;
+			if (this.focusedGraphicElement == null || sText.Length == 0 ||
+				!float.TryParse(sText, NumberStyles.Float, CultureInfo.InvariantCulture, out fValue))
 				return;
 			else
 			{
 				GraphicElement graphicElement = this.focusedGraphicElement;
 				if (graphicElement is GraphicElementArc)
 				{
-					((GraphicElementArc)graphicElement).HeightF = Convert.ToSingle(sText, CultureInfo.InvariantCulture);
+					((GraphicElementArc)graphicElement).HeightF = fValue;
 				}
 				else if (focusedGraphicElement is GraphicElementEllipse)
 				{
-					((GraphicElementEllipse)graphicElement).HeightF = Convert.ToSingle(sText, CultureInfo.InvariantCulture);
+					((GraphicElementEllipse)graphicElement).HeightF = fValue;
 				}
 				
 			}
