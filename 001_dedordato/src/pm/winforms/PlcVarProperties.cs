@@ -64,6 +64,7 @@ namespace de.dordato.pm.winforms
 			sVarScope = parList.GetProperty("SC", "");
 			sVarLength = parList.GetProperty("VL", "");
 			sVarCount = parList.GetProperty("VN", "");
+			sEventMask = parList.GetProperty("EV", "");
 			this.pviCom = pviCom;
 			sTaskVarName = sTaskName + "/" + sVarName;
 			sObjectName = sParentObjectName + "/" + sVarName;
@@ -118,8 +119,10 @@ namespace de.dordato.pm.winforms
 				PviObject pviObject = pviCom.GetPviTaskObject(sTaskName);
 				if (pviObject != null)
 					sObjectName = pviObject.ObjectName + "/" + sVarName;
-				else
+				else if (pviCom.pviCpu != null)
 					sObjectName = pviCom.pviCpu.ObjectName + "/" + sTaskName + "/" + sVarName;
+				else
+					sObjectName = sTaskName + "/" + sVarName;
 			}
 		}
 
