@@ -300,6 +300,11 @@ namespace de.dordato.pm.winforms
 
 			set
 			{
+				if (value == null)
+				{
+					value = "";
+				}
+
 				if (!value.Equals(_PmDataViewName))
 				{
 					_PmDataViewName = value;
