@@ -1743,7 +1743,7 @@ namespace de.dordato.pm.winforms
             /* Do not allow to write into a selector name (e.g. here var1 of a control refering to Data.Peak[10].var1)
              * if the current selection does not refer to an index. (PmDataView->PmDataItem;PmGroup->PmGroupItem)
              * like WriteMask for db pk */
-            if (SelectorNames.Length > 1)
+            if (SelectorNames.Length > 0)
             {
                 NameValueList selectors = QualifiedPmId.Properties;
                 foreach (string sSelectorName in SelectorNames)
