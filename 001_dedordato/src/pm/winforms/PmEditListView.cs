@@ -2003,11 +2003,13 @@ namespace de.dordato.pm.winforms
 							int spacing = 2;
 							PmEdit pmEdit =
 								htEditControlsByPmId[pmDataSelector.PmIds[0]] as PmEdit;
-							if (pmEdit.EditFields.Length != 0) {
+							if ((pmEdit != null) && (pmEdit.EditFields.Length != 0)) {
 								spacing = pmEdit.EditFields[0].Height;
 							}
 							else {
-								spacing = pmEdit.Font.Height + 6; 
+								Control firstColumnControl =
+									htEditControlsByPmId[pmDataSelector.PmIds[0]] as Control;
+								spacing = ((firstColumnControl != null) ? firstColumnControl.Font : this.Font).Height + 6; 
 							}
 							int nListViewHeight = this.flexPanelListView.Height;
 							// Row height comes from the first column's edit field, so every row is
