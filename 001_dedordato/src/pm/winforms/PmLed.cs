@@ -522,6 +522,10 @@ namespace de.dordato.pm.winforms
 				{
 					// Changing the PmId drops all selectors and the resolved node, so the new node
 					// is looked up on reconnect.
+					if (pmDataView != null && pmNodeDataItem != null)
+					{
+						RemovePmDataEventHandler(pmDataView, qualifiedPmId.PmId, PmData_FromPmDataView);
+					}
 					qualifiedPmId = new QualifiedPmId(qpmid.PmId, new NameValueList());
 					pmNodeDataItem = null;
 					InvalidateReconnect();
@@ -563,6 +567,10 @@ namespace de.dordato.pm.winforms
 					// Dropping the cached values forces the next notification for the new id to be
 					// treated as a change.
 					sValuesOld = null;
+					if (pmDataView != null && pmNodeDataItem != null && QualifiedPmId != null)
+					{
+						RemovePmDataEventHandler(pmDataView, QualifiedPmId.PmId, PmData_FromPmDataView);
+					}
 					// While inside BeginInit/EndInit the id is parked in qualifiedPmIdTmp and
 					// qualifiedPmId stays null; ConnectPmDataView promotes it once initialization
 					// ends.
@@ -1284,6 +1292,17 @@ namespace de.dordato.pm.winforms
 
 			try
 			{
+				if (disposing)
+				{
+					if (pmDataView != null && QualifiedPmId != null)
+					{
+						RemovePmDataEventHandler(pmDataView, QualifiedPmId.PmId, PmData_FromPmDataView);
+					}
+					if (translateService != null)
+					{
+						translateService.RemoveTranslateClient(this);
+					}
+				}
 				// The tooltip belongs to the form, so the association for this control is removed
 				// there on disposal.
 				if (toolTip != null)
