@@ -192,6 +192,7 @@ namespace de.dordato.pm.winforms
 		/// <param name="e"></param>
 		protected override void OnResize(System.EventArgs e)
 		{
+			base.OnResize(e);
 			// Columns are re-laid out only when the width changes or a refresh is flagged, so
 			// height-only resizes do nothing.
 			if (this.Width != this.nOldWidth  || bRefreshColumnWidths)
