@@ -908,7 +908,10 @@ namespace de.dordato.pm.winforms
 					// without a Format get whole-number steps.
 					if (sFormat.IndexOf('.') >= 0) {
 						// precission chars following '.'
-						iPrecission = PmConversion.ToInt(Parsing.getValFromTokenString(sFormat, iSelectedIndex).Substring(sFormat.IndexOf('.')+1));
+						string sFormatToken = Parsing.getValFromTokenString(sFormat, iSelectedIndex);
+						if (sFormatToken.IndexOf('.') >= 0) {
+							iPrecission = PmConversion.ToInt(sFormatToken.Substring(sFormatToken.IndexOf('.')+1));
+						}
 					}
 					float fFactor = 1f;
 					for (int i=0; i<iPrecission; i++)
