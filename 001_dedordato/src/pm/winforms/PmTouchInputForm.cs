@@ -236,9 +236,9 @@ namespace de.dordato.pm.winforms
 				if(value != _Locale)
 				{
 					_Locale = value;
-					// Only the full keyboard receives the new locale; the numeric pad keeps the
-					// locale it was given in InitializeComponent.
+					// Both keyboards receive the new locale.
 					pmTouchKeyboard.Locale = value;
+					pmNumericTouchKeyboard.Locale = value;
 				}
 			}
 		}
@@ -255,8 +255,9 @@ namespace de.dordato.pm.winforms
 			set
 			{
 				_TranslateService = value;
-				// Only the full keyboard receives the translate service here.
+				// Both keyboards receive the translate service here.
 				pmTouchKeyboard.TranslateService = value;
+				pmNumericTouchKeyboard.TranslateService = value;
 			}
 		}
 
