@@ -49,6 +49,7 @@ namespace de.dordato.pm.winforms
 			// Init may be called again; any earlier worker is aborted first so only one thread
 			// drives the channel.
 			threadTick = new Thread(new ThreadStart(Tick));
+			threadTick.IsBackground = true;
 			threadTick.Start();
 
 			OnPviCmdChannelStateChanged(EventArgs.Empty);
