@@ -441,7 +441,10 @@ namespace de.dordato.pm.winforms
 				pmListViewPviErrObjects.Focus();
 				// The focused row is selected first so that SelectedItems[0] gives the current
 				// position.
-				pmListViewPviErrObjects.FocusedItem.Selected = true;
+				ListViewItem focusedItem = pmListViewPviErrObjects.FocusedItem;
+				if (focusedItem == null)
+					focusedItem = pmListViewPviErrObjects.Items[0];
+				focusedItem.Selected = true;
 				int nSelectedIndex = pmListViewPviErrObjects.SelectedItems[0].Index;
 				if (bUp)
 				{
