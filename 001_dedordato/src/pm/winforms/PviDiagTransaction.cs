@@ -367,13 +367,14 @@ namespace de.dordato.pm.winforms
 
     public void PviObjectsScroll( bool bUp )
     {
-      // Only acts when the list has rows; FocusedItem is assumed non-null here, and the focused
-      // row is selected first so SelectedItems[0] exists.
+      // Only acts when the list has rows; the focused row, or the first row when none is focused,
+      // is selected first so SelectedItems[0] exists.
       if ( pmListViewPviObjects.Items.Count > 0 )
       {
         pmListViewPviObjects.Select();
         pmListViewPviObjects.Focus();
-        pmListViewPviObjects.FocusedItem.Selected = true;
+        ListViewItem focusedItem = pmListViewPviObjects.FocusedItem ?? pmListViewPviObjects.Items[0];
+        focusedItem.Selected = true;
         // The index of the currently selected row is the start point; it moves by one and stops at
         // the first or last row.
         int n = pmListViewPviObjects.SelectedItems[0].Index;
