@@ -35,6 +35,8 @@ namespace de.dordato.tl {
         protected string nativeLocale = "de";
         #endregion
         private readonly Dictionary<string, string> GlobalReplacements = new Dictionary<string, string>();
+        [ThreadStatic]
+        private static HashSet<string> activePlaceHolders;
      
         public CombinedTranslateService()
         {}
@@ -188,9 +190,8 @@ namespace de.dordato.tl {
         public string Translate(string nativeText, string sTranslatedLocale) 
         {
             string result = null;
-            // The loop variable is typed TlxTranslator, so a translator of any other type in the
-            // list causes an InvalidCastException here. Returns null when no translator matches.
-            foreach(TlxTranslator tor in this.alTranslators) 
+            // Returns null when no translator matches.
+            foreach(Translator tor in this.alTranslators) 
             {
                 result = tor.Translate(nativeText, sTranslatedLocale);
                 if(result != null) {
@@ -408,16 +409,21 @@ namespace de.dordato.tl {
 
         /// <summary>
         /// Each placeholder value is translated through Translate, which calls FillInPlaceHolders
-        /// again. A replacement whose translation contains a placeholder can therefore recurse
-        /// without end.
+        /// again. A placeholder that is already being filled in is left as it is in the nested call.
         /// </summary>
         protected string FillInPlaceHolders(string sTranslatedText)
         {
             var result = sTranslatedText;
+            if (activePlaceHolders == null)
+                activePlaceHolders = new HashSet<string>();
             foreach (var key in GlobalReplacements.Keys)
             {
-                if (result.Contains(key))
-                    result = result.Replace(key, Translate(GlobalReplacements[key]));
+                if (result.Contains(key) && !activePlaceHolders.Contains(key))
+                {
+                    activePlaceHolders.Add(key);
+                    try { result = result.Replace(key, Translate(GlobalReplacements[key])); }
+                    finally { activePlaceHolders.Remove(key); }
+                }
             }
             return result;
         }
