@@ -115,15 +115,14 @@ namespace de.dordato.util {
 					graphics.DrawLine(pens[1], rec.Left+rec.Width-1, rec.Top+rec.Height-1, rec.Left+rec.Width-1, rec.Top);
 					break;
 				case Border3DStyle.RaisedInner:
-					// DrawRectangle takes a width and height, but Left+Width and Top+Height are
-					// passed here. The rectangle only fits the area when rec sits at the origin;
-					// the same holds for RaisedOuter, SunkenInner and SunkenOuter.
-					graphics.DrawRectangle(pens[3], rec.Left, rec.Top, rec.Left+rec.Width-1, rec.Top+rec.Height-1);
+					// DrawRectangle takes a width and height, so Width-1 and Height-1 are
+					// passed here; the same holds for RaisedOuter, SunkenInner and SunkenOuter.
+					graphics.DrawRectangle(pens[3], rec.Left, rec.Top, rec.Width-1, rec.Height-1);
 					graphics.DrawLine(pens[0], rec.Left, rec.Top+rec.Height-1, rec.Left+rec.Width-1, rec.Top + rec.Height-1);
 					graphics.DrawLine(pens[0], rec.Left+rec.Width-1, rec.Top+rec.Height-1, rec.Left+rec.Width-1, rec.Top);
 					break;
 				case Border3DStyle.RaisedOuter:
-					graphics.DrawRectangle(pens[2], rec.Left, rec.Top, rec.Left+rec.Width-1, rec.Top+rec.Height-1);
+					graphics.DrawRectangle(pens[2], rec.Left, rec.Top, rec.Width-1, rec.Height-1);
 					graphics.DrawLine(pens[1], rec.Left, rec.Top+rec.Height-1, rec.Left+rec.Width-1, rec.Top + rec.Height-1);
 					graphics.DrawLine(pens[1], rec.Left+rec.Width-1, rec.Top+rec.Height-1, rec.Left+rec.Width-1, rec.Top);
 					break;
@@ -139,12 +138,12 @@ namespace de.dordato.util {
 					graphics.DrawLine(pens[3], rec.Left+rec.Width-1, rec.Top+rec.Height-1, rec.Left+rec.Width-1, rec.Top);
 					break;
 				case Border3DStyle.SunkenInner:
-					graphics.DrawRectangle(pens[2], rec.Left, rec.Top, rec.Left+rec.Width-1, rec.Top+rec.Height-1);
+					graphics.DrawRectangle(pens[2], rec.Left, rec.Top, rec.Width-1, rec.Height-1);
 					graphics.DrawLine(pens[1], rec.Left, rec.Top, rec.Left+rec.Width-2, rec.Top);
 					graphics.DrawLine(pens[1], rec.Left, rec.Top, rec.Left, rec.Top + rec.Height - 2);
 					break;
 				case Border3DStyle.SunkenOuter:
-					graphics.DrawRectangle(pens[3], rec.Left, rec.Top, rec.Left+rec.Width-1, rec.Top+rec.Height-1);
+					graphics.DrawRectangle(pens[3], rec.Left, rec.Top, rec.Width-1, rec.Height-1);
 					graphics.DrawLine(pens[0], rec.Left, rec.Top, rec.Left+rec.Width - 2, rec.Top);
 					graphics.DrawLine(pens[0], rec.Left, rec.Top, rec.Left, rec.Top + rec.Height - 2);
 					break;
