@@ -74,9 +74,8 @@ namespace de.dordato.util
             }
             else
             {
-                // If this.Value is null for a reference TValue, this call throws; operator == uses
-                // the static Object.Equals instead.
-                return this.Value.Equals(other.Value);
+                // The static Object.Equals handles a null value, like operator == does.
+                return Object.Equals(this.Value, other.Value);
             }
         }
         public override int GetHashCode()
@@ -84,7 +83,7 @@ namespace de.dordato.util
             // A hash code that follows the mutable value changes whenever the value changes, so an
             // instance used as a dictionary key or set member must not be changed while it is
             // stored.
-            return this.Value.GetHashCode();
+            return this.Value == null ? 0 : this.Value.GetHashCode();
         }
         public static bool operator ==(FlexValue<TValue> flexValue1, FlexValue<TValue> flexValue2)
         {
@@ -217,8 +216,8 @@ namespace de.dordato.util
         #region Misc
         public override string ToString()
         {
-            // Throws when the wrapped value is null.
-            return this._Value.ToString();
+            // Returns an empty string when the wrapped value is null.
+            return this._Value == null ? string.Empty : this._Value.ToString();
         }
         #endregion
 
