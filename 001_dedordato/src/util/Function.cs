@@ -190,10 +190,9 @@ namespace de.dordato.util
 					sFunctions = sFunctions.Substring( 1, sFunctions.Length - 2 );
 				}
                 string[][] asFunctions = Parsing.GetFunctionsWithArgsFromString(sFunctions);
-				// Regex.Escape makes the pattern match the name as literal text, so a regular
-				// expression passed in is not applied as one. The match is also not anchored, so
+				// The name is used as the regular expression itself. The match is not anchored, so
 				// it finds the name anywhere inside f.Name.
-				string sName_ = Regex.Escape(sName);
+				string sName_ = sName;
 
                 foreach (string[] function in asFunctions)
 				{
