@@ -307,7 +307,7 @@ namespace de.dordato.util {
 
             if (fi.Exists) {
                 try {
-                    sr = new StreamReader(fi.FullName);
+                    sr = new StreamReader(fi.FullName, Encoding.Default);
                     while (true) {
                         string b = sr.ReadLine();
                         if (b == null) {
@@ -380,7 +380,7 @@ namespace de.dordato.util {
                         }
                         fitmpinfo.Refresh();
 
-                        if (fitmpinfo.Exists) {
+                        if (fitmpinfo.Exists && retval == 0) {
                             // An empty temp file never replaces the target. This also means an
                             // empty alLines never overwrites the file.
                             if (fitmpinfo.Length > 0) {
