@@ -32,9 +32,8 @@ namespace de.dordato.util
             string[] stContributingKeys    =StatisticalValues.Instance.Keys;
             foreach (string stKey in stContributingKeys)
             {
-                // Matches by prefix only, so Clear("A") also clears keys of "AB.*", and the total
-                // entry stored under the bare id is cleared too.
-                if (stKey.StartsWith(id)) {StatisticalValues.Instance[stKey].Clear();}
+                // Matches keys of "id.*", and the total entry stored under the bare id is cleared too.
+                if (stKey==id || stKey.StartsWith(id+".")) {StatisticalValues.Instance[stKey].Clear();}
             }
         }
 
