@@ -144,6 +144,9 @@ namespace de.dordato.util.Win32
 
         private string _errorText = "";
 
+        // Serializes the queued jobs, because they share the fields above
+        private readonly object _jobLock = new object();
+
         #endregion
         #region Methods
 
@@ -166,16 +169,20 @@ namespace de.dordato.util.Win32
         /// <param name="bForce">delete old connections (to the resource) before a new one is created</param>
         public void MapDrive(string sShareName, string sLocalDrive, string sUsername, string sPassword, bool bForce)
         {
-            _shareName = sShareName;
-            _localDrive = sLocalDrive;
-            _username = sUsername;
-            _password = sPassword;
-            _force = bForce;
-
-            // The worker reads the instance fields when it runs, not when it is queued, so a
-            // second MapDrive or UnMapDrive call before then changes the values the first job
-            // uses.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(this.RunMapDrive)); // don't cancel running threads (f.e. WNetAddConnection2)
+            // Each job sets the instance fields and runs while holding one lock, so a second
+            // MapDrive or UnMapDrive call does not change the values another job uses.
+            ThreadPool.QueueUserWorkItem(delegate(object state)
+            {
+                lock (_jobLock)
+                {
+                    _shareName = sShareName;
+                    _localDrive = sLocalDrive;
+                    _username = sUsername;
+                    _password = sPassword;
+                    _force = bForce;
+                    this.RunMapDrive(state);
+                }
+            }); // don't cancel running threads (f.e. WNetAddConnection2)
         }
 
         /// <summary>
@@ -185,12 +192,17 @@ namespace de.dordato.util.Win32
         /// <param name="localDrive">drive that should be unmapped</param>
         public void UnMapDrive(string localDrive, bool bForce) 
         {
-            _localDrive = localDrive;
-            _force = bForce;
-
-            // This reuses the same fields as MapDrive, so the last call made before the worker
-            // runs decides which drive is disconnected.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(this.RunUnMapDrive)); // don't cancel running threads (f.e. WNetAddConnection2)
+            // This reuses the same fields as MapDrive, so they are set and used while holding
+            // the same lock.
+            ThreadPool.QueueUserWorkItem(delegate(object state)
+            {
+                lock (_jobLock)
+                {
+                    _localDrive = localDrive;
+                    _force = bForce;
+                    this.RunUnMapDrive(state);
+                }
+            }); // don't cancel running threads (f.e. WNetAddConnection2)
         }
 
         /// <summary>
