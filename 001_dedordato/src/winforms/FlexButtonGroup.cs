@@ -220,13 +220,16 @@ namespace de.dordato.winforms
 				// The loop has already applied the new selection, so this is the candidate that is
 				// rolled back.
 				FlexButton fb = this.SelectedFlexButton;
-				// When the change cleared the selection, fb is null and nothing is restored.
+				// When the change cleared the selection, fb is null and only the old button is restored.
 				if (fb != null)
 				{
 					fb.ButtonPressed = fb.ButtonSelected = false;
-					// This goes through the public setter, so reselecting the old button runs its
-					// own change round.
-					this.SelectedFlexButton = flexButtonOld;
+				}
+				// The old button is reselected directly, so no further change round is raised.
+				if (flexButtonOld != null)
+				{
+					flexButtonOld.ButtonSelected = true;
+					flexButtonOld.ButtonPressed = !this.TogglingAllowed;
 				}
 			}
 			else
