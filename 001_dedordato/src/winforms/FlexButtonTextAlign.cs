@@ -440,7 +440,7 @@ namespace de.dordato.winforms
 				// margins are relative to the same box that PaintText measured.
 				Size sizBitmap = g.MeasureString(strText, textFont, textAreaSize, stringFormat).ToSize();
 
-				bmp = new Bitmap(sizBitmap.Width, sizBitmap.Height);
+				bmp = new Bitmap(Math.Max(1, sizBitmap.Width), Math.Max(1, sizBitmap.Height));
 				g2 = Graphics.FromImage(bmp);
 				g2.Clear(Color.White);
 
