@@ -654,6 +654,8 @@ namespace de.dordato.winforms
                 else
                   nrows = (panel.Controls.Count - 1) / ncols + 1;
               }
+              if (nrows * ncols < panel.Controls.Count)
+                nrows = (panel.Controls.Count - 1) / ncols + 1;
 
               // Split width and height into pieces              
               if (!panel.bWidthOrHeightManuallyModified)
@@ -668,10 +670,10 @@ namespace de.dordato.winforms
 
               // Once a width has been dragged, the stored widths override the widths parsed from
               // the constraints on every later layout. This lasts until ResetLayout clears the
-              // flag.
+              // flag or the column count changes.
               if (panel.bDragColumnsWidth == true)
               {
-                if (panel.bWidthOrHeightManuallyModified == false)
+                if (panel.bWidthOrHeightManuallyModified == false || panel.naWidths.Length != nWidths.Length)
                 {
                   // The stored array is reallocated only when the column count changes, so its
                   // length always matches nWidths before either CopyTo.
@@ -737,7 +739,7 @@ namespace de.dordato.winforms
 
               if (panel.bDragRowsHeight == true)
               {
-                if (panel.bWidthOrHeightManuallyModified == false)
+                if (panel.bWidthOrHeightManuallyModified == false || panel.naHeights.Length != nHeights.Length)
                 {
                   if (panel.naHeights.Length != nHeights.Length)
                     panel.naHeights = new int[nHeights.Length];
