@@ -558,13 +558,18 @@ namespace de.dordato.winforms
 			set {
 				if (_Orientation != value)
 				{
+					bool wasHorizontal = (_Orientation == FlexOrientations.Horizontal || _Orientation == FlexOrientations.HorizontalReversed);
 					_Orientation = value;
-					// Width and height are swapped so the control keeps its long side along the
-					// new direction.
-					int w = Width;
-					int h = Height;
-					Width = h;
-					Height = w;
+					bool isHorizontal = (_Orientation == FlexOrientations.Horizontal || _Orientation == FlexOrientations.HorizontalReversed);
+					// When the axis changes, width and height are swapped so the control keeps its
+					// long side along the new direction.
+					if (wasHorizontal != isHorizontal)
+					{
+						int w = Width;
+						int h = Height;
+						Width = h;
+						Height = w;
+					}
 					Invalidate();
 				}
 			}
