@@ -428,12 +428,12 @@ namespace de.dordato.winforms
 			{
 				if (_DrawFont != value)
 				{
+					invalidate();
 					if (_DrawFont != null)
 					{
 						_DrawFont.Dispose();
 					}
 					_DrawFont = value;
-					invalidate();
 				}
 			}
 			get
@@ -961,7 +961,7 @@ namespace de.dordato.winforms
 						{
 							// The label is the value truncated to a multiple of the large division
 							// and then multiplied by RulerTextScaling.
-							drawTextMark(g, this.rulerRec, i + nRulerLocOffset, _RulerTextScaling * ((Convert.ToInt32(fMark) / nLargeDivisionMarkValue) * nLargeDivisionMarkValue));
+							drawTextMark(g, this.rulerRec, i + (g == rulerGraphics ? nRulerLocOffset : 0), _RulerTextScaling * ((Convert.ToInt32(fMark) / nLargeDivisionMarkValue) * nLargeDivisionMarkValue));
 						}
 					}
 					// Grid lines are gray at large marks and light gray elsewhere. GridMode 1
