@@ -248,7 +248,7 @@ namespace de.dordato.winforms {
 					FontStyle fs = textFont.Style ^ FontStyle.Underline;
 					textFontTmp = new Font(textFont.FontFamily, textFont.Size, fs);
 				} else {
-					textFontTmp = new Font(textFont.FontFamily, textFont.Size);
+					textFontTmp = new Font(textFont.FontFamily, textFont.Size, textFont.Style);
 				}
 				StringBuilder sbTest = new StringBuilder(strText, strText.Length);
 				// Letters with descenders or umlaut dots are replaced so the margins reflect the
