@@ -230,8 +230,8 @@ namespace de.dordato.winforms
                                 float fRadius = (float)Math.Sqrt((x1 - x3) * (x1 - x3) + (y1 - y3) * (y1 - y3));
                                 float width = 2 * fRadius;
                                 float height = width;
-                                float x = xOffset + x3 - fRadius;
-                                float y = yOffset + y3 - fRadius;
+                                float x = x3 - fRadius;
+                                float y = y3 - fRadius;
                                 float startAngle = (float)(Math.Atan2((y1 - y3), (x1 - x3)) * 180f / Math.PI);
                                 float finishAngle = (float)(Math.Atan2((y2 - y3), (x2 - x3)) * 180f / Math.PI);
                                 float sweepAngle;
