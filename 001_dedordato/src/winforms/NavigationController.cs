@@ -460,6 +460,7 @@ namespace de.dordato.winforms
 				// history.
 				if(cancel || suspendedNavigationTarget == null)
 				{
+					suspendedNavigationTarget = null;
 					internalDoNavigateTo(currentNavigatable, _CurrentNode, false);
 				}
 				else
@@ -1279,12 +1280,12 @@ namespace de.dordato.winforms
 		}
 
 		/// <summary>
-		/// Assumes every saved target is a Form. Fields are unlinked by walking the tab order until
+		/// Every saved target is a container control. Fields are unlinked by walking the tab order until
 		/// it wraps or ends.
 		/// </summary>
 		public void RemoveAllTargetForms()
 		{
-			foreach(System.Windows.Forms.Form f in htSelectedControlOnTargetForm.Keys)
+			foreach(System.Windows.Forms.ContainerControl f in htSelectedControlOnTargetForm.Keys)
 			{
 				System.Windows.Forms.Control ctrl = f;
 				do
@@ -1390,11 +1391,14 @@ namespace de.dordato.winforms
 					}
 				}
 			}
-			// Casting assumes a selection exists. The selected field is then reselected, using the
+			// When a selection exists, the selected field is reselected, using the
 			// index relative to the field offset.
-			NavOperatable op = (NavOperatable) selectedControl;
-			int nSelected = op.NavGetSelectedIndex() - op.NavGetFieldIndexOffset();
-			op.NavSelect(nSelected);
+			NavOperatable op = selectedControl as NavOperatable;
+			if(op != null)
+			{
+				int nSelected = op.NavGetSelectedIndex() - op.NavGetFieldIndexOffset();
+				op.NavSelect(nSelected);
+			}
 		}
 
 		public void NavControlSelectedIndexChanged(System.Windows.Forms.Control control)
