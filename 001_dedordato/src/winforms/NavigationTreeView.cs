@@ -56,6 +56,9 @@ namespace de.dordato.winforms {
 		/// </summary>
 		protected override void OnBeforeSelect( TreeViewCancelEventArgs e ) {
 			base.OnBeforeSelect( e );
+			if ( e.Cancel ) {
+				return;
+			}
 			if ( treeNodeSelected is NavigationTreeNode ) {
 				NavigationTreeNode nt = (NavigationTreeNode) treeNodeSelected;
 				Navigatable navigatable = nt.Navigatable;
