@@ -251,6 +251,7 @@ namespace de.dordato.winforms
 				NextState = nNextState;
 			} else if (RequestedState < CurrentState) {
 				int nNextState = RequestedState;
+				bool bRefresh;
 				lock (oJobListsLockObject) {
 					if (JobListDeInitializing.Count > 0) {
 						// The highest level is torn down first; lower levels wait until it
@@ -260,15 +261,20 @@ namespace de.dordato.winforms
 						nNextState = JobListInitialized[JobListInitialized.Count - 1].State;
 					}
 					foreach (Job job in JobListInitialized.ToArray()) {
-						if (job.State >= nNextState) {
+						if (job.State >= nNextState && job.State > RequestedState) {
 							JobListInitialized.Remove(job);
 							JobListDeInitializing.Add(job);
 							JobListDeInitializing.Sort();
 							ThreadPool.QueueUserWorkItem(new WaitCallback(JobDeInitThreadProc), job);
 						}
 					}
+					// With no job left to de-initialise, no job completion refreshes the state.
+					bRefresh = JobListDeInitializing.Count == 0;
 				}
 				NextState = nNextState;
+				if (bRefresh) {
+					DelayedCallbackRefreshState.Trigger();
+				}
 			}
 		}
 
@@ -359,8 +365,8 @@ namespace de.dordato.winforms
 						sException = ex.ToString();
 					}
 					if (!bSuccess) {
-						// Assumes dlgInit has a non-null Target; a static method would throw here.
-						string sMessage = "StateMgr Job '" + State.ToString() + "' calling '" + dlgInit.Target.ToString() + "'.'" + dlgInit.Method.ToString() + "' unsuccessful.";
+						// A static method has no Target; "null" is reported in its place.
+						string sMessage = "StateMgr Job '" + State.ToString() + "' calling '" + (dlgInit.Target != null ? dlgInit.Target.ToString() : "null") + "'.'" + dlgInit.Method.ToString() + "' unsuccessful.";
 						if (sException != null) {
 							sMessage += Environment.NewLine;
 							sMessage += "Exception:" + Environment.NewLine;
