@@ -26,6 +26,7 @@ namespace de.dordato.winforms
 		/// queued.
 		/// </summary>
 		private static object DoEventsLock = new object();
+		private static bool _DoEventsRunning = false;
 		public static bool DoEventsEnabled = false;
 
 		public static Control[] GetAllControls(Control container) {
@@ -445,7 +446,14 @@ namespace de.dordato.winforms
 				// messages twice.
 				if (Monitor.TryEnter(DoEventsLock)) {
 					try {
-						Application.DoEvents();
+						if (!_DoEventsRunning) {
+							_DoEventsRunning = true;
+							try {
+								Application.DoEvents();
+							} finally {
+								_DoEventsRunning = false;
+							}
+						}
 					} catch {
 					} finally {
 						Monitor.Exit(DoEventsLock);
