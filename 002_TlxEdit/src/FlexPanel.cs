@@ -229,6 +229,7 @@ namespace TlxEdit
             nRows = (Controls.Count-1) / nColumns + 1;
           }
         }
+        nRows = Math.Max(nRows, (Controls.Count-1) / nColumns + 1);
         // Border on both sides and one Spacing between each pair of columns come off before
         // splitting.
         int nTotalWidth = Width - (2*BorderWidth) - ((nColumns-1)*Spacing);
@@ -239,8 +240,7 @@ namespace TlxEdit
           nTotalHeight, nRows, VerticalConstraints);
         for (int i=0; i<Controls.Count; i++)
         {
-          // Controls beyond rows*columns get a row index past aRowHeights, and getSum then reads
-          // outside the array.
+          // nRows is raised above so that every control's row index lies within aRowHeights.
           int nRow = i / nColumns;
           int nCol = i % nColumns;
           int nX = BorderWidth + nCol*Spacing + getSum(aColumnWidths, nCol-1);
