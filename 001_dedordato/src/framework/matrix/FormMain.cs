@@ -723,9 +723,7 @@ namespace de.dordato.framework.matrix
 						}
 					}
 				
-					// Throws if no FileDb backup directory is configured; the FileDb backup code
-					// above allows for a null directory.
-					string dbBackupLocation = MF.Services.FileDbBackupDir.FullName;	// same location as the FileDB
+					string dbBackupLocation = (MF.Services.FileDbBackupDir != null) ? MF.Services.FileDbBackupDir.FullName : null;	// same location as the FileDB
 					// Only a database that opened and loaded without error is backed up, so a
 					// broken one never replaces the stored backups.
 					if (bSuccess)
@@ -734,7 +732,10 @@ namespace de.dordato.framework.matrix
 						try
 						{
 							//  blocks until complete
-							pmDbDataView.BackupDatabase(dbBackupLocation);
+							if (dbBackupLocation != null)
+							{
+								pmDbDataView.BackupDatabase(dbBackupLocation);
+							}
 
 							StopWatches.Instance.LogLapTimeSpan("PmDbDataView Init", "BackupDatabase");
 						}
@@ -753,7 +754,7 @@ namespace de.dordato.framework.matrix
 						// ask the user what to do?
 
 						// do backups exist?
-						if (pmDbDataView.GetBackupsExist(dbBackupLocation))
+						if ((dbBackupLocation != null) && pmDbDataView.GetBackupsExist(dbBackupLocation))
 						{
 							// restore and try again
 
