@@ -771,6 +771,45 @@ namespace Tests
 					return node;
 			return null;
 		}
+
+		/// <summary>
+		/// In a menu whose entries are all disabled, Up and Down come back (they looped for ever) and
+		/// an entry's hot key runs nothing, so the menu stays open.
+		/// </summary>
+		[Fact]
+		public void Menu_EveryEntryDisabled_ArrowKeysComeBackAndHotKeysRunNothing()
+		{
+			p.Run(() =>
+			{
+				NavNode[] entries = P.Ui(() => P.Nav.GetNavNodeByFullNavId("Settings").VisibleChildNodes);
+				MatrixMenu menu = P.Ui(() =>
+				{
+					foreach (NavNode node in entries)
+						node.PutProperty("Enabled", "false");
+					MatrixMenu shown = new MatrixMenu();
+					shown.Show(MF.Services.MatrixTaskBar, entries, System.Drawing.Point.Empty, P.Main.RectangleToScreen(P.Main.ClientRectangle), "", false);
+					return shown;
+				});
+				try
+				{
+					P.Press(P.Find(menu, "flexPanel"), Keys.Down, Keys.Up, Keys.D1);
+					P.Ui(() =>
+					{
+						Assert.True(menu.Visible);
+						Assert.Equal("Start", P.Nav.CurrentNode.FullNavId);
+					});
+				}
+				finally
+				{
+					P.Ui(() =>
+					{
+						foreach (NavNode node in entries)
+							node.PutProperty("Enabled", "true");
+						menu.Dispose();
+					});
+				}
+			});
+		}
 	}
 
 	/// <summary>Issue 9: online activation goes to the licence server's client, which refuses here.</summary>
