@@ -474,6 +474,39 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// System > Bildschirmreinigung: Start, then leaving the page (which unblocks the input) before
+		/// the run ends; the run's end gives no error (it stopped the released block) and shows the
+		/// page's box again.
+		/// </summary>
+		[Fact]
+		public void ScreenCleaner_LeftDuringARun_EndsWithoutErrorAndShowsItsBox()
+		{
+			p.Run(() =>
+			{
+				Control page = P.Navigate("System/ScreenCleaner");
+				// the run's 300 ticks, quicker
+				Timer timer = (Timer)typeof(PageScreenCleaner).GetField("timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page);
+				int nHeight = P.Ui(() => P.Find(page, "flexBox").Height);
+				try
+				{
+					P.Ui(() =>
+					{
+						timer.Interval = 1;
+						P.Click(page, "flexButtonStart");
+					});
+					P.Navigate("Start");
+					P.WaitFor(() => !timer.Enabled, "the run's end");
+					P.AssertNoError();
+					Assert.Equal(nHeight, P.Ui(() => P.Find(page, "flexBox").Height));
+				}
+				finally
+				{
+					P.Ui(() => timer.Interval = 100);
+				}
+			});
+		}
+
+		/// <summary>
 		/// The PLC link as shipped (the driver's stand-in and its simulated PLC): Watch > Hinzufügen, the
 		/// PLC's counter checked on the select page, OK; the watch list shows its value and follows the PLC.
 		/// </summary>
