@@ -123,6 +123,14 @@ namespace de.dordato.framework.matrix
                 page.MessageBoxTitle = "Achtung!";
                 page.MessageBoxText = "Die PVI-Schnittstelle ist nicht aktiviert!";
                 // FKey ok
+                try
+                {
+                    this.keyOk = NavNode.GetKeyDataFromName(this.navigationHelper.NavNode.GetProperty("FKeyOk"));
+                }
+                catch (Exception ex)
+                {
+                    MF.Services.HandleException(ex);
+                }
                 page.FKeyAssignment = this.keyOk.ToString();
 
                 MF.Services.MatrixTaskBar.NavigationController.ShowDialogBegin(page, null);
