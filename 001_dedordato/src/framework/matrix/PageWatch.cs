@@ -636,6 +636,14 @@ namespace de.dordato.framework.matrix
                 pageMessageBox.MessageBoxIcon = MessageBoxIcon.Exclamation;
                 pageMessageBox.MessageBoxTitle = "Achtung!";
                 pageMessageBox.MessageBoxText = "Die PVI-Schnittstelle ist nicht aktiviert!";
+                try
+                {
+                    keyOk = NavNode.GetKeyDataFromName(navigationHelper.NavNode.GetProperty("FKeyOk"));
+                }
+                catch (Exception exc)
+                {
+                    MF.Services.HandleException(exc);
+                }
                 pageMessageBox.FKeyAssignment = keyOk.ToString();
                 MF.Services.MatrixTaskBar.NavigationController.ShowDialogBegin(pageMessageBox, null);
                 e.Cancel = true;
