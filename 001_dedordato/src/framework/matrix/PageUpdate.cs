@@ -711,12 +711,12 @@ namespace de.dordato.framework.matrix {
                         DirectoryInfo parentDir = MF.Services.ApplicationDir.Parent;
 
                         DirectoryInfo[] directories = parentDir.GetDirectories(MF.Services.ApplicationDir.Name + "_?.?.????.*");
-                        String[] directoryNames = new String[directories.Length];
+                        long[] directoryVersions = new long[directories.Length];
 
-                        for (int i = 0; i < directoryNames.Length; i++) {
-                            directoryNames[i] = directories[i].Name;
+                        for (int i = 0; i < directoryVersions.Length; i++) {
+                            directoryVersions[i] = GetVersionFromString(directories[i].Name.Substring(MF.Services.ApplicationDir.Name.Length + 1));
                         }
-                        Array.Sort(directoryNames, directories);
+                        Array.Sort(directoryVersions, directories);
 
                         int preserveSize = Math.Max(1, PmConversion.ToInt(MF.Services.GetConfigAttribute("Update/Backups", "2")));
 
