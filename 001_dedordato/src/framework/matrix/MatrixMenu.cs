@@ -568,8 +568,8 @@ namespace de.dordato.framework.matrix {
         /// this menu's click handler.
         /// </summary>
         private void PrepareFlexButtonsForDispose() {
-            foreach (Control c in this.flexPanel.Controls) {
-                FlexButton flexButton = c as FlexButton;
+            for (int i = this.flexPanel.Controls.Count - 1; i >= 0; i--) {
+                FlexButton flexButton = this.flexPanel.Controls[i] as FlexButton;
                 if (flexButton != null) {
                     flexButton.Click -= this.menuButton_click;
                     this.winFormTranslator.SetTranslate(flexButton, true);
