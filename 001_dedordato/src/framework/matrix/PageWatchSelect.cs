@@ -755,8 +755,10 @@ namespace de.dordato.framework.matrix
 			else 
 			{
 				// This must be set only after the loop, so that a task callback that runs during
-				// the loop cannot start the build before all tasks have been requested.
+				// the loop cannot start the build before all tasks have been requested. If every
+				// task answered during the loop, PviVarObjectCreated builds it.
 				bAllTasksRequested = true;
+				bAllVariableRequested = alCreatingTaskNames.Count == 0;
 			}
 			
 			delayedCallbackListViewElementCount.Trigger();
