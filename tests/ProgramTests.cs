@@ -1184,6 +1184,26 @@ namespace Tests
 				P.AssertNoError();
 			});
 		}
+
+		/// <summary>The statistics page lists the ids its filter matches, also for a new filter with as many matches; an unfinished pattern matches none.</summary>
+		[Fact]
+		public void Statistics_ListTheIdsTheFilterMatches()
+		{
+			p.Run(() =>
+			{
+				MF.Services.StatisticalValues["StatsFilter.First"].AddValue(1);
+				MF.Services.StatisticalValues["StatsFilter.Second"].AddValue(2);
+				Control page = P.Navigate("Diagnosis/PerformanceStats");
+				ListView list = P.Ui(() => (ListView)P.Find(page, "pmListView"));
+				P.Ui(() => P.Type(page, "pmEditStatId", "StatsFilter.First"));
+				P.WaitFor(() => list.Items.Count == 1 && list.Items[0].Text == "StatsFilter.First", "the first id");
+				P.Ui(() => P.Type(page, "pmEditStatId", "StatsFilter.Second"));
+				P.WaitFor(() => list.Items.Count == 1 && list.Items[0].Text == "StatsFilter.Second", "the second id");
+				P.Ui(() => P.Type(page, "pmEditStatId", "StatsFilter.(First"));
+				P.WaitFor(() => list.Items.Count == 0, "an empty list");
+				P.AssertNoError();
+			});
+		}
 	}
 
 	/// <summary>Issue 23: Windows calls Mono answers with nothing (user32's messages, Windows' auto log-on key).</summary>
