@@ -147,6 +147,23 @@ namespace Tests
         }
 
         [Fact]
+        public void BinaryDisplayShowsTheSetBitsOnly()
+        {
+            de.dordato.util.NameValueList properties = new de.dordato.util.NameValueList(new string[][] {
+                new string[] { "DataType", "int" }, new string[] { "Format", "%32B" } });
+            Assert.Equal(new string('0', 29) + "101", PmConversion.ToFormattedStringStatic("5", 0, properties));
+        }
+
+        [Fact]
+        public void StringArrayMaxLengthIsCheckedPerIndex()
+        {
+            de.dordato.util.NameValueList properties = new de.dordato.util.NameValueList(new string[][] {
+                new string[] { "MaxLength", "2;5" } });
+            Assert.Equal("abc", PmConversion.FromFormattedStringStatic("abc", 1, properties));
+            Assert.Throws<FormatException>(() => PmConversion.FromFormattedStringStatic("abc", 0, properties));
+        }
+
+        [Fact]
         public void SelectorCreatedRenamedDeleted()
         {
             string sDb = TestData.NewDir() + "FileDb";
