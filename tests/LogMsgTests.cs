@@ -288,5 +288,19 @@ namespace Tests
                 logFilter.Dispose();
             });
         }
+
+        [Fact]
+        public void FilterValueWithRegexCharactersMatchesAsWritten()
+        {
+            WinFormsTest.Run(form =>
+            {
+                LogFilter logFilter = new LogFilter();
+                ((de.dordato.pm.winforms.PmEdit)logFilter.Controls.Find("pmEditVerbosity", true)[0]).SetValue(0, "40");
+                logFilter.FilterCriteria = new FunctionList(new Function[] { new Function("FunctionFilter", new Function("LogOriginator", "Pump+Valve").ToString()) });
+                LogEntry entry = new LogEntry(DateTime.Now, "Debug", LogVerbosity.Normal, FunctionList.FromString("LogOriginator(Pump+Valve),Event(Start)"));
+                Assert.True(logFilter.CheckLogEntry(entry));
+                logFilter.Dispose();
+            });
+        }
     }
 }
