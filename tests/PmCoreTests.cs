@@ -187,6 +187,27 @@ namespace Tests
 
             Assert.Equal(new[] { "admin" }, OpenLoaded(sDb).GetSelectorValues("User"));
         }
+
+        [Fact]
+        public void SetValuesWithBadValueKeepsLaterWrites()
+        {
+            string sDb = TestData.NewDir() + "FileDb";
+            PmDataView view = OpenLoaded(sDb);
+            Assert.Throws<FormatException>(() => view.SetValues("Machine.Pos", new[] { "4.5", "x", "6.5" }));
+            view.SetValue("Machine.Pos", 2, "9.5");
+            view.SaveAll();
+            PmDataView.RemoveDataView(ViewName);
+
+            Assert.Equal("9.5", OpenLoaded(sDb).GetValue("Machine.Pos", 2));
+        }
+
+        [Fact]
+        public void DisposedViewLeavesTheRegistry()
+        {
+            PmDataView view = Open(TestData.NewDir() + "FileDb");
+            view.Dispose();
+            Assert.Null(PmDataView.GetPmDataViewByName(ViewName));
+        }
     }
 
     public class PmCoreEditor2DTests
