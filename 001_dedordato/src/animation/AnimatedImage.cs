@@ -897,6 +897,10 @@ namespace de.dordato.animation
             }
             set
             {
+                if (value == null)
+                {
+                    value = "";
+                }
                 if (!value.Equals(_PmDataViewName))
                 {
                     _PmDataViewName = value;
