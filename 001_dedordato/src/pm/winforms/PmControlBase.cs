@@ -1407,6 +1407,8 @@ namespace de.dordato.pm.winforms
 				else if (!value.Equals(qualifiedPmId.PmId))
 				{
 					// A new PmId discards any selectors and the bound node.
+					if (pmDataView != null && pmNodeDataItem != null)
+						RemovePmDataEventHandler(pmDataView, qualifiedPmId.PmId, PmData_FromPmDataView);
 					qualifiedPmId = new QualifiedPmId(cQualifiedPmId.PmId, new NameValueList());
 					pmNodeDataItem = null;
 
@@ -2149,6 +2151,8 @@ namespace de.dordato.pm.winforms
 				if (bReconnect)
 				{
 					sValuesOld = null;
+					if (pmDataView != null && pmNodeDataItem != null && QualifiedPmId != null)
+						RemovePmDataEventHandler(pmDataView, QualifiedPmId.PmId, PmData_FromPmDataView);
 
 					// Inside initialization the id is parked in the temporary field, and the
 					// getter returns it until the connect promotes it.
