@@ -204,8 +204,9 @@ namespace de.dordato.pm.winforms
 				if(value != _Locale)
 				{
 					_Locale = value;
-					// Only the full keyboard receives the new locale.
+					// Both keyboards receive the new locale.
 					pmTouchKeyboard.Locale = value;
+					pmNumericTouchKeyboard.Locale = value;
 				}
 			}
 		}
