@@ -194,9 +194,9 @@ namespace de.dordato.pm.winforms
 			// select first item because of bug in .NET-Framework 1.0
 			pmListViewPviObjects.Select ();
 			pmListViewPviObjects.Focus ();
-			// This throws when the list is empty or no item has focus; the caller must make sure
-			// an item exists.
-			pmListViewPviObjects.FocusedItem.Selected = true;
+			// This throws when the list is empty; the caller must make sure an item exists. With
+			// no focused item the first item is taken.
+			(pmListViewPviObjects.FocusedItem ?? pmListViewPviObjects.Items[0]).Selected = true;
 			
 			int nSel = pmListViewPviObjects.SelectedItems[0].Index;
 			if (bUpDown)
