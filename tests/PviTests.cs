@@ -312,6 +312,24 @@ namespace Tests
 				Assert.Contains("PVI Create Error #11020 " + pviObject.ObjectName, errors);
 			});
 		}
+
+		/// <summary>
+		/// With no CPU object (MININET has a station only): a task's variable gets its name, and one read
+		/// from its description takes a new length the way PviPmXfer sets a string member's.
+		/// </summary>
+		[Fact]
+		public void PlcVarPropertiesWithoutCpuObject()
+		{
+			using (PviCom pviCom = new PviCom())
+			{
+				PlcVarProperties plcVarProperties = new PlcVarProperties(pviCom, "mainlogic", "gSpeed", "f32", "l", "", "1");
+				Assert.Equal("mainlogic/gSpeed", plcVarProperties.ObjectName);
+
+				plcVarProperties = new PlcVarProperties(pviCom, "mainlogic", "gName VT=string SC=l VL=81 EV=ed");
+				plcVarProperties.VarLengthInt = 40;
+				Assert.Equal("VT=string SC=l VL=40 EV=ed ", plcVarProperties.ObjectDescription);
+			}
+		}
 	}
 
 	public class PviPmXferTests
