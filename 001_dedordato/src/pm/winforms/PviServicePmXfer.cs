@@ -748,7 +748,7 @@ namespace de.dordato.pm.winforms
                         }
                         fiInfoTmp.Refresh();
 
-                        if (fiInfoTmp.Exists)
+                        if (fiInfoTmp.Exists && nReturn == 0)
                         {
                             // An empty temp file never replaces the target, so the existing file
                             // is kept.
