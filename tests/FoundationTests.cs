@@ -130,6 +130,26 @@ namespace Tests
             tlxTranslator.CurrentLocales = new[] { "en" };
             Assert.Equal("Machine", tlxTranslator.Translate("Anlage"));
         }
+
+        [Fact]
+        public void TranslateWithALocale_TakesAnyKindOfTranslator()
+        {
+            CombinedTranslateService service = new CombinedTranslateService();
+            service.AddTranslator(new NullTranslator());
+            service.AddTranslator(LoadTranslator(TestData.Path("foundation/MatrixTexts.tlx")));
+            // the pass-through translator comes first and answers
+            Assert.Equal("Speichern", service.Translate("Speichern", "en"));
+        }
+
+        [Fact]
+        public void GlobalReplacementHoldingItsOwnPlaceHolder_IsFilledInOnce()
+        {
+            TlxTranslator tlxTranslator;
+            CombinedTranslateService service = LoadService(out tlxTranslator);
+            service.CurrentLocales = new[] { "en" };
+            service.SetGlobalReplacement("%M%", "Maschine %M%");
+            Assert.Equal("Maschine %M%", service.Translate("%M%"));
+        }
     }
 
     /// <summary>

@@ -187,6 +187,32 @@ namespace Tests
 				Assert.Null(group.SelectedFlexButton);
 			});
 		}
+
+		[Fact]
+		public void CancelledToggleOffKeepsTheSelectedButton()
+		{
+			WinFormsTest.Run(form =>
+			{
+				FlexButtonGroup group = new FlexButtonGroup { TogglingAllowed = true };
+				FlexButton[] buttons = new FlexButton[2];
+				for (int i = 0; i < 2; i++)
+				{
+					buttons[i] = new FlexButton { Bounds = new Rectangle(0, 0, 80, 40) };
+					form.Controls.Add(buttons[i]);
+					group.SetConnected(buttons[i], true);
+				}
+				group.SelectedFlexButton = buttons[0];
+				int changed = 0;
+				group.SelectedFlexButtonChanging += (s, e) => e.Cancel = true;
+				group.SelectedFlexButtonChanged += (s, e) => changed++;
+
+				buttons[0].PerformMouseDown();
+				Assert.Same(buttons[0], group.SelectedFlexButton);
+				buttons[1].PerformMouseDown();
+				Assert.Same(buttons[0], group.SelectedFlexButton);
+				Assert.Equal(0, changed);
+			});
+		}
 	}
 
 	public class WinformsDelayedCallbackTests
