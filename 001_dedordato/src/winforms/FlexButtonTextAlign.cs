@@ -418,7 +418,7 @@ namespace de.dordato.winforms
 				}
 				else
 				{
-					font2 = new Font(textFont.FontFamily, textFont.Size);
+					font2 = new Font(textFont.FontFamily, textFont.Size, textFont.Style);
 				}
 
 				// replaces characters for better border calculation
