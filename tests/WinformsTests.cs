@@ -583,6 +583,30 @@ namespace Tests
 				Assert.Equal(44, panel.Controls[0].Height);
 			});
 		}
+
+		/// <summary>More controls than RowCount x ColumnCount go on in further rows.</summary>
+		[Fact]
+		public void PutsControlsBeyondRowsTimesColumnsInFurtherRows()
+		{
+			WinFormsTest.Run(form =>
+			{
+				FlexPanel panel = new FlexPanel();
+				form.Controls.Add(panel);
+				for (int i = 0; i < 3; i++)
+				{
+					panel.ControlsAdd(new Panel());
+				}
+				panel.BeginInit();
+				panel.Bounds = new Rectangle(0, 0, 200, 100);
+				panel.BorderWidth = 4;
+				panel.Spacing = 5;
+				panel.RowCount = 1;
+				panel.ColumnCount = 2;
+				panel.EndInit();
+				Assert.Equal(new Rectangle(4, 4, 94, 44), panel.Controls[0].Bounds);
+				Assert.Equal(new Rectangle(4, 53, 94, 43), panel.Controls[2].Bounds);
+			});
+		}
 	}
 
 	public class WinformsControlTests
@@ -892,6 +916,58 @@ namespace Tests
 				machine.Dispose();
 				busy.Dispose();
 			});
+		}
+
+		/// <summary>Lowering the request to a level above every initialised job de-initialises none of
+		/// them and reaches that level.</summary>
+		[Fact]
+		public void StateMgrLowersTheStateWithoutTearingDownJobsAtOrBelowTheRequest()
+		{
+			// Jobs and events run on the pool threads, not on a program's form left from other tests.
+			var oldSync = WinFormUtils.DefaultSynchronizeInvoke;
+			WinFormUtils.DefaultSynchronizeInvoke = null;
+			try
+			{
+				StateMgr stateMgr = new StateMgr();
+				int nDeInits = 0;
+				stateMgr.AddJob(new StateMgr.Job(1, () => true, () => { Interlocked.Increment(ref nDeInits); return true; }, ""));
+				stateMgr.AddJob(new StateMgr.Job(2, () => true, () => { Interlocked.Increment(ref nDeInits); return true; }, ""));
+				stateMgr.AddJob(new StateMgr.Job(10, () => true, () => true, ""));
+				stateMgr.RequestState(5);
+				Assert.True(SpinWait.SpinUntil(() => stateMgr.CurrentState == 5, 5000));
+				stateMgr.RequestState(3);
+				Assert.True(SpinWait.SpinUntil(() => stateMgr.CurrentState == 3, 5000));
+				Assert.Equal(0, nDeInits);
+			}
+			finally
+			{
+				WinFormUtils.DefaultSynchronizeInvoke = oldSync;
+			}
+		}
+
+		private static bool StaticInitFails() { return false; }
+
+		/// <summary>A failing init of a static method is reported with "null" for its target.</summary>
+		[Fact]
+		public void StateMgrReportsAFailingStaticInit()
+		{
+			string sMessage = null;
+			de.dordato.util.StringEventHandler handler = (s, e) => sMessage = e.Data;
+			var oldSync = WinFormUtils.DefaultSynchronizeInvoke;
+			WinFormUtils.DefaultSynchronizeInvoke = null;
+			StateMgr.ErrorOccurred += handler;
+			try
+			{
+				StateMgr.Job job = new StateMgr.Job(1, StaticInitFails, null, "");
+				object bSuccess = typeof(StateMgr.Job).GetMethod("CallInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(job, null);
+				Assert.Equal(false, bSuccess);
+				Assert.StartsWith("StateMgr Job '1' calling 'null'.'Boolean StaticInitFails()' unsuccessful.", sMessage);
+			}
+			finally
+			{
+				StateMgr.ErrorOccurred -= handler;
+				WinFormUtils.DefaultSynchronizeInvoke = oldSync;
+			}
 		}
 	}
 }
