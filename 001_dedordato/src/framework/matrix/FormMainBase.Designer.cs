@@ -775,7 +775,7 @@ namespace de.dordato.framework.matrix {
 						try {
 							string pviInterface = pmDataViewForSetup.GetValue("System.PviInterface", 0);
 							DeviceType? pviComType = null;
-							int iaomB = 56800;//default for active connection to plc
+							int pviBaudRate = 56800;//default for active connection to plc
 							byte comPort = (byte)1;		//z.B. 1
 							if (pviInterface == "none") {
 								//no connection to plc
@@ -824,7 +824,7 @@ namespace de.dordato.framework.matrix {
 
 								pviCpuObjectParam = new PviCpuObjectParam("MatrixPviCpu", DeviceType.TcpIp, plcStation, udpLocalPort, plcIpAdress, plcPort, pviResponseTimeout);
 							} else if (pviComType == DeviceType.SerialPort) {
-								pviCpuObjectParam = new PviCpuObjectParam("MatrixPviCpu", DeviceType.SerialPort, iaomB, comPort);
+								pviCpuObjectParam = new PviCpuObjectParam("MatrixPviCpu", DeviceType.SerialPort, pviBaudRate, comPort);
 							}
 						} catch (Exception ex) {
 							MF.Services.HandleException(ex);
