@@ -1009,26 +1009,26 @@ namespace de.dordato.framework.matrix
         private ImeMode GetImeMode(CultureInfo cultureInfo)
         {
             ImeMode imeMode = ImeMode.Inherit;
-            string sPaisIdName = "System.Localization.ImeMode_def";
+            string sPmId = "System.Localization.ImeMode_def";
             if (cultureInfo != null)
             {
                 if (cultureInfo.TwoLetterISOLanguageName == "ja")
                 {
-                    sPaisIdName = "System.Localization.ImeMode_ja";
+                    sPmId = "System.Localization.ImeMode_ja";
                 }
                 else if (cultureInfo.TwoLetterISOLanguageName == "zh")
                 {
-                    sPaisIdName = "System.Localization.ImeMode_zh";
+                    sPmId = "System.Localization.ImeMode_zh";
                 }
                 else if (cultureInfo.TwoLetterISOLanguageName == "ko")
                 {
-                    sPaisIdName = "System.Localization.ImeMode_ko";
+                    sPmId = "System.Localization.ImeMode_ko";
                 }
             }
             
             // The setup value must be an ImeMode name. The ja, zh and ko cultures read their own
             // entry and all others read the default entry. Any other text throws.
-            imeMode = (ImeMode)Enum.Parse(typeof(ImeMode), PmDataViewForSetup.GetValue(sPaisIdName, 0));
+            imeMode = (ImeMode)Enum.Parse(typeof(ImeMode), PmDataViewForSetup.GetValue(sPmId, 0));
 
             return imeMode;
         }
