@@ -1045,22 +1045,22 @@ namespace de.dordato.framework.matrix
                 // both carry "SubNavigatable"; only then is it set to 0 or 1. Any exception while
                 // probing the current page leaves it at -1, and the item falls back to menu or
                 // plain selection.
-                int doouble = -1;
+                int nSubPageIndex = -1;
 
                 try
                 {
                     if ((navNode.NavNodeType == "MenuItem") && navNode.VisibleChildNodes.Length == 2)
                     {
-                        bool doouble2 = true;
+                        bool bBothSubNavigatable = true;
                         foreach (NavNode child in navNode.VisibleChildNodes)
                         {
                             if (child.GetProperty("SubNavigatable", null) == null)
                             {
-                                doouble2 = false;
+                                bBothSubNavigatable = false;
                                 break;
                             }
                         }
-                        if (doouble2)
+                        if (bBothSubNavigatable)
                         {
                             if (NavigationController.CurrentNode.FullNavId == navNode.FullNavId)
                             {
@@ -1068,12 +1068,12 @@ namespace de.dordato.framework.matrix
                                 // when this item is already the current page, the other sub-page
                                 // is chosen, so repeated clicks toggle between them; from any
                                 // other page the second child (index 1) is opened first.
-                                int doouble3 = ((NavigationController.CurrentNode.Navigatable.NavigationHelper.SubNavNode.NavId == navNode.VisibleChildNodes[0].NavId) ? 0 : 1);
-                                doouble = 1 - doouble3;
+                                int nCurrentSubPageIndex = ((NavigationController.CurrentNode.Navigatable.NavigationHelper.SubNavNode.NavId == navNode.VisibleChildNodes[0].NavId) ? 0 : 1);
+                                nSubPageIndex = 1 - nCurrentSubPageIndex;
                             }
                             else
                             {
-                                doouble = 1;
+                                nSubPageIndex = 1;
                             }
                         }
                     }
@@ -1081,17 +1081,17 @@ namespace de.dordato.framework.matrix
                 catch
                 {
                 }
-                if (doouble >= 0)
+                if (nSubPageIndex >= 0)
                 {
                     // If access to the preferred sub-page is refused, the other one is tried; if
                     // both are refused, nothing is selected.
-                    if (MF.Services.PmDataViewForSetup.RequestAccess(navNode.VisibleChildNodes[doouble].GetAccessLevel()))
+                    if (MF.Services.PmDataViewForSetup.RequestAccess(navNode.VisibleChildNodes[nSubPageIndex].GetAccessLevel()))
                     {
-                        OnSelected(new StringEventArgs(navNode.VisibleChildNodes[doouble].FullNavId));
+                        OnSelected(new StringEventArgs(navNode.VisibleChildNodes[nSubPageIndex].FullNavId));
                     }
-                    else if (MF.Services.PmDataViewForSetup.RequestAccess(navNode.VisibleChildNodes[1 - doouble].GetAccessLevel()))
+                    else if (MF.Services.PmDataViewForSetup.RequestAccess(navNode.VisibleChildNodes[1 - nSubPageIndex].GetAccessLevel()))
                     {
-                        OnSelected(new StringEventArgs(navNode.VisibleChildNodes[1 - doouble].FullNavId));
+                        OnSelected(new StringEventArgs(navNode.VisibleChildNodes[1 - nSubPageIndex].FullNavId));
                     }
                 }
                 else if (navNode.VisibleChildNodes.Length > 0)
