@@ -232,12 +232,12 @@ namespace de.dordato.framework.matrix
 							// die auf _<Version>.* enden,
 							// sortiert sich nach Versionsnummer
 							DirectoryInfo[] diOldVersions = diWorking.GetDirectories(MF.Services.ApplicationDir.Name+"_?.?.????.*");
-							long[] sEndings = new long[diOldVersions.Length];
-							for(int i=0;i<sEndings.Length;i++)
+							long[] nVersions = new long[diOldVersions.Length];
+							for(int i=0;i<nVersions.Length;i++)
 							{
-								sEndings[i] = GetVersionFromString(diOldVersions[i].Name.Substring(MF.Services.ApplicationDir.Name.Length + 1));
+								nVersions[i] = GetVersionFromString(diOldVersions[i].Name.Substring(MF.Services.ApplicationDir.Name.Length + 1));
 							}
-							Array.Sort(sEndings, diOldVersions);
+							Array.Sort(nVersions, diOldVersions);
 
 
 							// Lösche bis nur soviele Versionen übrigbleiben,
@@ -385,12 +385,12 @@ namespace de.dordato.framework.matrix
 				// die auf _<Version>.* enden,
 				// sortiert sich nach Versionsnummer
 				DirectoryInfo[] diOldVersions = diWorking.GetDirectories(MF.Services.ApplicationDir.Name+"_?.?.????.*");
-				long[] sEndings = new long[diOldVersions.Length];
-				for(int i=0;i<sEndings.Length;i++)
+				long[] nVersions = new long[diOldVersions.Length];
+				for(int i=0;i<nVersions.Length;i++)
 				{
-					sEndings[i] = GetVersionFromString(diOldVersions[i].Name.Substring(MF.Services.ApplicationDir.Name.Length + 1));
+					nVersions[i] = GetVersionFromString(diOldVersions[i].Name.Substring(MF.Services.ApplicationDir.Name.Length + 1));
 				}
-				Array.Sort(sEndings, diOldVersions);
+				Array.Sort(nVersions, diOldVersions);
 
 
 
