@@ -518,17 +518,17 @@ namespace de.dordato.pm.core
 		private void FireSelectorValueDeletedEvent(string sQualifiedSelectorName, string sSelectorValue) {
 			QualifiedPmId qualifiedSelectorName = new QualifiedPmId(sQualifiedSelectorName);
 			PmNode pmNodeSelector = RootPmNode.GetChildNode(qualifiedSelectorName.PmId);
-            PmIdSelectorValueDeletedSEA evilPmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[qualifiedSelectorName.PmId];
-            if (evilPmIdSelectorValueDeletedSEA != null) {
-                evilPmIdSelectorValueDeletedSEA.OnSelectorValueDeleted(new StringEventArgs(sSelectorValue));
+            PmIdSelectorValueDeletedSEA pmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[qualifiedSelectorName.PmId];
+            if (pmIdSelectorValueDeletedSEA != null) {
+                pmIdSelectorValueDeletedSEA.OnSelectorValueDeleted(new StringEventArgs(sSelectorValue));
 			 }
 			// String subscribers are notified by the bare PmId and, if the selector is qualified,
 			// a second time by the qualified string. A handler registered under both keys
 			// therefore receives two events.
 			if (qualifiedSelectorName.PmId != qualifiedSelectorName.ToString()) {
-                evilPmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[qualifiedSelectorName.ToString()];
-                if (evilPmIdSelectorValueDeletedSEA != null) {
-                    evilPmIdSelectorValueDeletedSEA.OnSelectorValueDeleted(new StringEventArgs(sSelectorValue));
+                pmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[qualifiedSelectorName.ToString()];
+                if (pmIdSelectorValueDeletedSEA != null) {
+                    pmIdSelectorValueDeletedSEA.OnSelectorValueDeleted(new StringEventArgs(sSelectorValue));
                 }
 			 }
 
@@ -551,11 +551,11 @@ namespace de.dordato.pm.core
                 }
             }
             foreach (QualifiedPmId cqid in htsEventListenerIds.Keys) {
-                foreach (string evilSelectorValueDeletedQEAKey in htsEventListenerIds[cqid]) {
-                    PmIdSelectorValueDeletedQEA evilSelectorValueDeletedQEA = null;
-                    htPmIdSelectorValueDeletedQEA.TryGetValue(evilSelectorValueDeletedQEAKey, out evilSelectorValueDeletedQEA);
-                    if (evilSelectorValueDeletedQEA != null) {
-                        evilSelectorValueDeletedQEA.OnSelectorValueDeleted(new QualifiedPmIdEventArgs(cqid));
+                foreach (string selectorValueDeletedQEAKey in htsEventListenerIds[cqid]) {
+                    PmIdSelectorValueDeletedQEA selectorValueDeletedQEA = null;
+                    htPmIdSelectorValueDeletedQEA.TryGetValue(selectorValueDeletedQEAKey, out selectorValueDeletedQEA);
+                    if (selectorValueDeletedQEA != null) {
+                        selectorValueDeletedQEA.OnSelectorValueDeleted(new QualifiedPmIdEventArgs(cqid));
                     }
                 }
             }
@@ -1380,44 +1380,44 @@ namespace de.dordato.pm.core
 			}
 		}
 		public void AddSelectorValueDeletedEventHandler(string sPmId, StringEventHandler stringEventHandler) {
-            PmIdSelectorValueDeletedSEA evilPmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[sPmId];
+            PmIdSelectorValueDeletedSEA pmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[sPmId];
 			PmNode pmNode = RootPmNode.GetChildNode(sPmId);
 			if (pmNode == null) {
 				ErrorHandling.Raise(ErrorHandling.Level.Error, "PmId '" + sPmId + "' not found.");
 			} else {
-				if (evilPmIdSelectorValueDeletedSEA == null) {
-					evilPmIdSelectorValueDeletedSEA = new PmIdSelectorValueDeletedSEA();
-					htPmIdSelectorValueDeletedSEA[sPmId] = evilPmIdSelectorValueDeletedSEA;
+				if (pmIdSelectorValueDeletedSEA == null) {
+					pmIdSelectorValueDeletedSEA = new PmIdSelectorValueDeletedSEA();
+					htPmIdSelectorValueDeletedSEA[sPmId] = pmIdSelectorValueDeletedSEA;
 				}
-				evilPmIdSelectorValueDeletedSEA.SelectorValueDeleted += stringEventHandler;
+				pmIdSelectorValueDeletedSEA.SelectorValueDeleted += stringEventHandler;
 			}
 		}
 		public void RemoveSelectorValueDeletedEventHandler(string sPmId, StringEventHandler stringEventHandler) {
-            PmIdSelectorValueDeletedSEA evilPmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[sPmId];
-			if (evilPmIdSelectorValueDeletedSEA != null) {
-				evilPmIdSelectorValueDeletedSEA.SelectorValueDeleted -= stringEventHandler;
+            PmIdSelectorValueDeletedSEA pmIdSelectorValueDeletedSEA = (PmIdSelectorValueDeletedSEA)htPmIdSelectorValueDeletedSEA[sPmId];
+			if (pmIdSelectorValueDeletedSEA != null) {
+				pmIdSelectorValueDeletedSEA.SelectorValueDeleted -= stringEventHandler;
 			}
 		}
 		
 		public void AddSelectorValueDeletedEventHandler(string sPmId, QualifiedPmIdEventHandler qualifiedPmIdEventHandler) {
-            PmIdSelectorValueDeletedQEA evilPmIdSelectorValueDeletedQEA = null;
-			htPmIdSelectorValueDeletedQEA.TryGetValue(sPmId, out evilPmIdSelectorValueDeletedQEA);
+            PmIdSelectorValueDeletedQEA pmIdSelectorValueDeletedQEA = null;
+			htPmIdSelectorValueDeletedQEA.TryGetValue(sPmId, out pmIdSelectorValueDeletedQEA);
 			PmNode pmNode = RootPmNode.GetChildNode(sPmId);
 			if (pmNode == null) {
 				ErrorHandling.Raise(ErrorHandling.Level.Error, "PmId '" + sPmId + "' not found.");
 			} else {
-				if (evilPmIdSelectorValueDeletedQEA == null) {
-					evilPmIdSelectorValueDeletedQEA = new PmIdSelectorValueDeletedQEA();
-					htPmIdSelectorValueDeletedQEA[sPmId] = evilPmIdSelectorValueDeletedQEA;
+				if (pmIdSelectorValueDeletedQEA == null) {
+					pmIdSelectorValueDeletedQEA = new PmIdSelectorValueDeletedQEA();
+					htPmIdSelectorValueDeletedQEA[sPmId] = pmIdSelectorValueDeletedQEA;
 				}
-				evilPmIdSelectorValueDeletedQEA.SelectorValueDeleted += qualifiedPmIdEventHandler;
+				pmIdSelectorValueDeletedQEA.SelectorValueDeleted += qualifiedPmIdEventHandler;
 			}
 		}
 		public void RemoveSelectorValueDeletedEventHandler(string sPmId, QualifiedPmIdEventHandler qualifiedPmIdEventHandler) {
-            PmIdSelectorValueDeletedQEA evilPmIdSelectorValueDeletedQEA = null;
-			htPmIdSelectorValueDeletedQEA.TryGetValue(sPmId, out evilPmIdSelectorValueDeletedQEA);
-			if (evilPmIdSelectorValueDeletedQEA != null) {
-				evilPmIdSelectorValueDeletedQEA.SelectorValueDeleted -= qualifiedPmIdEventHandler;
+            PmIdSelectorValueDeletedQEA pmIdSelectorValueDeletedQEA = null;
+			htPmIdSelectorValueDeletedQEA.TryGetValue(sPmId, out pmIdSelectorValueDeletedQEA);
+			if (pmIdSelectorValueDeletedQEA != null) {
+				pmIdSelectorValueDeletedQEA.SelectorValueDeleted -= qualifiedPmIdEventHandler;
 			}
 		}
 		public event EventHandler PmUnitSystemChanged;
