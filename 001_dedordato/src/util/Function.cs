@@ -192,7 +192,6 @@ namespace de.dordato.util
                 string[][] asFunctions = Parsing.GetFunctionsWithArgsFromString(sFunctions);
 				// The name is used as the regular expression itself. The match is not anchored, so
 				// it finds the name anywhere inside f.Name.
-				string sName_ = sName;
 
                 foreach (string[] function in asFunctions)
 				{
@@ -212,8 +211,8 @@ namespace de.dordato.util
 					{
 						if(bUseRegExp)
 						{
-							if( ( sName_ == null ) || 
-								( Regex.IsMatch( f.Name, sName_ ) ) )
+							if( ( sName == null ) || 
+								( Regex.IsMatch( f.Name, sName ) ) )
 							{
 								l.Add(f);
 							}
