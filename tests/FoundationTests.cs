@@ -154,7 +154,7 @@ namespace Tests
 
     /// <summary>
     /// The token, property, function and field-width rules that the model, presets, menu and
-    /// .tlx attribute strings rest on (GAPS §3), as their callers read them.
+    /// .tlx attribute strings rest on, as their callers read them.
     /// </summary>
     public class FoundationParsingTests
     {

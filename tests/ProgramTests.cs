@@ -394,7 +394,7 @@ namespace Tests
 	{
 	}
 
-	/// <summary>Issue 10: the program's start and the user's first jobs.</summary>
+	/// <summary>The program's start and the user's first jobs.</summary>
 	[Collection("Program")]
 	public class ProgramStartTests
 	{
@@ -430,7 +430,7 @@ namespace Tests
 			p.Run(() => P.Ui(() =>
 			{
 				Assert.Equal("Newest backup", P.Setup.GetValue("Machine.MachineType", 0));
-				Assert.Equal("Newest backup", ((Header)P.Main.Header).MachineType);
+				Assert.Equal("Newest backup", P.Main.Header.MachineType);
 			}));
 		}
 
@@ -562,8 +562,8 @@ namespace Tests
 					P.Type(page, "pmEditPassword", "");
 					P.Click(page, "matrixButtonLogOn");
 					Assert.Equal("admin", MF.Services.UserManager.CurrentUser);
-					Assert.Equal(MF.Services.UserManager.CurrentUserDisplayName, ((Header)P.Main.Header).User);
-					Assert.Contains("Administrator", ((Header)P.Main.Header).User);
+					Assert.Equal(MF.Services.UserManager.CurrentUserDisplayName, P.Main.Header.User);
+					Assert.Contains("Administrator", P.Main.Header.User);
 				});
 				P.Navigate("User/UserLogOff");
 				P.Ui(() => Assert.Equal("", MF.Services.UserManager.CurrentUser));
@@ -572,7 +572,7 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Issue 17: a password typed into the log-on page's field and ended with Return (or Tab) logs
+		/// A password typed into the log-on page's field and ended with Return (or Tab) logs
 		/// on once with that text: a wrong one is refused once, the right one is taken; no jump to
 		/// Herunterfahren, and the task bar is enabled again after the box.
 		/// </summary>
@@ -711,7 +711,7 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Issue 18: discarding on Administration with no licence id reloads the values, and the reload's
+		/// Discarding on Administration with no licence id reloads the values, and the reload's
 		/// licence check shows its message; once that is answered the page is left with no dialog open.
 		/// </summary>
 		[Fact]
@@ -739,7 +739,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Slips on the start path: the task bar's hot keys and favourites.</summary>
+	/// <summary>The task bar's hot keys and favourites.</summary>
 	[Collection("Program")]
 	public class ProgramTaskBarTests
 	{
@@ -845,7 +845,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Issue 9: online activation goes to the licence server's client, which refuses here.</summary>
+	/// <summary>Online activation goes to the licence server's client, which refuses here.</summary>
 	[Collection("Program")]
 	public class ProgramActivationTests
 	{
@@ -880,7 +880,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Issue 11: the host's facts through the WMI stand-in.</summary>
+	/// <summary>The host's facts through the WMI stand-in.</summary>
 	[Collection("Program")]
 	public class ProgramHostTests
 	{
@@ -955,7 +955,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Issue 12: PageUpdate with a manifest in a folder of the test's own.</summary>
+	/// <summary>PageUpdate with a manifest in a folder of the test's own.</summary>
 	[Collection("Program")]
 	public class ProgramUpdateTests
 	{
@@ -1081,7 +1081,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Issue 19: the timing log, the log browser's filter and its headers.</summary>
+	/// <summary>The timing log, the log browser's filter and its headers.</summary>
 	[Collection("Program")]
 	public class ProgramLogTests
 	{
@@ -1150,7 +1150,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Issue 20: Diagnose > Leistungsmonitor with the shipped configuration.</summary>
+	/// <summary>Diagnose > Leistungsmonitor with the shipped configuration.</summary>
 	[Collection("Program")]
 	public class ProgramPerformanceMonitorTests
 	{
@@ -1206,7 +1206,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Issue 23: Windows calls Mono answers with nothing (user32's messages, Windows' auto log-on key).</summary>
+	/// <summary>Windows calls Mono answers with nothing (user32's messages, Windows' auto log-on key).</summary>
 	[Collection("Program")]
 	public class ProgramWindowsTests
 	{
@@ -1280,7 +1280,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Issue 25: the jobs of the program that had no test yet.</summary>
+	/// <summary>The program's further jobs.</summary>
 	[Collection("Program")]
 	public class ProgramJobTests
 	{
@@ -1313,7 +1313,7 @@ namespace Tests
 					P.Click(P.Dialog(), "matrixButton3");
 				});
 				Thread.Sleep(500);
-				// issue 17 part 3: after a log-on with Return the box's OK made a close request (to System/ShutDown)
+				// After a log-on with Return the box's OK made a close request (to System/ShutDown)
 				P.Ui(() => Assert.Equal("User/UserMgmt/CreateNewUser", P.Nav.CurrentNode.FullNavId));
 				P.Ui(() =>
 				{

@@ -392,7 +392,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Issue 25: deleting a text and the search in TlxEdit's list.</summary>
+    /// <summary>Deleting a text and the search in TlxEdit's list.</summary>
     public class TlxEditDeleteAndSearchTests
     {
         /// <summary>Clicks the button of a message box (Mono labels them with the answer).</summary>
