@@ -10,7 +10,7 @@ cd "$(dirname "$0")/../.."
 port="${TLXSERVICE_PORT:-8732}"
 
 dotnet build -nologo -v q stubs/TlxService/TlxService.csproj
-dotnet build -nologo -v q 002_TlxEdit/TlxEdit.csproj
+dotnet build -nologo -v q TlxEdit/TlxEdit.csproj
 
 mono stubs/TlxService/bin/Debug/net48/TlxService.exe "$port" &
 service=$!
@@ -18,4 +18,4 @@ trap 'kill "$service" 2>/dev/null || true' EXIT
 
 csharp -e "Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@\"Software\\Pritevel\\TlxEdit\").SetValue(\"TlxServiceUrl\", \"http://127.0.0.1:$port/TlxService.asmx\");"
 
-mono 002_TlxEdit/bin/Debug/net48/TlxEdit.exe
+mono TlxEdit/bin/Debug/net48/TlxEdit.exe
