@@ -109,6 +109,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ServiceAddedWithItsChildrenGivesTheirMessagesTheFullPath()
+        {
+            using (LogMsgServices services = new LogMsgServices())
+            {
+                MessagingService axis = new MessagingService("Axis", 100);
+                MessagingService drive = new MessagingService("Drive", 100);
+                axis.AddMessagingService(drive);
+                drive.CreateMessage("E0002", 4, "", 5000);
+                services.SystemService.AddMessagingService(axis);
+                Assert.Equal("MatrixMain.MatrixSystem.Axis.Drive.E0002", drive.GetMessage("E0002").FullMessageId);
+                drive.DeInitialize();
+                axis.DeInitialize();
+            }
+        }
+
+        [Fact]
         public void ResetFromTheMessageListResetsTheStoredMessage()
         {
             using (LogMsgServices services = new LogMsgServices())

@@ -61,7 +61,8 @@ namespace de.dordato.messaging
 
 		/// <summary>
 		/// Each message stores its id path, so a new parent means rewriting ServiceId on every
-		/// message held here. The copy is taken under the lock and the update runs outside it.
+		/// message held here and, through the children, below. The copy is taken under the lock
+		/// and the update runs outside it.
 		/// </summary>
 		public virtual MessagingService Parent
 		{
@@ -81,6 +82,8 @@ namespace de.dordato.messaging
 				}
 				foreach (Message message in messages)
 					message.ServiceId = FullId;
+				foreach (MessagingService service in messagingServiceList)
+					service.Parent = this;
 			}
 		}
 
@@ -177,6 +180,7 @@ namespace de.dordato.messaging
 			{
 				thread = new System.Threading.Thread(new System.Threading.ThreadStart(Run));
 				thread.Name = "Messaging";
+				thread.IsBackground = true;
 				thread.Start();
 			}
 		}
