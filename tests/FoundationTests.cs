@@ -240,6 +240,16 @@ namespace Tests
             Assert.Empty(Parsing.GetFunctionsWithArgsFromString(""));
         }
 
+        [Fact]
+        public void Functions_AddedAndRemovedAsWholeFunctionsOnly()
+        {
+            Function id = new Function("Id", "7");
+            string s = Function.AddFunctionToString(id, "UserId(7)");
+            Assert.Equal("UserId(7),Id(7)", s);
+            Assert.Equal(s, Function.AddFunctionToString(id, s));
+            Assert.Equal("UserId(7)", Function.RemoveFunctionFromString(id, s));
+        }
+
         [Theory]
         [InlineData(200, 3, "24;;25%", new[] { 24, 126, 50 })]
         [InlineData(100, 3, "", new[] { 34, 33, 33 })]

@@ -253,9 +253,9 @@ namespace de.dordato.util
 		public static string AddFunctionToString( Function function, string sFunctions )
 		{
 			string sFunction = function.ToString();
-			// This is a substring search, so a function that appears inside a longer one counts as
-			// already present and is not added again.
-			int iPos = sFunctions.IndexOf( sFunction );
+			// The search is bounded by commas, so a function that appears inside a longer one does
+			// not count as present.
+			int iPos = ( "," + sFunctions + "," ).IndexOf( "," + sFunction + "," );
 
 			if ( iPos < 0 )
 			{
@@ -289,7 +289,9 @@ namespace de.dordato.util
 		public static string RemoveFunctionFromString( Function function, string sFunctions )
 		{
 			string sFunction = function.ToString();
-			int iPos = sFunctions.IndexOf( sFunction );
+			// Bounded by commas as in AddFunctionToString; the leading comma shifts the position
+			// by one, so iPos is where the function starts in sFunctions.
+			int iPos = ( "," + sFunctions + "," ).IndexOf( "," + sFunction + "," );
 
 			if ( iPos >= 0 )
 			{
