@@ -20,10 +20,11 @@ namespace Tests
 	public class WinformsPage : UserControl, Navigatable
 	{
 		private readonly NavigationHelper helper = new NavigationHelper();
-		public bool RefuseLeave;
+		public bool RefuseLeave, RefuseEnter;
 		public WinformsPage()
 		{
 			helper.DeActivating += (s, e) => e.Cancel = RefuseLeave;
+			helper.Activating += (s, e) => e.Cancel = RefuseEnter;
 		}
 		public NavigationHelper NavigationHelper { get { return helper; } }
 	}
@@ -675,6 +676,15 @@ namespace Tests
 				Assert.Equal(new object[] { null, 1 }, new object[] { clicked, plainClicks });
 				image.ClickAt(95, 13);
 				Assert.Equal(new object[] { "valve", 1 }, new object[] { clicked, plainClicks });
+
+				// No image (ImageIndex none) draws no overlay.
+				image.GetOverlay("valve").ImageIndex = -1;
+				Assert.Equal(Color.White.ToArgb(), WinformsUtil.Render(image).GetPixel(95, 13).ToArgb());
+
+				// The designer saves an overlay as its constructor call, also one whose list is not set yet.
+				System.ComponentModel.Design.Serialization.InstanceDescriptor saved = (System.ComponentModel.Design.Serialization.InstanceDescriptor)
+					TypeDescriptor.GetConverter(typeof(FlexImageOverlay)).ConvertTo(new FlexImageOverlay { OverlayId = "new" }, typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor));
+				Assert.Equal("new", ((FlexImageOverlay)saved.Invoke()).OverlayId);
 			});
 		}
 
@@ -820,7 +830,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void NavigationTreeViewShowsTheSelectedPageUnlessTheOldOneRefuses()
+		public void NavigationTreeViewShowsTheSelectedPageUnlessTheNewOneOrTheOldOneRefuses()
 		{
 			WinFormsTest.Run(form =>
 			{
@@ -839,6 +849,10 @@ namespace Tests
 				Assert.Same(b, container.Controls[0]);
 				Assert.True(b.NavigationHelper.Active);
 				Assert.False(a.NavigationHelper.Active);
+				a.RefuseEnter = true;
+				tree.SelectedNode = nodeA;
+				Assert.Same(nodeB, tree.SelectedNode);
+				a.RefuseEnter = false;
 				b.RefuseLeave = true;
 				tree.SelectedNode = nodeA;
 				Assert.Same(nodeB, tree.SelectedNode);

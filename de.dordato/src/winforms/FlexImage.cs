@@ -198,9 +198,9 @@ namespace de.dordato.winforms
 							int nNewImageindex = fio.ImageIndex;
 							if (fio.OverlayList!=null)
 							{
-								// An overlay whose index is not below its list's image count is
-								// not drawn, and no error is raised.
-								if (nNewImageindex < fio.OverlayList.Images.Count)
+								// An overlay whose index is negative (none) or not below its
+								// list's image count is not drawn, and no error is raised.
+								if (nNewImageindex >= 0 && nNewImageindex < fio.OverlayList.Images.Count)
 								{
 									// In the designer, bounds are reset to the unscaled original
 									// on every paint, so overlays show at the positions entered
@@ -688,10 +688,14 @@ namespace de.dordato.winforms
 
 			this.ilOverlays = ilOverlays;
 
-			// ilOverlays must not be null here. The overlay takes the list's ImageSize, not the
-			// size of the chosen image, and both bounds start equal.
-			originalBounds.Size = this.ilOverlays.ImageSize;
-			currentBounds.Size = this.ilOverlays.ImageSize;
+			// The overlay takes the list's ImageSize, not the size of the chosen image, and both
+			// bounds start equal. Without a list (an overlay the designer saved before one was
+			// set) they keep the 10x10 of the parameterless constructor.
+			if (this.ilOverlays != null)
+			{
+				originalBounds.Size = this.ilOverlays.ImageSize;
+				currentBounds.Size = this.ilOverlays.ImageSize;
+			}
 		}
 
 		/// <summary>

@@ -51,22 +51,23 @@ namespace de.dordato.winforms {
 			return this.bInSelectOperation;
 		}
 		/// <summary>
-		/// The node being left has to allow both activation and deactivation; either refusal keeps
-		/// the old selection.
+		/// The node being selected has to allow activation and the node being left deactivation;
+		/// either refusal keeps the old selection.
 		/// </summary>
 		protected override void OnBeforeSelect( TreeViewCancelEventArgs e ) {
 			base.OnBeforeSelect( e );
 			if ( e.Cancel ) {
 				return;
 			}
+			NavigationTreeNode ntNew = e.Node as NavigationTreeNode;
+			if ( ntNew != null && ntNew.Navigatable != null && !ntNew.Navigatable.NavigationHelper.CanActivate() ) {
+				e.Cancel = true;
+				return;
+			}
 			if ( treeNodeSelected is NavigationTreeNode ) {
 				NavigationTreeNode nt = (NavigationTreeNode) treeNodeSelected;
 				Navigatable navigatable = nt.Navigatable;
 				if ( navigatable != null ) {
-					if ( !navigatable.NavigationHelper.CanActivate() ) {
-						e.Cancel = true;
-						return;
-					}
 					if ( !navigatable.NavigationHelper.CanDeActivate() ) {
 						e.Cancel = true;
 						return;
