@@ -352,6 +352,10 @@ namespace Tests
 				int nFirst = pmDataView.GetIntValue("Pvi.Cycle", 0);
 				PviSetup.Wait(() => pmDataView.GetIntValue("Pvi.Cycle", 0) > nFirst);
 				Assert.Empty(errors);
+
+				// Stopping the link releases its variables.
+				pviPmXfer.deinitialize();
+				Assert.Null(pviCom.GetPviObject("mainlogic", "gAxis.Speed"));
 			});
 		}
 

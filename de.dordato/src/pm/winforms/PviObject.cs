@@ -249,15 +249,20 @@ namespace de.dordato.pm.winforms
 
         #region dispose
         /// <summary>
-        /// The link is released first, then the object is removed from both lookup tables. The name
-        /// table is keyed here by the full object name, while ConnectPviObject registers it as
-        /// TaskName/VarName.
+        /// The link is released first, then the object is removed from the lookup tables: by its
+        /// index, and by the TaskName/VarName key that ConnectPviObject registers it under.
         /// </summary>
         public void dispose()
         {
             PviXComDll.PviXUnlink(pviCom.nPviInstanceHandle, LinkID);
             lock (pviCom.htPviObjectsByIdx.SyncRoot) pviCom.htPviObjectsByIdx.Remove(nPviObjectIdx);
-            lock (pviCom.htPviObjectsByName.SyncRoot) pviCom.htPviObjectsByName.Remove(sObjectName);
+            lock (pviCom.htPviObjectsByName.SyncRoot)
+            {
+                // Another object of the same variable may hold the key (the first one keeps it).
+                string sKey = TaskName + "/" + VarName;
+                if (pviCom.htPviObjectsByName[sKey] == this) pviCom.htPviObjectsByName.Remove(sKey);
+                if (pviCom.htPviStructObjectsByName[sKey] == this) pviCom.htPviStructObjectsByName.Remove(sKey);
+            }
         }
         #endregion
 
@@ -1163,12 +1168,12 @@ namespace de.dordato.pm.winforms
         internal string sValWrite = "";
 
         /// <summary>
-        /// This calls the overload that ignores length and count, so the controller object is
-        /// created as a single i16 with count 1. nLength is only used for the local buffer.
+        /// The controller object is an i16 array of nLength elements, the size of the buffer that
+        /// doWrite sends.
         /// </summary>
         public PviStringUsInt(PviCom pviCom, string sTaskName, string sVarName, int nAccessMode, int nRefreshRate,
                            int nLength)
-            : base(pviCom, sTaskName, sVarName, nAccessMode, nRefreshRate, "i16", -1, nLength)
+            : base(pviCom, sTaskName, sVarName, nAccessMode, nRefreshRate, "i16", -1, nLength, true)
         {
             this.nLength = nLength;
         }
