@@ -225,6 +225,11 @@ namespace Tests
                 Assert.Equal(new[] { "Cylindre", "Axe?", "Moteur" }, TlxEditHarness.Column(listView, ColumnFr));
                 TlxPackage.TlTextsRow tlTextsRow = TlxPackageHelper.GetTlText(LocalServices.Instance.GetTlSemsRowFromUID("Texte.Motor"), "fr");
                 Assert.Equal((short)TlTextStatus.Translated, tlTextsRow.Status);
+
+                // A text row without a text shows an empty text.
+                TlxPackageHelper.GetTlText(LocalServices.Instance.GetTlSemsRowFromUID("Texte.Zylinder"), "fr")["Text"] = DBNull.Value;
+                listView.Items[0].Selected = true;
+                Assert.Equal("", TlxEditHarness.Find<TextBox>(formMain, "textBoxTranslatedText").Text);
             });
         }
 

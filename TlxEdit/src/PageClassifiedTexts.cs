@@ -1060,7 +1060,7 @@ namespace TlxEdit
 
                         if (tlTextsRow != null)
                         {
-                            textBoxTranslatedText.Text = tlTextsRow.Text;
+                            textBoxTranslatedText.Text = tlTextsRow.IsTextNull() ? "" : tlTextsRow.Text;
                             textBoxTranslatedComment.Text = tlTextsRow.IsCommentNull() ? "" : tlTextsRow.Comment;
                             // The Status value is used directly as the combo index, relying on the
                             // order set in UpdateClassifiedTexts.
@@ -1071,7 +1071,7 @@ namespace TlxEdit
                         tlTextsRow = TlxPackageHelper.GetTlText(tlSemsRow, comboBoxSourceLocale.Text);
                         if (tlTextsRow != null)
                         {
-                            textBoxSourceText.Text = tlTextsRow.Text;
+                            textBoxSourceText.Text = tlTextsRow.IsTextNull() ? "" : tlTextsRow.Text;
                             textBoxSourceComment.Text = tlTextsRow.IsCommentNull() ? "" : tlTextsRow.Comment;
                             comboBoxSourceTextStatus.SelectedIndex = tlTextsRow.Status;
                             bSourceTextExists = true;

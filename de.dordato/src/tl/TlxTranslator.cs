@@ -124,7 +124,7 @@ namespace de.dordato.tl
                 {
                     foreach (TlxPackage.TlTextsRow tlTexts in tlTextsRows)
                     {
-                        if (tlTexts.Locale.Equals(sLocale))
+                        if (tlTexts.Locale.Equals(sLocale) && !tlTexts.IsTextNull())
                         {
                             string sNotWSOnly = tlTexts.Text.Trim();
                             if (!sNotWSOnly.Equals(""))
@@ -148,7 +148,7 @@ namespace de.dordato.tl
         protected string GetTranslationFromTlSems(TlxPackage.TlSemsRow[] tlSemsRows, string sLocale)
         {
             // Unlike the overload above, any text with the exact locale is returned, even an empty
-            // one.
+            // one; a row without text gives null.
             foreach (TlxPackage.TlSemsRow tlSems in tlSemsRows)
             {
                 DataRow[] tlTextsRows = tlSems.GetChildRows("TlSemsTlTexts");
@@ -156,7 +156,7 @@ namespace de.dordato.tl
                 {
                     if (tlTexts.Locale.Equals(sLocale))
                     {
-                        return tlTexts.Text;
+                        return tlTexts.IsTextNull() ? null : tlTexts.Text;
                     }
                 }
             }
