@@ -188,6 +188,15 @@ namespace Tests
             Assert.Equal(new[] { "admin" }, OpenLoaded(sDb).GetSelectorValues("User"));
         }
 
+        /// <summary>A copy of a node (PmNode.CloneBySerializing) holds no items until one is read.</summary>
+        [Fact]
+        public void ClonedNodeDeletesASelectorValueBeforeAnyRead()
+        {
+            PmDataView view = OpenLoaded(TestData.NewDir() + "FileDb");
+            PmNodeDataItem clone = (PmNodeDataItem)view.GetPmNode("User.FullName").CloneBySerializing();
+            clone.DeleteSelectorValue("User", "admin");
+        }
+
         [Fact]
         public void SetValuesWithBadValueKeepsLaterWrites()
         {

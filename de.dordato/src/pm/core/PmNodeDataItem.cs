@@ -575,8 +575,12 @@ namespace de.dordato.pm.core
 			string sSelectorName = qPmIdSelector.PmId;
 			ArrayList arrPmDataItemIDsToRemove = new ArrayList();
 
-			// There is no lazy initialisation here, so this needs at least one earlier access that
-			// created the table.
+			if( this.htPmDataItems == null)
+			{
+				// lazy initialisation of htPmDataItems
+				this.htPmDataItems = new Hashtable();
+			}
+
 			foreach(string pmDataItemID in this.htPmDataItems.Keys)
 			{
 				try
