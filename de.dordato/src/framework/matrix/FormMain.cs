@@ -1236,7 +1236,7 @@ namespace de.dordato.framework.matrix
 						BR.AN.PviServices.DeviceType pviDeviceType = BR.AN.PviServices.DeviceType.UNKNOWN;
 						// A COM interface gets the fixed baud rate and a station number taken from
 						// the port number, COM1 to COM4 giving 1 to 4.
-						int pviBaudRate = 56800;
+						int pviBaudRate = 57600;
 						byte pviStationNumber = 1;
 						// With "none", an unknown interface, or CAN, the parameter stays null and
 						// Initialize receives null.
@@ -2365,8 +2365,9 @@ namespace de.dordato.framework.matrix
 				// make sure the window is drawn again right in case of an old transparent
 				FormWindowState holdWindowState = this.WindowState;
 				this.WindowState = FormWindowState.Minimized;
-				this.Bounds = new Rectangle(new Point(0, 0),	// upper left corner of the client area
-					new Size(MF.Services.WindowSize.Width, MF.Services.WindowSize.Height));
+				if (!MF.Services.WindowSize.IsEmpty)
+					this.Bounds = new Rectangle(new Point(0, 0),	// upper left corner of the client area
+						new Size(MF.Services.WindowSize.Width, MF.Services.WindowSize.Height));
 				this.WindowState = holdWindowState;
 
 			}

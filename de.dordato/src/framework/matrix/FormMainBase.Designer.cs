@@ -775,7 +775,7 @@ namespace de.dordato.framework.matrix {
 						try {
 							string pviInterface = pmDataViewForSetup.GetValue("System.PviInterface", 0);
 							DeviceType? pviComType = null;
-							int pviBaudRate = 56800;//default for active connection to plc
+							int pviBaudRate = 57600;//default for active connection to plc
 							byte comPort = (byte)1;		//z.B. 1
 							if (pviInterface == "none") {
 								//no connection to plc
