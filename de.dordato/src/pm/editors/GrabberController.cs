@@ -623,7 +623,7 @@ namespace de.dordato.pm.editors
             // subscribers see Deselect and then Select.
             if(this.SelectedGrabber != null)
             {
-                this.OnDeselect(args);
+                this.OnDeselect(new GrabberEventArgs(this.SelectedGrabber, true, 0f, 0f));
 
                 this.SelectedGrabber        = null;
 
