@@ -612,12 +612,15 @@ typedef void *(*fn_class_from_name)(void *, const char *, const char *);
 typedef void *(*fn_get_method)(void *, const char *, int);
 typedef void *(*fn_runtime_invoke)(void *, void *, void **, void **);
 typedef int (*fn_domain_set)(void *, int);
+typedef void *(*fn_gc_safe_enter)(void **);
+typedef void (*fn_gc_safe_exit)(void *, void **);
 
 static void *postMethod = NULL;
 static fn_runtime_invoke monoInvoke = NULL;
 static fn_domain_set monoDomainSet = NULL;
 static void *monoThread = NULL;
 static void *callerDomain = NULL;   /* AppDomain of the last PviXInitialize */
+static void *gcSafeCookie = NULL;   /* set while the attached worker runs native code only */
 
 /* Attaches the worker thread to Mono and finds XplatUI.PostMessage (once WinForms is loaded). */
 static int monoPrepare(void)
@@ -642,9 +645,25 @@ static int monoPrepare(void)
     return postMethod != NULL;
 }
 
+/* Between posts the attached worker runs native code only. Marked GC-safe there, Mono's garbage
+   collector does not wait for it; with the default (hybrid) suspend it would wait for ever. */
+static void monoGcSafe(int bSafe)
+{
+    void *stackdata;
+    if (bSafe && !gcSafeCookie && monoThread) {
+        fn_gc_safe_enter enter = (fn_gc_safe_enter)dlsym(RTLD_DEFAULT, "mono_threads_enter_gc_safe_region_unbalanced");
+        if (enter) gcSafeCookie = enter(&stackdata);
+    } else if (!bSafe && gcSafeCookie) {
+        fn_gc_safe_exit leave = (fn_gc_safe_exit)dlsym(RTLD_DEFAULT, "mono_threads_exit_gc_safe_region_unbalanced");
+        if (leave) leave(gcSafeCookie, &stackdata);
+        gcSafeCookie = NULL;
+    }
+}
+
 static void monoRelease(void)
 {
     fn_thread_detach detach = (fn_thread_detach)dlsym(RTLD_DEFAULT, "mono_thread_detach");
+    monoGcSafe(0);
     if (monoThread && detach) detach(monoThread);
     monoThread = NULL;
     postMethod = NULL;
@@ -657,9 +676,13 @@ static void postMessage(void *domain, int hwnd, int msg, int wparam, int lparam)
     int32_t m = msg;
     void *args[4] = { &h, &m, &w, &l };
     void *exc = NULL;
-    if (!hwnd || !monoPrepare()) return;
-    if (domain) monoDomainSet(domain, 0);
-    monoInvoke(postMethod, NULL, args, &exc);
+    if (!hwnd) return;
+    monoGcSafe(0);
+    if (monoPrepare()) {
+        if (domain) monoDomainSet(domain, 0);
+        monoInvoke(postMethod, NULL, args, &exc);
+    }
+    monoGcSafe(1);
 }
 
 /* ======================================================================================== */
